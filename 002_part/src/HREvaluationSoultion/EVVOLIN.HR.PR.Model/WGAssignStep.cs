@@ -1,0 +1,201 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Collections;
+
+namespace EVVOLIN.HR.PR.Model
+{
+	/// <summary>
+	/// WGAssignStep 的摘要说明。
+	/// </summary>
+	[ClassInterface(ClassInterfaceType.AutoDual)]
+    public class WGAssignStep : PRRowData
+	{
+        private Formula _formula;
+        public Formula Formula
+        {
+            get { return _formula; }
+            set { _formula = value; }
+        }
+		public WGAssignStep():base()
+		{
+            _formula = new Formula();
+            Add("ckey",String.Empty);
+            Add("cstepdesc",String.Empty);
+            Add("cprojectname",new PRValue());
+            Add("citemname",new PRValue());
+            Add("citemtype",new PRValue());
+            Add("cmembertype",String.Empty);
+            Add("ccalctype",new PRValue());
+        }
+
+        public string AssignStepCode
+        {
+            get { return this["ckey"].ToString(); }
+            set 
+            {
+                this.Formula.Key = value;
+                this["ckey"]=value;
+                this.Key = value;
+            }
+
+        }
+
+        public string AssignStepDesc
+        {
+            get { return this["cstepdesc"].ToString(); }
+            set { this["cstepdesc"]=value; }
+        }
+
+        public PRValue AssignProject
+        {
+            get 
+            { 
+                return (PRValue)this["cprojectname"];
+            }
+            set 
+            { 
+                this["cprojectname"]=value; 
+            }
+        }
+
+        public PRValue ItemType
+        {
+            get 
+            { 
+                return (PRValue)this["citemtype"];
+            }
+            set 
+            { 
+                this["citemtype"]=value;
+                if(value.Value=="6")
+                {
+                    _formula.QueryClass=QueryClass.WorkGroupAssignResult;
+                }
+                if(value.Value=="7")
+                {
+                    _formula.QueryClass=QueryClass.WorkGroupAssignProcess;
+                }
+            
+            }
+        }
+
+        public PRValue cItemName
+        {
+            get 
+            { 
+                return (PRValue)this["citemname"];
+            }
+            set 
+            { 
+                this["citemname"]=value;
+                _formula.Code=value.Value;
+            }
+        }
+
+        public String MemberType
+        {
+            get 
+            { 
+                return this["cmembertype"].ToString();
+            }
+            set 
+            { 
+                this["cmembertype"]=value;
+                
+            }
+        }
+
+        public PRValue CalcType
+        {
+            get 
+            { 
+                return (PRValue)this["ccalctype"];
+            }
+            set 
+            { 
+                this["ccalctype"]=value;
+            }
+        }
+        public String Order
+        {
+            get 
+            {
+                if(this["iorder"]==null)
+                    return "0";
+                else
+                    return this["iorder"].ToString(); 
+            }
+            set 
+            { 
+                this["iorder"]=value;
+            }
+        }
+
+		public override EVVOLIN.HR.PR.Model.PRRowData MemberDeepClone()
+		{
+            //复制格子数据
+            WGAssignStep newAssignStep = new WGAssignStep();
+            ICollection cc = Keys;
+			//从哈希表中获取数据
+			String tt = "";
+			foreach(Object o in cc)
+			{
+				if (this[o].GetType() == typeof(PRValue))
+				{
+                    PRValue vv = new PRValue();
+                    vv.Value = ((PRValue)this[o]).Value;
+                    vv.Display=((PRValue)this[o]).Display;
+					newAssignStep[o]=vv;
+				}
+				else
+				{
+					tt = this[o].ToString();
+					newAssignStep[o] = tt;
+				}
+			}
+			newAssignStep.Key = Key;
+
+            newAssignStep.Operate = Operate;
+            newAssignStep.ErrMsg = ErrMsg;
+            newAssignStep.ExistInBase = ExistInBase;
+            newAssignStep.ModifyByUser = ModifyByUser;
+            newAssignStep.NeedCheck = NeedCheck;
+
+            newAssignStep.CalcType = CalcType;
+            newAssignStep.MemberType = MemberType;
+            newAssignStep.cItemName = cItemName;
+            newAssignStep.ItemType=ItemType;
+            newAssignStep.AssignProject=AssignProject;
+
+            newAssignStep.AssignStepDesc=AssignStepDesc;
+
+            newAssignStep.AssignStepCode=AssignStepCode;
+            newAssignStep.Formula=this.Formula.MemberDeepClone();
+            newAssignStep.Order=Order;
+
+
+            return newAssignStep;
+		}
+        public WGAssignStep SaveAnother()
+        {
+            WGAssignStep newWGAssignStep = (WGAssignStep)this.MemberDeepClone();
+
+            //复制格子数据
+            newWGAssignStep.CalcType = CalcType;
+            newWGAssignStep.MemberType = MemberType;
+            newWGAssignStep.cItemName = cItemName;
+            newWGAssignStep.ItemType = ItemType;
+
+            newWGAssignStep.AssignStepDesc = AssignStepDesc;
+            newWGAssignStep.AssignStepCode = Guid.NewGuid().ToString();
+            newWGAssignStep.Formula = this.Formula.MemberDeepClone();
+            newWGAssignStep.Order = Order;
+            
+
+
+            return newWGAssignStep;
+        }
+
+
+	}
+}
