@@ -550,7 +550,7 @@ namespace EVVOLIN.HR.PR.DAL
 			{
 				row = new PRRowData();
 				row.Key = rd[_keyCode].ToString().Replace("{","").Replace("}","");
-				row.Operate = OperateType.Nothing;
+				row.Operate = OperateType.UnOperate;
 				foreach (PRFieldBaseClass field in fields)
 				{
 					if(field.DataType == (int)PRFieldType.UserDefNumeric)//数值型
@@ -871,7 +871,7 @@ namespace EVVOLIN.HR.PR.DAL
             object rs = new object();
             foreach (PRFieldBaseClass field in flds)
             {
-                if (field.EleType == (int)PREleType.Associated && ((PRField)field).AssEle.ToLower() == fldChg.Code.ToLower())
+                if (field.EleType == (int)ElementType.Associate && ((PRField)field).AssEle.ToLower() == fldChg.Code.ToLower())
                 {
                     tableCode = field.AssTable;
                     GetRefObjectKeyCode(tableCode, ref refKeyCode, ref refDisplayField);
@@ -906,7 +906,7 @@ namespace EVVOLIN.HR.PR.DAL
                             PRValue prv = (PRValue)rd[field.Code];
                             prv.Value = ((System.Data.SqlClient.SqlDataReader)rs)[((PRField)field).AssItem].ToString();
                             strTemp = prv.Value;
-                            _daRef.CheckRefContent(field.RefObject, ref strTemp, out refKeyCode);
+                            _daRef.CheckRefContent(field.RefObject, ref strTemp, out refKeyCode, "", false);
                             prv.Value = refKeyCode;
                             prv.Display = strTemp;
                         }
@@ -948,7 +948,7 @@ namespace EVVOLIN.HR.PR.DAL
 			{
 				foreach (PRField field in flds)
 				{
-					if(field.EleType == (int)PREleType.Associated && 
+					if(field.EleType == (int)ElementType.Associate && 
 						field.AssEle.ToLower() == fldChg.Code.ToLower())
 					{
 						tableCode = field.AssTable;
@@ -984,7 +984,7 @@ namespace EVVOLIN.HR.PR.DAL
 								PRValue prv = (PRValue)row[field.Code];
 								prv.Value = ((System.Data.SqlClient.SqlDataReader)rs)[((PRField)field).AssItem].ToString();
 								strTemp = prv.Value;
-								_daRef.CheckRefContent(field.RefObject,ref strTemp, out refKeyCode);
+								_daRef.CheckRefContent(field.RefObject,ref strTemp, out refKeyCode, "", false);
 								prv.Value = refKeyCode;
 								prv.Display = strTemp;
 							}
@@ -1075,7 +1075,7 @@ namespace EVVOLIN.HR.PR.DAL
 
             foreach (PRRowData row in td)
             {
-                if (row.Operate == OperateType.Nothing || row.Operate == OperateType.Modify)
+                if (row.Operate == OperateType.UnOperate || row.Operate == OperateType.Modify)
                 {
                     _strSaveSql = _strSaveSql + "insert into " + tmpTableCode + "(" + _keyCode +
                         ") values('" + EscapeSql(row.Key.Replace("{", "").Replace("}", "")) + "')";

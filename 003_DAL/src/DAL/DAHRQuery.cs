@@ -6,7 +6,6 @@ using EVVOLIN.HR.PR.Reflection;
 using EVVOLIN.HR.PR.Model;
 namespace EVVOLIN.HR.PR.DAL
 {
-    using PRInterface;
     using HRRptDBWrap;
     using HRQuery;
     using HRQueryDefine;

@@ -159,7 +159,7 @@ namespace EVVOLIN.HR.PR.DAL
             else
                 fld.SetProperty("Display", 0);
 
-            if (ele.Operate == OperateType.add)
+            if (ele.Operate == OperateType.Add)
             {
                 fld.SetProperty("TableCode", tableCode);
                 fld.SetProperty("ItemCode", ele.Code);

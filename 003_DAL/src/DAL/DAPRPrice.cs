@@ -43,7 +43,7 @@ namespace EVVOLIN.HR.PR.DAL
 			bool bWLGYLX;
 			if (eles["cinvcode"] == null)
 				bWLGYLX = false;
-			else if (eles["cinvcode"].SelByBatch)
+			else if (((EVVOLIN.HR.PR.Model.PRElement)eles["cinvcode"]).SelByBatch)
 				bWLGYLX = true;
 			else
 				bWLGYLX = false;
@@ -117,22 +117,22 @@ namespace EVVOLIN.HR.PR.DAL
 
 								string sViewTable2 = "";
 
-								if(eles["cinvcode"].FilterValue.Trim() != "")
+								if(((EVVOLIN.HR.PR.Model.PRElement)eles["cinvcode"]).FilterValue.Trim() != "")
 								{
 									sViewTable2 = "select distinct b.invcode as cinvcode,o.opcode as opcode,o.description as description ";
 									if(eles["iwpid"] != null)
 									{
-										if(eles["iwpid"].SelByBatch == true)
+										if(((EVVOLIN.HR.PR.Model.PRElement)eles["iwpid"]).SelByBatch == true)
 											sViewTable2 = sViewTable2 + ",cast(d.opseq as int) as opseq ";
 									}
-									sViewTable2 =sViewTable2 + "from sfc_operation o,sfc_proutingpart p,sfc_proutingdetail d,bas_part b,sfc_prouting s Where b.partid = p.partid And p.proutingid = d.proutingid and p.proutingid = s.proutingid and s.VersionEndDate = '2099-12-31' and d.operationid = o.operationid and b.invcode in(N'" + EscapeSqlText(eles["cinvcode"].FilterValue).Replace(";","',N'") +"') ";
+									sViewTable2 =sViewTable2 + "from sfc_operation o,sfc_proutingpart p,sfc_proutingdetail d,bas_part b,sfc_prouting s Where b.partid = p.partid And p.proutingid = d.proutingid and p.proutingid = s.proutingid and s.VersionEndDate = '2099-12-31' and d.operationid = o.operationid and b.invcode in(N'" + EscapeSqlText(((EVVOLIN.HR.PR.Model.PRElement)eles["cinvcode"]).FilterValue).Replace(";","',N'") +"') ";
 								}
 								else
 								{
                                     sViewTable2 = "select distinct b.invcode as cinvcode,o.opcode as opcode,o.description as description ";
 									if(eles["iwpid"] != null)
 									{
-										if(eles["iwpid"].SelByBatch == true)
+										if(((EVVOLIN.HR.PR.Model.PRElement)eles["iwpid"]).SelByBatch == true)
 											sViewTable2 = sViewTable2 + ",cast(d.opseq as int) as opseq ";
 									}
 

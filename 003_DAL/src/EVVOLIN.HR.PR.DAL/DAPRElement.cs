@@ -163,7 +163,7 @@ namespace EVVOLIN.HR.PR.DAL
                             InitFieldColWidth(ele);
                         }
 						break;
-					case OperateType.Delete:
+					case OperateType.Del:
                         result = SaveDelElement(ele);
                         _isRebuildVoucher = true;
                         if (result.Success)

@@ -164,6 +164,37 @@ namespace EVVOLIN.HR.PR.Model
         Collectivity = 1
     }
     /// <summary>
+    /// 单据字段的数据类型（hr_sys_itemdict.iItemType 的编码）
+    /// </summary>
+    public enum PRDataType
+    {
+        uf_varchar = 2,
+        uf_int = 3,
+        uf_money = 4,
+        uf_datetime = 5,
+        /// <summary>
+        /// 逻辑型(6)，新行按数值默认为0
+        /// </summary>
+        uf_float = 6,
+        uf_refer = 9,
+        /// <summary>
+        /// 自动生成的GUID主键
+        /// </summary>
+        uf_auto = 13
+    }
+    /// <summary>
+    /// 字段类型（与数据字典 iItemType 编码一致）
+    /// </summary>
+    public enum PRFieldType
+    {
+        String = 2,
+        Integer = 3,
+        UserDefNumeric = 4,
+        Date = 5,
+        Boolean = 6,
+        Reference = 9
+    }
+    /// <summary>
     /// 小组的类型
     /// </summary>
     public enum WGDocType

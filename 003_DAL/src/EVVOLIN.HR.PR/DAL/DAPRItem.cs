@@ -183,7 +183,7 @@ namespace EVVOLIN.HR.PR.DAL
                             InitFieldColWidth(item);
                         }
                         break;
-                    case OperateType.Mod:
+                    case OperateType.Modify:
                         rs = SaveModifyItem(item);
                         if (rs.Success == true)
                         {

@@ -14,7 +14,7 @@ namespace EVVOLIN.HR.PR.DAL
         public DAPRAmount(PRType prAmountType)
         {
             _prAmountType = prAmountType;
-            if (PRAmountType == PRType.Normal)
+            if (PRAmountType == PRType.Individual)
             {
                 _PRTableCode = "wa_pramounttotal";
             }
@@ -145,7 +145,7 @@ namespace EVVOLIN.HR.PR.DAL
         /// <returns></returns>
         public Result CollectPRPay(PRFields flds, string sqlWhere, string gZGradeNum, int year, int month)
         {
-            if (PRAmountType == PRType.Normal)
+            if (PRAmountType == PRType.Individual)
                 return CollectPRPayPsn(flds, sqlWhere, gZGradeNum, year, month);
             else
                 return CollectPRPayWG(flds, sqlWhere, gZGradeNum, year, month);

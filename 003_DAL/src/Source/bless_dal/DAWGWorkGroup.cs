@@ -23,7 +23,7 @@ namespace EVVOLIN.HR.PR.DAL
             set
             {
                 _wgType = value;
-                if (_wgType == WGDocType.member)
+                if (_wgType == WGDocType.WGMember)
                 {
                     _PRTableCode = "WA_PRWorkGroupMember";
                     _keyCode = "ckey";

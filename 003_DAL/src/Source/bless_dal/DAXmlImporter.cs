@@ -37,7 +37,7 @@ namespace EVVOLIN.HR.PR.DAL
             while (sqlRd.Read())
             {
                 XmlImporter xmlImporter = new XmlImporter();
-                xmlImporter.Operate = OperateType.unknowOperate;
+                xmlImporter.Operate = OperateType.UnOperate;
                 xmlImporter.Key = sqlRd["ckey"].ToString().Replace("{", "").Replace("}", "");
                 xmlImporter.TableKey = _tableKey;
                 xmlImporter.UserID = userID;
@@ -56,11 +56,11 @@ namespace EVVOLIN.HR.PR.DAL
             Result result = new Result();
             string sql = "";
             result.Success = true;
-            if (importer.Operate == OperateType.Update || importer.Operate == OperateType.Add || importer.Operate == OperateType.Delete)
+            if (importer.Operate == OperateType.Modify || importer.Operate == OperateType.Add || importer.Operate == OperateType.Del)
             {
                 sql = " delete WA_PRXmlImporter where ckey = '" + EscapeSql(importer.Key) + "'; ";
             }
-            if (importer.Operate == OperateType.Update || importer.Operate == OperateType.Add)
+            if (importer.Operate == OperateType.Modify || importer.Operate == OperateType.Add)
             {
                 sql += " insert into WA_PRXmlImporter(cKey,cUserID,cTableKey,cDesc,nXmlhead,nxmltail,itype) " + '\n' + '\r';
                 sql += " values('" + EscapeSql(importer.Key) + "',N'" + EscapeSql(importer.UserID) + "','" + EscapeSql(importer.TableKey) + "',N'" + EscapeSql(importer.Description) + "',N'" + importer.XmlHead.Replace("'", "''") + "',N'" + importer.XmlTail.Replace("'", "''") + "'," + importer.Type + ")";

@@ -132,18 +132,18 @@ namespace EVVOLIN.HR.PR.DAL
 							switch(itm.EleType)
 							{
 								case 6:
-									rs = base._hrXTGL.AddField(itm,base._tableWGAssignResult);
+									rs = base._hrXTGL.AddField(itm,_tableWGAssignResult);
 									if(rs.Success) rs = base._hrXTGL.AddField(itm,_tableAmount);
 									break;
 								case 7:
-									rs = base._hrXTGL.AddField(itm,base._tableWGAssignProcess);
+									rs = base._hrXTGL.AddField(itm,_tableWGAssignProcess);
 									break;
 							}
 							InitFieldColWidth(itm);
 						}
 						break;
 
-					case OperateType.Mod:
+					case OperateType.Modify:
 						rs = SaveModifyItem(itm);
 						if(rs.Success)
 						{
@@ -168,11 +168,11 @@ namespace EVVOLIN.HR.PR.DAL
 							switch(itm.EleType)
 							{
 								case 6:
-									rs = base._hrXTGL.DeleteField(itm,base._tableWGAssignResult);
+									rs = base._hrXTGL.DeleteField(itm,_tableWGAssignResult);
 									if (rs.Success) rs = base._hrXTGL.DeleteField(itm,_tableAmount);
 									break;
 								case 7:
-									rs = base._hrXTGL.DeleteField(itm,base._tableWGAssignProcess);
+									rs = base._hrXTGL.DeleteField(itm,_tableWGAssignProcess);
 									break;
 							}
 						}

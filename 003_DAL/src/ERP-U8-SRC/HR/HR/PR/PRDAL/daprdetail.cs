@@ -31,7 +31,7 @@ namespace EVVOLIN.HR.PR.DAL
         {
             _prDetailType = prDetailType;
             _keyCode = "ckey";
-            if (prDetailType == PRType.PRDetails)
+            if (prDetailType == PRType.Individual)
             {
                 _PRTableCode = "WA_PRDetail";
                 _daHRQuery = new DAHRQuery();
@@ -53,7 +53,7 @@ namespace EVVOLIN.HR.PR.DAL
         public string QueryClassDetail
         {
             get {
-                if (PRDetailType == PRType.PRDetails)
+                if (PRDetailType == PRType.Individual)
                     return QueryClass.IndividualDetail;
                 else
                     return QueryClass.CollectivityDetail;
@@ -94,7 +94,7 @@ namespace EVVOLIN.HR.PR.DAL
             string strWhere = " 1=1 ";
             foreach (PRField fld in flds)
             {
-                if (fld.EleType == (int)(PRFieldEleType.Using))
+                if (fld.EleType == (int)(ElementType.Element))
                 {
                     switch (fld.DataType)
                     {
@@ -144,13 +144,13 @@ namespace EVVOLIN.HR.PR.DAL
             result = _daPrice.GetPRData(out td, strWhere, _getPriceOrder);
             if (td.Count < 1)
             {
-                if (PRDetailType == PRType.PRDetails)
+                if (PRDetailType == PRType.Individual)
                     result.ErrMsg = MngMultiLan.LoadFormat("U8.HR.WA.DAL.daprdetail.00019", rd["cpsn_num"].ToString(), rd["cprdate"].ToString());
                 else
                     result.ErrMsg = MngMultiLan.LoadFormat("U8.HR.WA.DAL.daprdetail.00056", ((PRValue)rd["cwgname"]).Display, rd["cprdate"].ToString());
                 foreach (PRField fld in flds)
                 {
-                    if (fld.EleType == (int)(PRFieldEleType.AutoCalculated))
+                    if (fld.EleType == (int)(ElementType.Price))
                     {
                         //根据不同信息项的精度来格式化数据，保留需要的小数后几位
                         rd[fld.Code] = string.Format("{0:n" + fld.DataDec + "}", "0");
@@ -164,7 +164,7 @@ namespace EVVOLIN.HR.PR.DAL
                 tmpRowData = (PRRowData)td[0];
                 foreach (PRField fld in flds)
                 {
-                    if (fld.EleType == (int)(PRFieldEleType.AutoCalculated))
+                    if (fld.EleType == (int)(ElementType.Price))
                     {
                         //根据不同信息项的精度来格式化数据，保留需要的小数后几位
                         decimal conDec = Math.Round(Convert.ToDecimal(tmpRowData[fld.Code].ToString()), fld.DataDec);//保留小数,进行四舍五入
@@ -216,7 +216,7 @@ namespace EVVOLIN.HR.PR.DAL
             foreach (PRItem prItem in flds)
             {
 
-                if (prItem.EleType == (int)PRFieldEleType.Calculate)
+                if (prItem.EleType == (int)ElementType.Item)
                 {
                     try
                     {
@@ -348,7 +348,7 @@ namespace EVVOLIN.HR.PR.DAL
             PRTableData tableData = new PRTableData();
             try
             {
-                if (PRDetailType == PRType.PRDetails)
+                if (PRDetailType == PRType.Individual)
                 {
                     Recordset rs = MngDataAccess.ExecuteReader("select cpsn_num,cpsn_name from hr_hi_person where  cpsn_num in(select cpsn_num from wa_psn where cgzgradenum = '" + SqlText(cGZGradeNum) + "' and cdept_num = N'" + SqlText(cDepCode) + "' and bprcal = 1 )");
                     if (!rs.EOF)
@@ -433,7 +433,7 @@ namespace EVVOLIN.HR.PR.DAL
             sql2 = "select isnull(cprdate,'') as cprdate, isnull(cpsn_num,'') as cpsn_num,isnull(cpsn_name,'') as cpsn_name,isnull(cdeptcode_code,'') as cdeptcode_code,isnull(cdeptcode,'') as cdeptcode,  isnull(cpoid,'') as cpoid,isnull(iporowid,'') as iporowid,isnull(iwpid,'') as iwpid,isnull(cinvcode_code,'') as cinvcode_code,isnull(cinvcode,'') as cinvcode,isnull(cprocedureid_code,'') as cprocedureid_code,isnull(cprocedureid,'') as cprocedureid,isnull(ceqcode_code,'') as ceqcode_code,isnull(ceqcode,'') as ceqcode,";
             foreach (PRField fld in flds)
             {
-                if (fld.EleType == (int)PRFieldEleType.Text && (fld.Manufacture != "" || fld.ManufactureFld != ""))
+                if (fld.EleType == (int)ElementType.Quantity && (fld.Manufacture != "" || fld.ManufactureFld != ""))
                 {
                     sql = sql + "cast(0 as decimal(26,6)) as " + fld.Code + ",";
                     sql2 = sql2 + " isnull(" + fld.Code + ",0) as " + fld.Code + ",";
@@ -591,7 +591,7 @@ namespace EVVOLIN.HR.PR.DAL
 
             sql = "select newid() as " + _keyCode + ",";
 
-            if (PRDetailType == PRType.PRDetails)
+            if (PRDetailType == PRType.Individual)
             {
                 fromSql = " from wa_psn,department,";
                 wherSql = " where wa_psn.cdept_num = department.cdepcode and wa_psn.cgzgradenum='" + SqlText(cGZGradeNum) + "' and wa_psn.bprcal = 1 ";
@@ -641,7 +641,7 @@ namespace EVVOLIN.HR.PR.DAL
                 {
                     fld = prField;
                     if (fld.DefaultValue == null) fld.DefaultValue = "";
-                    if (((fld.EleType == (int)PRFieldEleType.Using || fld.EleType == (int)PRFieldEleType.Text) && fld.IsUsed == 1 || (fld.EleType == (int)PRFieldEleType.Calculate && fld.Content == "")) && fld.SelByImport)
+                    if (((fld.EleType == (int)ElementType.Element || fld.EleType == (int)ElementType.Quantity) && fld.IsUsed == 1 || (fld.EleType == (int)ElementType.Item && fld.Content == "")) && fld.SelByImport)
                     {
 
                         switch (fld.DataType)

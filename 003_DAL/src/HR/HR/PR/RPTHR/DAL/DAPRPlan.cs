@@ -235,11 +235,11 @@ namespace EVVOLIN.HR.PR.DAL
             WGAssignProject patb = (WGAssignProject)td;
             switch (patb.Operate)
             {
-                case OperateType.New:
+                case OperateType.Add:
                     myRet = SaveAddData(patb);
 
                     break;
-                case OperateType.Deleted:
+                case OperateType.Del:
                     myRet = SaveDelData(patb);
                     break;
                 case OperateType.Modify:
@@ -270,7 +270,7 @@ namespace EVVOLIN.HR.PR.DAL
 			//保存步骤
 			foreach(WGAssignStep step in project)
 			{
-				if(step.Operate == OperateType.Deleted)continue;
+				if(step.Operate == OperateType.Del)continue;
 
 				this._strSaveSql += " insert into wa_prassignstep(ckey,cprojectname,cstepdesc,citemname,citemtype,cmembertype,ccalctype,iorder) ";
 				this._strSaveSql +=	" values(N'"+ 
