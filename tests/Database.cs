@@ -14,7 +14,7 @@ namespace EVVOLIN.HR.PR.Tests
 	/// </summary>
 	public sealed class Database : IDisposable
 	{
-		public static readonly string Folder = Path.Combine(AppContext.BaseDirectory, "testdb");
+		public static readonly string Folder = Path.Combine(Path.GetTempPath(), "prtest-" + Environment.ProcessId);
 		public readonly ADODB.Connection Cnn;
 
 		public Database()
