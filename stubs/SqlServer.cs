@@ -407,6 +407,8 @@ namespace SqlServerStandIn
 				case SelectScalarExpression _:
 				case BooleanComparisonExpression _:
 				case InPredicate _:
+				case ExistsPredicate _:
+				case ExpressionWithSortOrder _:
 				case VariableReference _:
 				case ConvertCall _:
 				case CastCall _:
@@ -499,17 +501,21 @@ namespace SqlServerStandIn
 				case InPredicate p:
 					return "(" + Render(p.Expression) + ") COLLATE NOCASE" + (p.NotDefined ? " NOT" : "") + " IN ("
 						+ (p.Subquery != null ? Render(p.Subquery.QueryExpression) : List(p.Values)) + ")";
+				case ExistsPredicate e:
+					return "EXISTS (" + Render(e.Subquery.QueryExpression) + ")";
+				case ExpressionWithSortOrder o:
+					return Render(o.Expression) + " COLLATE NOCASE" + (o.SortOrder == SortOrder.Descending ? " DESC" : "");
 				case VariableReference v:
 					Variables.Add(v.Name);
 					return v.Name.ToLower();
 				case BinaryExpression b:
 					return "tsql_add(" + Render(b.FirstExpression) + "," + Render(b.SecondExpression) + ")";
 				case CastCall c:
-					return "CAST(" + Render(c.Parameter) + " AS " + SqliteType(c.DataType) + ")";
+					return "CAST(" + Render(c.Parameter) + " AS " + CastType(c.DataType) + ")";
 				case ConvertCall c:
 					return SqliteType(c.DataType).StartsWith("TEXT")
 						? "tsql_convert(" + Render(c.Parameter) + "," + (c.Style != null ? Render(c.Style) : "NULL") + "," + Length(c.DataType) + ")"
-						: "CAST(" + Render(c.Parameter) + " AS " + SqliteType(c.DataType) + ")";
+						: "CAST(" + Render(c.Parameter) + " AS " + CastType(c.DataType) + ")";
 				case RightFunctionCall r:
 					return "tsql_right(" + List(r.Parameters) + ")";
 				case LeftFunctionCall l:
@@ -538,7 +544,7 @@ namespace SqlServerStandIn
 				case "object_id":
 					return "(SELECT id FROM sysobjects WHERE name = " + ObjectName(p[0]) + " COLLATE NOCASE)";
 				case "objectproperty":
-					return "(SELECT count(*) FROM sysobjects WHERE id = " + Render(p[0]) + " AND type = 'U')";
+					return "(" + Render(p[0]) + " IN (SELECT rowid FROM main.sqlite_master WHERE type = 'table'))";
 				default: // columnproperty(object_id('t'), 'c', 'PRECISION'): NULL when the column is absent
 					string table = ObjectName(((FunctionCall)p[0]).Parameters[0]);
 					return "(SELECT CASE WHEN count(*) > 0 THEN 1 END FROM pragma_table_info(" + table + ") WHERE name = " + Render(p[1]) + " COLLATE NOCASE)";
@@ -570,6 +576,12 @@ namespace SqlServerStandIn
 		{
 			var p = (t as SqlDataTypeReference)?.Parameters;
 			return p != null && p.Count > 0 && p[0] is IntegerLiteral i ? i.Value : "NULL";
+		}
+
+		private static string CastType(DataTypeReference t)
+		{
+			string type = SqliteType(t);
+			return type.StartsWith("TEXT") ? "TEXT" : type == "BIT" ? "INTEGER" : type;
 		}
 
 		public static string SqliteType(DataTypeReference t)

@@ -26,7 +26,7 @@ namespace EVVOLIN.HR.PR.CalcOrder
 			rtnResult.Success=true;
 			_rtnSteps=new Steps();
 			Steps calculatedItems=new Steps();
-			index=0;
+			index=-1;
 			foreach(Step step in steps)
 			{
 				rtnResult=this.Calculate(this._split+step.Key.ToLower(),step,steps,ref calculatedItems,sBeginItem);
@@ -41,7 +41,7 @@ namespace EVVOLIN.HR.PR.CalcOrder
 			{
 				steps=new Steps();
 				int countIndex=0;
-				if(index>0)
+				if(index>=0)
 				{
 					foreach(Step step in calculatedItems)
 					{
@@ -85,7 +85,7 @@ namespace EVVOLIN.HR.PR.CalcOrder
 				if(System.Text.RegularExpressions.Regex.Match(step.Formula.ToLower(),sBeginItem.ToLower()).Length>0)
 				{
 					int tmpIndex=calculatedItems.GetIndex(step.Key);
-					if(tmpIndex<this.index ||this.index==0)
+					if(tmpIndex<this.index ||this.index<0)
 						this.index=tmpIndex;
 				}
 			}

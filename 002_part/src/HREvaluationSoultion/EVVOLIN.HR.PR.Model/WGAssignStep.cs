@@ -165,7 +165,6 @@ namespace EVVOLIN.HR.PR.Model
             newAssignStep.MemberType = MemberType;
             newAssignStep.cItemName = cItemName;
             newAssignStep.ItemType=ItemType;
-            newAssignStep.AssignProject=AssignProject;
 
             newAssignStep.AssignStepDesc=AssignStepDesc;
 
