@@ -36,6 +36,7 @@ namespace SqlServerStandIn
 		private readonly string _path;
 		private int _tranCount;
 		private HashSet<string> _bitNames;
+		private long _bitNamesVersion;
 		private Dictionary<string, object> _vars;
 
 		public TSqlSession(string folder, string database)
@@ -244,11 +245,7 @@ namespace SqlServerStandIn
 			{
 				using (SqliteCommand cmd = Command(sql, variables))
 				{
-					int n = cmd.ExecuteNonQuery();
-					if (sql.StartsWith("CREATE", StringComparison.OrdinalIgnoreCase) || sql.StartsWith("ALTER", StringComparison.OrdinalIgnoreCase)
-						|| sql.StartsWith("DROP", StringComparison.OrdinalIgnoreCase))
-						_bitNames = null;
-					return Math.Max(n, 0);
+					return Math.Max(cmd.ExecuteNonQuery(), 0);
 				}
 			}
 			catch (SqliteException e)
@@ -297,8 +294,15 @@ namespace SqlServerStandIn
 		// names of every bit column, so that "isnull(bitcol, 0) as bitcol" reads back as bit too
 		private HashSet<string> BitNames()
 		{
-			if (_bitNames != null)
+			long version;
+			using (SqliteCommand cmd = _cn.CreateCommand())
+			{
+				cmd.CommandText = "SELECT (SELECT schema_version FROM pragma_schema_version) * 100000 + (SELECT schema_version FROM ufsystem.pragma_schema_version)";
+				version = (long)cmd.ExecuteScalar();
+			}
+			if (_bitNames != null && version == _bitNamesVersion)
 				return _bitNames;
+			_bitNamesVersion = version;
 			var names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 			foreach (string schema in new[] { "main", "ufsystem" })
 				using (SqliteCommand cmd = _cn.CreateCommand())
