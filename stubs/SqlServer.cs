@@ -453,7 +453,9 @@ namespace SqlServerStandIn
 					continue;
 				}
 				TSqlParserToken t = _tokens[i++];
-				if (t.TokenType == TSqlTokenType.WhiteSpace || t.TokenType == TSqlTokenType.SingleLineComment || t.TokenType == TSqlTokenType.MultilineComment)
+				// EXISTS stands before its predicate's tokens; the predicate writes it
+				if (t.TokenType == TSqlTokenType.WhiteSpace || t.TokenType == TSqlTokenType.SingleLineComment || t.TokenType == TSqlTokenType.MultilineComment
+					|| t.TokenType == TSqlTokenType.Exists)
 					continue;
 				string text = t.Text;
 				if (t.TokenType == TSqlTokenType.UnicodeStringLiteral && text.StartsWith("N", StringComparison.OrdinalIgnoreCase))
