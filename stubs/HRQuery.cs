@@ -466,7 +466,7 @@ namespace HRQueryDefine
 				case NullIfExpression n: return TypeOf(n.FirstExpression);
 				case IIfCall i: return Choose(new[] { i.ThenExpression, i.ElseExpression });
 				case LeftFunctionCall _: case RightFunctionCall _: return FormulaType.Text;
-				case ParameterlessCall _: return FormulaType.Date;
+				case ParameterlessCall p: return p.ParameterlessCallType == ParameterlessCallType.CurrentTimestamp ? FormulaType.Date : FormulaType.Text;
 				case FunctionCall f: return Function(f);
 				default: return FormulaType.Variant;
 			}

@@ -182,5 +182,91 @@ namespace EVVOLIN.HR.PR.Tests
 			Assert.Equal("<price/>", price.GetXmlSetFromSql("001", "demo"));
 			Assert.Null(detail.GetXmlSetFromSql("001", "other"));
 		}
+
+		private static PRRowData NewProcess(PRTableData td, string group, string type, string amount)
+		{
+			PRRowData row = td.GetNewPRRowData();
+			((PRValue)row["cwgname"]).Value = group;
+			((PRValue)row["cassigntype"]).Value = type;
+			row["cassigndate"] = "2026-03-01";
+			row["elevariable0001"] = amount;
+			row["iyear"] = "2026";
+			row["imonth"] = "3";
+			return row;
+		}
+
+		[Fact]
+		public void DAPRBaseClass_RowsOfAModuleTable()
+		{
+			_db.Exec("insert into wa_prworkgroup (ckey, cwgcode, cwgname) values (newid(), 'G1', N'一组')");
+			_db.Exec("insert into wa_prworkgroup (ckey, cwgcode, cwgname) values (newid(), 'G2', N'二组')");
+			DAWGAssignProcess da = new DAWGAssignProcess();
+			PRTableData td;
+			Assert.True(da.GetPRData(out td, -1, -1).Success);
+			Assert.Empty(td);
+			td.Add(NewProcess(td, "G1", "0", "100"));
+			td.Add(NewProcess(td, "G1", "1", "1,200.50"));
+			td.Add(NewProcess(td, "G2", "0", "300"));
+			Result r = da.SavePRData(td);
+			Assert.True(r.Success, r.ExceptionMsg);
+
+			Assert.True(da.GetPRData(out td, "", "elevariable0001 desc", -1, -1).Success);
+			Assert.Equal(new[] { "1,200.50", "300.00", "100.00" }, td.Cast<PRRowData>().Select(row => row["elevariable0001"].ToString()).ToArray());
+			PRRowData first = (PRRowData)td[0];
+			Assert.Equal("G1", ((PRValue)first["cwgname"]).Value);
+			Assert.Equal("一组", ((PRValue)first["cwgname"]).Display);
+			Assert.Equal("按月分配", ((PRValue)first["cassigntype"]).Display);
+			Assert.Equal("2026-03-01", first["cassigndate"].ToString());
+			Assert.Equal(2, da.GetPRDataCount("cwgname = 'g1'"));
+
+			PRTableData page;
+			Assert.True(da.GetPRData(out page, "", "elevariable0001 desc", 2, 2).Success);
+			Assert.Single(page);
+			Assert.Equal("100.00", ((PRRowData)page[0])["elevariable0001"].ToString());
+
+			// one call: modify the first, delete the last, add another
+			first["elevariable0001"] = "1,250.00";
+			((PRValue)first["cwgname"]).Value = "G2";
+			first.Operate = OperateType.Modify;
+			((PRRowData)td[2]).Operate = OperateType.Del;
+			td.Add(NewProcess(td, "G2", "0", "50"));
+			r = da.SavePRData(td);
+			Assert.True(r.Success, r.ExceptionMsg);
+			Assert.True(da.GetPRData(out td, "", "elevariable0001", -1, -1).Success);
+			Assert.Equal(new[] { "G2 二组 50.00", "G2 二组 300.00", "G2 二组 1,250.00" },
+				td.Cast<PRRowData>().Select(row => ((PRValue)row["cwgname"]).Value + " " + ((PRValue)row["cwgname"]).Display + " " + row["elevariable0001"]).ToArray());
+			Assert.Equal(0, da.GetPRDataCount("cwgname = 'G1'"));
+		}
+
+		[Fact]
+		public void DAPRBaseClass_RefreshAssociateItemFillsItFromItsTable()
+		{
+			_db.Exec("insert into inventory (cInvCode, cInvName, cComUnitCode, bPiece) values ('A1', N'螺丝', N'个', 1)");
+			PRField inv = new PRField();
+			inv.Code = "cinvcode";
+			inv.DataType = 2;
+			inv.EleType = 1;
+			PRField unit = new PRField();
+			unit.Code = "cunit";
+			unit.DataType = 2;
+			unit.EleType = 5;
+			unit.AssEle = "cinvcode";
+			unit.AssTable = "hr_v_inventory";
+			unit.AssItem = "cComUnitCode";
+			PRFields flds = new PRFields();
+			flds.Add(inv);
+			flds.Add(unit);
+			PRTableData td = new PRTableData("cinvcode");
+			foreach (string code in new[] { "A1", "ZZ" })
+			{
+				PRRowData row = new PRRowData();
+				row["cinvcode"] = code;
+				row["cunit"] = "?";
+				td.Add(row);
+			}
+			new DAWGAssignProcess().RefreshAssociateItem(flds, ref td);
+			Assert.Equal("个", ((PRRowData)td[0])["cunit"]);
+			Assert.Equal("", ((PRRowData)td[1])["cunit"]);
+		}
 	}
 }
