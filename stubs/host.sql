@@ -48,6 +48,8 @@ create table hr_sys_itemdict (cTableCode nvarchar(50), cItemCode nvarchar(50), v
 create table hr_sys_setdict (cTableCode nvarchar(50), vTableName nvarchar(100), vMainKey nvarchar(50), vDisplayItem nvarchar(50))
 create table hr_bd_queryclass (vclscode nvarchar(20), vclsname nvarchar(100))
 create table hr_bd_voucheritem (cBusinessID nvarchar(20), cTableCode nvarchar(50), iVoucherState int, cItemCode nvarchar(50), iItemState int)
+-- 查询中心：过滤条件XML（HRQueryDefine.clsDB_QueryXMLClass，按 iID 存取）
+create table hr_bd_queryxml (iID int not null primary key, nXml nvarchar(max))
 
 -- 列表栏目设置（U8 中 aa_columndic 是基表的视图；此处为普通表，因为 DAL 也向它插入和删除）
 create table aa_columndic_base (cKey nvarchar(50), cFld nvarchar(50), cCaption nvarchar(100), iColPos int default 0, bMustSel bit default 0, bdisp bit default 1, iColWidth int default 1000, LocaleID nvarchar(10))

@@ -57,7 +57,17 @@ namespace EVVOLIN.HR.PR.Reflection
 			foreach (MethodInfo m in _classValue.GetType().GetMethods(_flags))
 			{
 				if (string.Equals(m.Name, name, StringComparison.OrdinalIgnoreCase) && m.GetParameters().Length == args.Length)
-					return m.Invoke(_classValue, Convert(args, m.GetParameters()));
+				{
+					try
+					{
+						return m.Invoke(_classValue, Convert(args, m.GetParameters()));
+					}
+					catch (TargetInvocationException e)
+					{
+						// 同COM：报告被调对象自己的错误
+						throw e.InnerException;
+					}
+				}
 			}
 			throw new MissingMethodException(_classValue.GetType().FullName, name);
 		}
