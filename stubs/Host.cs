@@ -258,7 +258,7 @@ namespace HRRef
 
 		/// <summary>
 		/// Finds the row of table ArchiveID whose key or display value (hr_sys_setdict.vMainKey / vDisplayItem) is the value,
-		/// within the limit (a condition on that table; blank for none), the key preferred; sets RefID and Description.
+		/// within the limit (a condition on that table; blank for none) and, with LastLevel, among end departments (bDepEnd), the key preferred; sets RefID and Description.
 		/// Opens its own connection from the login's UfDbName.
 		/// </summary>
 		public bool QueryIsValid(ref object login, string value, string limit)
@@ -279,6 +279,8 @@ namespace HRRef
 					+ " or cast(" + display + " as nvarchar(255)) = " + v + ")";
 				if (!string.IsNullOrWhiteSpace(limit))
 					sql += " and (" + limit + ")";
+				if (LastLevel && string.Equals(ArchiveID, "department", StringComparison.OrdinalIgnoreCase))
+					sql += " and bDepEnd = 1"; // last level only: departments without sub-departments
 				rs = cnn.Execute(sql + " order by case when cast(" + key + " as nvarchar(255)) = " + v + " then 0 else 1 end", out n, 0);
 				if (rs.EOF)
 					return false;

@@ -27,8 +27,8 @@ namespace EVVOLIN.HR.PR.Model
 			this.Add("userid",string.Empty);
 			this.Add("tablekey",string.Empty);
 			this.Add("description",new PRValue());
-			this.Add("nxmlHead",new PRValue());
-			this.Add("nxmlTail",new PRValue());
+			this.Add("xmlhead",new PRValue());
+			this.Add("xmltail",new PRValue());
 			this.Add("type",0);
 		}
 		
