@@ -408,7 +408,9 @@ namespace HRQueryDefine
 				if (qualified.TryGetValue(i, out ColumnReferenceExpression c))
 				{
 					string name = c.MultiPartIdentifier.Identifiers[0].Value;
-					sb.Append(_columns[name].Table).Append(".[").Append(name).Append(']');
+					// table.column as the query centre writes it: CalcOrder finds a step's use of an item by that text
+					bool plain = System.Text.RegularExpressions.Regex.IsMatch(name, "^[A-Za-z_][A-Za-z0-9_]*$");
+					sb.Append(_columns[name].Table).Append(plain ? "." + name : ".[" + name + "]");
 					i = c.LastTokenIndex;
 				}
 				else
