@@ -156,7 +156,7 @@ namespace EVVOLIN.HR.PR.DAL
                                         result = _hrXTGL.ModifyField(ele, _tableWGDetail);
                                     if (result.Success && (ele.DataType == 3 || ele.DataType == 4))
                                         result = _hrXTGL.ModifyField(ele, _tableAmount);
-                                    if (result.Success)
+                                    if (result.Success && (ele.DataType == 3 || ele.DataType == 4))
                                         result = _hrXTGL.ModifyField(ele, _tableWGAmount);
                                     break;
                             }
@@ -197,7 +197,7 @@ namespace EVVOLIN.HR.PR.DAL
                                         result = _hrXTGL.DeleteField(ele, _tableWGDetail);
                                     if (result.Success && (ele.DataType == 3 || ele.DataType == 4))
                                         result = _hrXTGL.DeleteField(ele, _tableAmount);
-                                    if (result.Success)
+                                    if (result.Success && (ele.DataType == 3 || ele.DataType == 4))
                                         result = _hrXTGL.DeleteField(ele, _tableWGAmount);
                                     break;
                             }

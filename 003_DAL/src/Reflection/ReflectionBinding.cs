@@ -41,13 +41,13 @@ namespace EVVOLIN.HR.PR.Reflection
 			if (args != null && args.Length == 1 && args[0] == null)
 				args = null;
 			PropertyInfo p = FindProperty(name, args == null ? 0 : args.Length);
-			return p.GetValue(_classValue, Convert(args, p.GetIndexParameters()));
+			return Call(() => p.GetValue(_classValue, Convert(args, p.GetIndexParameters())));
 		}
 
 		public void SetProperty(string name, object value)
 		{
 			PropertyInfo p = FindProperty(name, 0);
-			p.SetValue(_classValue, ConvertTo(value, p.PropertyType), null);
+			Call(() => { p.SetValue(_classValue, ConvertTo(value, p.PropertyType), null); return null; });
 		}
 
 		public object InvokeMethod(string name, params object[] args)
@@ -57,17 +57,7 @@ namespace EVVOLIN.HR.PR.Reflection
 			foreach (MethodInfo m in _classValue.GetType().GetMethods(_flags))
 			{
 				if (string.Equals(m.Name, name, StringComparison.OrdinalIgnoreCase) && m.GetParameters().Length == args.Length)
-				{
-					try
-					{
-						return m.Invoke(_classValue, Convert(args, m.GetParameters()));
-					}
-					catch (TargetInvocationException e)
-					{
-						// 同COM：报告被调对象自己的错误
-						throw e.InnerException;
-					}
-				}
+					return Call(() => m.Invoke(_classValue, Convert(args, m.GetParameters())));
 			}
 			throw new MissingMethodException(_classValue.GetType().FullName, name);
 		}
@@ -75,6 +65,19 @@ namespace EVVOLIN.HR.PR.Reflection
 		public void InvokeMethodVoid(string name, params object[] args)
 		{
 			InvokeMethod(name, args);
+		}
+
+		// 同COM：报告被调对象自己的错误
+		private static object Call(Func<object> call)
+		{
+			try
+			{
+				return call();
+			}
+			catch (TargetInvocationException e)
+			{
+				throw e.InnerException;
+			}
 		}
 
 		private PropertyInfo FindProperty(string name, int indexCount)

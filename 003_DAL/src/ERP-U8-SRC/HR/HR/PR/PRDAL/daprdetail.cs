@@ -140,7 +140,7 @@ namespace EVVOLIN.HR.PR.DAL
             DAPRElement daEle = new DAPRElement();
 
             if (_getPriceOrder == string.Empty)
-                _getPriceOrder = "wa_prprice." + daEle.GetElementStantardOrder().Trim().Replace(", ", ",").Replace(",", ",wa_prprice.");
+                _getPriceOrder = daEle.GetElementStantardOrder(); //GetPRData 自己给数值、文本要素加表名，这里再加会成为 wa_prprice.wa_prprice.<编码>
             result = _daPrice.GetPRData(out td, strWhere, _getPriceOrder);
             if (td.Count < 1)
             {
