@@ -37,6 +37,8 @@ namespace EVVOLIN.HR.PR.Tests
 
 		public void Dispose()
 		{
+			// the DAL keeps its SqlClient connection statically, as the host process does: close it with the database
+			MngDataAccess.GetCnn().Close();
 			Cnn.Close();
 		}
 	}

@@ -56,10 +56,10 @@ namespace EVVOLIN.HR.PR.Tests
 			_db.Exec("insert into wa_prworkgroup (cwgcode, cwgname, cgzgradenum, cdepcode, cbegindate, cenddate) values ('G1', N'一组', '001', '01', '2026-01-01', ''), ('G2', N'二组', '001', '02', null, null)");
 
 			PRFields eles = new PRFields();
-			eles.Add(Ele("EleGrade", N("等级"), 1, 2, 24, ""));
-			eles.Add(Ele("ElePrice0001", N("单价"), 2, 4, 30, ""));
-			eles.Add(Ele("EleQty0001", N("合格数量"), 3, 4, 32, "R1"));
-			eles.Add(Ele("EleQty0002", N("废品数量"), 3, 4, 34, "R2;R3"));
+			eles.Add(Ele("EleGrade", "等级", 1, 2, 24, ""));
+			eles.Add(Ele("ElePrice0001", "单价", 2, 4, 30, ""));
+			eles.Add(Ele("EleQty0001", "合格数量", 3, 4, 32, "R1"));
+			eles.Add(Ele("EleQty0002", "废品数量", 3, 4, 34, "R2;R3"));
 			Result r = new DAPRElement().SavePRField(eles);
 			Assert.True(r.Success, r.ExceptionMsg);
 			// the amount is price x quantity, per row (no aggregate), for people and teams
@@ -75,11 +75,6 @@ namespace EVVOLIN.HR.PR.Tests
 			amount.Operate = OperateType.Modify;
 			r = daItem.SavePRField(items);
 			Assert.True(r.Success, r.ExceptionMsg);
-		}
-
-		private static string N(string s)
-		{
-			return s;
 		}
 
 		// ------------------------------------------------------------------ price table
@@ -128,7 +123,8 @@ namespace EVVOLIN.HR.PR.Tests
 			Assert.True(da.GetPRData(out td, "wa_prprice.cinvcode = 'A2'", "eleprice0001").Success);
 			Assert.Equal(new[] { "A2 OP2 0.80", "A2 OP1 1.05" }, td.Cast<PRRowData>().Select(x => Show(x, "cinvcode", "cprocedureid", "eleprice0001")).ToArray());
 		}
-			private static PRFields BatchElements(string invs, string procs, bool withSeq)
+
+		private static PRFields BatchElements(string invs, string procs, bool withSeq)
 		{
 			PRFields eles;
 			Assert.True(new DAPRElement().GetPRField(out eles).Success);
@@ -178,7 +174,8 @@ namespace EVVOLIN.HR.PR.Tests
 			Assert.True(da.GetPRData(out td, "wa_prprice.cinvcode = 'A2'", "eleprice0001").Success);
 			Assert.Equal(new[] { "1.75", "3.00", "3.25" }, td.Cast<PRRowData>().Select(x => Convert.ToString(x["eleprice0001"])).ToArray());
 		}
-			// ------------------------------------------------------------------ details
+
+		// ------------------------------------------------------------------ details
 
 		private static PRRowData NewDetail(PRTableData td, string psn, string inv, string proc, string grade, string price, string qty)
 		{
@@ -265,6 +262,7 @@ namespace EVVOLIN.HR.PR.Tests
 			Result tr = team.GetPrice(ref t, td.ColFields);
 			Assert.False(tr.Success);
 			Assert.Equal("班组[一组]在2026-03-06的计件记录没有找到对应的计件单价！", tr.ErrMsg);
+			Assert.Equal("0", t["eleprice0001"]);
 			((PRValue)t["cinvcode"]).Value = "A1";
 			Assert.True(team.GetPrice(ref t, td.ColFields).Success);
 			Assert.Equal("1.20", t["eleprice0001"]);
@@ -416,7 +414,7 @@ namespace EVVOLIN.HR.PR.Tests
 
 			Assert.NotNull(_db.Scalar("select object_id('WA_PRMOTmp3')"));
 			da.DropTmpTableFromManufacture("WA_PRMOTmp");
-			Assert.Equal(DBNull.Value, _db.Scalar("select object_id('WA_PRMOTmp') + object_id('WA_PRMOTmp2') + object_id('WA_PRMOTmp3')"));
+			Assert.Equal(0, Convert.ToInt32(_db.Scalar("select isnull(object_id('WA_PRMOTmp'), 0) + isnull(object_id('WA_PRMOTmp2'), 0) + isnull(object_id('WA_PRMOTmp3'), 0)")));
 		}
 	}
 }

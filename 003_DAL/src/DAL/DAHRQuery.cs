@@ -28,7 +28,7 @@ namespace EVVOLIN.HR.PR.DAL
             _u8Cnn = MngDataAccess.U8Cnn;
             _hrQueryTran.InvokeMethodVoid("InitForWeb", oU8Login, _u8Cnn);
 
-            _queryCache = new Hashtable();
+            _queryCache = new Hashtable(StringComparer.OrdinalIgnoreCase);
         }       
         /// <summary>
         /// 设置取数类别
