@@ -285,8 +285,7 @@ insert into wa_pritemtype (ccode, cname) values ('6', N'分配项目'), ('7', N'
 
 -- 系统预置要素
 -- 生产要素（数据要素，取自车间管理的工序报告；编码即列名，DAPRPrice.GetBatchPrice、DAPRDetail.GetDataFromManufacture 按编码引用）：
---   参照型的存货、工序、设备启用；数值和文本型的工序行号、生产订单号、生产订单行号预置为不启用
---   （启用的非参照型数据要素在取单价的排序 wa_prprice.<编码> desc 中会被 GetSelectSql 再加一次表名）
+--   参照型的存货、工序、设备启用；工序行号、生产订单号、生产订单行号预置为不启用（取自车间管理时再启用）
 -- 计件工资(EleAmount0001)为计件项目；分配工资、个人工作量(EleAssign)为分配项目；班组计件工资、班组工作量(EleVariable)为分配变量
 -- iDisplayOrder：数据要素按 2 递增（列表栏目中编码列在前、名称列在后）；cPrecision '1' 为计算结果不做精度处理
 insert into wa_prelement (cEleItemCode, cEleItemName, iDataType, iDataLength, iDataDec, iEleType, cRefObject, cManufacture, bIsSys, bIsUsed, iDisplayOrder, iAssID, cManufactureFld, cMemo, cPrecision) values
