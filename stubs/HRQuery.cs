@@ -144,12 +144,10 @@ namespace HRQueryDefine
 
 	public class HRQueryTrans
 	{
-		private object _login;
 		private ADODB.Connection _cnn;
 
 		public void InitForWeb(object login, object cnn)
 		{
-			_login = login;
 			_cnn = (ADODB.Connection)cnn;
 		}
 
@@ -460,15 +458,10 @@ namespace HRQueryDefine
 				case BinaryExpression b: return Arith(b.BinaryExpressionType, TypeOf(b.FirstExpression), TypeOf(b.SecondExpression));
 				case CastCall c: return DataType(c.DataType);
 				case ConvertCall c: return DataType(c.DataType);
-				case TryCastCall c: return DataType(c.DataType);
-				case TryConvertCall c: return DataType(c.DataType);
 				case SearchedCaseExpression s: return Choose(s.WhenClauses.Select(w => w.ThenExpression).Append(s.ElseExpression));
 				case SimpleCaseExpression s: return Choose(s.WhenClauses.Select(w => w.ThenExpression).Append(s.ElseExpression));
 				case CoalesceExpression c: return Choose(c.Expressions);
-				case NullIfExpression n: return TypeOf(n.FirstExpression);
-				case IIfCall i: return Choose(new[] { i.ThenExpression, i.ElseExpression });
-				case LeftFunctionCall _: case RightFunctionCall _: return FormulaType.Text;
-				case ParameterlessCall p: return p.ParameterlessCallType == ParameterlessCallType.CurrentTimestamp ? FormulaType.Date : FormulaType.Text;
+				case RightFunctionCall _: return FormulaType.Text;
 				case FunctionCall f: return Function(f);
 				default: return FormulaType.Variant;
 			}
@@ -482,22 +475,16 @@ namespace HRQueryDefine
 				case "sum": case "avg":
 					FormulaType t = First();
 					return t == FormulaType.Integer || t == FormulaType.Numeric ? t : FormulaType.Variant;
-				case "max": case "min": case "abs": case "round": case "floor": case "ceiling": case "sign":
+				case "max": case "min": case "abs": case "round": case "floor": case "ceiling":
 					return First();
 				case "isnull":
 					return First() == FormulaType.Null ? Choose(f.Parameters) : First();
-				case "count": case "count_big": case "len": case "datalength": case "charindex": case "patindex": case "year": case "month":
-				case "day": case "datediff": case "datepart": case "isnumeric": case "isdate":
+				case "count": case "len":
 					return FormulaType.Integer;
-				case "substring": case "upper": case "lower": case "ltrim": case "rtrim": case "trim": case "replace": case "str": case "replicate":
-				case "space": case "reverse": case "stuff": case "concat": case "datename":
+				case "upper": case "lower": case "ltrim": case "rtrim": case "replace":
 					return FormulaType.Text;
-				case "getdate": case "dateadd": case "eomonth": case "sysdatetime":
+				case "getdate":
 					return FormulaType.Date;
-				case "sqrt": case "power": case "exp": case "log": case "log10": case "square":
-					return FormulaType.Numeric;
-				case "newid":
-					return FormulaType.Guid;
 				default:
 					return FormulaType.Variant;
 			}

@@ -42,11 +42,6 @@ namespace UfHrXTGL
 	{
 		private readonly List<clsHrSysItemDict> _items = new List<clsHrSysItemDict>();
 
-		public int Count
-		{
-			get { return _items.Count; }
-		}
-
 		public void AddItem(object item, string key)
 		{
 			_items.Add((clsHrSysItemDict)item);
@@ -112,11 +107,9 @@ namespace UfHrXTGL
 	public class clsDBOpt
 	{
 		private static ADODB.Connection _cnn;
-		private object _login;
 
 		public void Init1(object login, ADODB.Connection cnn)
 		{
-			_login = login;
 			_cnn = cnn;
 		}
 

@@ -417,12 +417,11 @@ namespace SqlServerStandIn
 				case ConvertCall _:
 				case CastCall _:
 				case RightFunctionCall _:
-				case LeftFunctionCall _:
 					return true;
 				case BinaryExpression b:
 					return b.BinaryExpressionType == BinaryExpressionType.Add;
 				case FunctionCall fc:
-					return fc.FunctionName.Value.ToLower() is "isnull" or "len" or "getdate" or "object_id" or "objectproperty" or "columnproperty" or "substring" or "charindex";
+					return fc.FunctionName.Value.ToLower() is "isnull" or "len" or "getdate" or "object_id" or "objectproperty" or "columnproperty";
 				default:
 					return false;
 			}
@@ -524,8 +523,6 @@ namespace SqlServerStandIn
 						: "CAST(" + Render(c.Parameter) + " AS " + CastType(c.DataType) + ")";
 				case RightFunctionCall r:
 					return "tsql_right(" + List(r.Parameters) + ")";
-				case LeftFunctionCall l:
-					return "substr(" + Render(l.Parameters[0]) + ",1," + Render(l.Parameters[1]) + ")";
 				case FunctionCall fc:
 					return Function(fc);
 			}
@@ -543,10 +540,6 @@ namespace SqlServerStandIn
 					return "length(" + List(p) + ")";
 				case "getdate":
 					return "tsql_getdate()";
-				case "substring":
-					return "substr(" + List(p) + ")";
-				case "charindex":
-					return "instr(" + Render(p[1]) + "," + Render(p[0]) + ")";
 				case "object_id":
 					return "(SELECT id FROM sysobjects WHERE name = " + ObjectName(p[0]) + " COLLATE NOCASE)";
 				case "objectproperty":
@@ -685,8 +678,6 @@ namespace SqlServerStandIn
 					return string.Join("; ", drop.AlterTableDropTableElements.Select(e => "ALTER TABLE " + Render(drop.SchemaObjectName) + " DROP COLUMN " + Name(e.Name)));
 				case DropTableStatement dt:
 					return string.Join("; ", dt.Objects.Select(o => "DROP TABLE " + (dt.IsIfExists ? "IF EXISTS " : "") + Render(o)));
-				case TruncateTableStatement tt:
-					return "DELETE FROM " + Render(tt.TableName);
 				default:
 					return Tokens(s.FirstTokenIndex, s.LastTokenIndex, s);
 			}

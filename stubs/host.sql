@@ -4,13 +4,13 @@
 -- account 001 / year 2026 holds. The module's own tables and dictionary rows are in 003_DAL/sql/module.sql.
 
 -- 系统库：子系统启用与年度结账（iyear 9999 行记启用日期），会计期间
-create table ufsystem..ua_account_sub (cacc_id nvarchar(3), iyear int, csub_id nvarchar(2), bclosing bit default 0, imodiperiod int default 0, dsuboridate datetime)
+create table ufsystem..ua_account_sub (cacc_id nvarchar(3), iyear int, csub_id nvarchar(2), bclosing bit default 0, dsuboridate datetime)
 create table ufsystem..ua_period (cacc_id nvarchar(3), iyear int, iid int, dbegin datetime, dend datetime)
 
-insert into ufsystem..ua_account_sub (cacc_id, iyear, csub_id, bclosing, imodiperiod, dsuboridate) values ('001', 9999, 'WA', 0, 0, '2026-01-01')
-insert into ufsystem..ua_account_sub (cacc_id, iyear, csub_id, bclosing, imodiperiod, dsuboridate) values ('001', 9999, 'PR', 0, 0, '2026-01-01')
-insert into ufsystem..ua_account_sub (cacc_id, iyear, csub_id, bclosing, imodiperiod, dsuboridate) values ('001', 2026, 'WA', 0, 0, null)
-insert into ufsystem..ua_account_sub (cacc_id, iyear, csub_id, bclosing, imodiperiod, dsuboridate) values ('001', 2026, 'PR', 0, 0, null)
+insert into ufsystem..ua_account_sub (cacc_id, iyear, csub_id, bclosing, dsuboridate) values ('001', 9999, 'WA', 0, '2026-01-01')
+insert into ufsystem..ua_account_sub (cacc_id, iyear, csub_id, bclosing, dsuboridate) values ('001', 9999, 'PR', 0, '2026-01-01')
+insert into ufsystem..ua_account_sub (cacc_id, iyear, csub_id, bclosing, dsuboridate) values ('001', 2026, 'WA', 0, null)
+insert into ufsystem..ua_account_sub (cacc_id, iyear, csub_id, bclosing, dsuboridate) values ('001', 2026, 'PR', 0, null)
 
 insert into ufsystem..ua_period (cacc_id, iyear, iid, dbegin, dend) values ('001', 2026, 1, '2026-01-01', '2026-01-31')
 insert into ufsystem..ua_period (cacc_id, iyear, iid, dbegin, dend) values ('001', 2026, 2, '2026-02-01', '2026-02-28')
@@ -26,27 +26,26 @@ insert into ufsystem..ua_period (cacc_id, iyear, iid, dbegin, dend) values ('001
 insert into ufsystem..ua_period (cacc_id, iyear, iid, dbegin, dend) values ('001', 2026, 12, '2026-12-01', '2026-12-31')
 
 -- 账套选项：cvalue 为文本（'true'/'false'，日期为 'yyyy-mm-dd'）
-create table accinformation (csysid nvarchar(10), cname nvarchar(50), ccaption nvarchar(100), ctype nvarchar(20), cvalue nvarchar(255), cdefault nvarchar(255))
+create table accinformation (csysid nvarchar(10), cname nvarchar(50), cvalue nvarchar(255))
 
-insert into accinformation (csysid, cname, ccaption, ctype, cvalue, cdefault) values ('WA', 'dWANatureDate', N'工资管理启用日期', 'date', '2026-01-01', '')
-insert into accinformation (csysid, cname, ccaption, ctype, cvalue, cdefault) values ('PR', 'dPRNatureDate', N'计件工资启用日期', 'date', '2026-01-01', '')
-insert into accinformation (csysid, cname, ccaption, ctype, cvalue, cdefault) values ('WA', 'bPRFromFC', N'计件数据来源于车间管理', 'boolean', 'false', 'false')
-insert into accinformation (csysid, cname, ccaption, ctype, cvalue, cdefault) values ('WA', 'bPriceCanModify', N'计件单价可修改', 'boolean', 'false', 'false')
-insert into accinformation (csysid, cname, ccaption, ctype, cvalue, cdefault) values ('WA', 'bPRIsStart', N'计件工资已开始计量', 'boolean', 'false', 'false')
-insert into accinformation (csysid, cname, ccaption, ctype, cvalue, cdefault) values ('WA', 'bWGIsStart', N'班组计件已开始计量', 'boolean', 'false', 'false')
-insert into accinformation (csysid, cname, ccaption, ctype, cvalue, cdefault) values ('fc', 'dFCFirstDate', N'车间管理启用日期', 'date', '', '')
+insert into accinformation (csysid, cname, cvalue) values ('WA', 'dWANatureDate', '2026-01-01')
+insert into accinformation (csysid, cname, cvalue) values ('WA', 'bPRFromFC', 'false')
+insert into accinformation (csysid, cname, cvalue) values ('WA', 'bPriceCanModify', 'false')
+insert into accinformation (csysid, cname, cvalue) values ('WA', 'bPRIsStart', 'false')
+insert into accinformation (csysid, cname, cvalue) values ('WA', 'bWGIsStart', 'false')
+insert into accinformation (csysid, cname, cvalue) values ('fc', 'dFCFirstDate', '')
 
 -- 多语言
-create table U8LangDefine (LocaleID nvarchar(10), cLangName nvarchar(50))
+create table U8LangDefine (LocaleID nvarchar(10))
 
-insert into U8LangDefine (LocaleID, cLangName) values ('zh-CN', N'简体中文')
-insert into U8LangDefine (LocaleID, cLangName) values ('zh-TW', N'繁體中文')
-insert into U8LangDefine (LocaleID, cLangName) values ('en-US', N'English')
+insert into U8LangDefine (LocaleID) values ('zh-CN')
+insert into U8LangDefine (LocaleID) values ('zh-TW')
+insert into U8LangDefine (LocaleID) values ('en-US')
 
 -- 人力资源数据字典：表项目、参照档案、查询类
 create table hr_sys_itemdict (cTableCode nvarchar(50), cItemCode nvarchar(50), vItemName nvarchar(100), vDescription nvarchar(255), iItemType int, iItemLen int default 0, iItemDec int default 0, vReferenceObj nvarchar(50), iShowOrder int default 0, bDisplay bit default 1, rFlag int default 0, nFlag int default 0, sFlag int default 0, bLastLevelFlag bit default 0)
-create table hr_sys_setdict (cTableCode nvarchar(50), vTableName nvarchar(100), vMainKey nvarchar(50), vDisplayItem nvarchar(50))
-create table hr_bd_queryclass (vclscode nvarchar(20), vclsname nvarchar(100))
+create table hr_sys_setdict (cTableCode nvarchar(50), vMainKey nvarchar(50), vDisplayItem nvarchar(50))
+create table hr_bd_queryclass (vclscode nvarchar(20))
 create table hr_bd_voucheritem (cBusinessID nvarchar(20), cTableCode nvarchar(50), iVoucherState int, cItemCode nvarchar(50), iItemState int)
 -- 查询中心：过滤条件XML（HRQueryDefine.clsDB_QueryXMLClass，按 iID 存取）
 create table hr_bd_queryxml (iID int not null primary key, nXml nvarchar(max))
@@ -54,8 +53,8 @@ create table hr_bd_queryxml (iID int not null primary key, nXml nvarchar(max))
 -- 列表栏目设置（U8 中 aa_columndic 是基表的视图；此处为普通表，因为 DAL 也向它插入和删除）
 create table aa_columndic_base (cKey nvarchar(50), cFld nvarchar(50), cCaption nvarchar(100), iColPos int default 0, bMustSel bit default 0, bdisp bit default 1, iColWidth int default 1000, LocaleID nvarchar(10))
 create table aa_columndic (cKey nvarchar(50), cFld nvarchar(50), cCaption nvarchar(100), iColPos int default 0, bMustSel bit default 0, bdisp bit default 1, iColWidth int default 1000)
-create table aa_columnset_base (cKey nvarchar(50), cFld nvarchar(50), cUserId nvarchar(20), iColPos int default 0, iColWidth int default 1000, bdisp bit default 1, LocaleID nvarchar(10))
-create table aa_columnset (cKey nvarchar(50), cFld nvarchar(50), cUserId nvarchar(20), iColPos int default 0, iColWidth int default 1000, bdisp bit default 1)
+create table aa_columnset_base (cKey nvarchar(50), cFld nvarchar(50))
+create table aa_columnset (cKey nvarchar(50), cFld nvarchar(50))
 
 -- 代码表：分配计算方式
 create table hr_ct375 (cCodeID nvarchar(20), vDescription nvarchar(100), bChildFlag bit default 0, bHideFlag bit default 0)
@@ -67,8 +66,8 @@ insert into hr_ct375 (cCodeID, vDescription, bChildFlag, bHideFlag) values ('4',
 insert into hr_ct375 (cCodeID, vDescription, bChildFlag, bHideFlag) values ('99', N'公式', 0, 0)
 
 -- 部门、人员、考勤日结果
-create table department (cDepCode nvarchar(12), cDepName nvarchar(255), bDepEnd bit default 1, iDepGrade int default 1, cDepPerson nvarchar(20), dDepBeginDate datetime, dDepEndDate datetime)
-create table hr_hi_person (cPsn_Num nvarchar(20), cPsn_Name nvarchar(40), cDept_num nvarchar(12), rSex nvarchar(2), dEnterDate datetime, dEnterUnitDate datetime, bTakeTM bit default 0)
+create table department (cDepCode nvarchar(12), cDepName nvarchar(255), bDepEnd bit default 1)
+create table hr_hi_person (cPsn_Num nvarchar(20), cPsn_Name nvarchar(40), cDept_num nvarchar(12), dEnterUnitDate datetime, bTakeTM bit default 0)
 create table hr_tm_dayresult (cPsn_Num nvarchar(20), cDept_num nvarchar(12), dDutyDate datetime, nWorkHours decimal(18,2), nWorkHours1 decimal(18,2))
 create table reason (cReasonCode nvarchar(20), cReasonName nvarchar(60), iReasonType int)
 
@@ -79,18 +78,18 @@ create table wa_psn (cGZGradeNum nvarchar(3), cPsn_Num nvarchar(20), cPsn_Name n
 create table wa_gzdata (cGZGradeNum nvarchar(3), cPsn_Num nvarchar(20), cPsn_Name nvarchar(40), cDept_Num nvarchar(12), iYear int, iMonth int, iAccMonth int, bDCBZ bit default 0, bTFBZ bit default 0, iCheckFlag int default 0, F_1 decimal(18,2), F_2 decimal(18,2), F_3 decimal(18,2), F_4 decimal(18,2), F_5 decimal(18,2), F_6 decimal(18,2), F_7 decimal(18,2))
 
 -- 存货、设备
-create table inventory (cInvCode nvarchar(60), cInvName nvarchar(255), cInvStd nvarchar(255), cComUnitCode nvarchar(35), bPiece bit default 0)
+create table inventory (cInvCode nvarchar(60), cInvName nvarchar(255), cComUnitCode nvarchar(35), bPiece bit default 0)
 create table eq_eqdata (cEQCode nvarchar(20), cEQName nvarchar(60), cDepCode nvarchar(12))
 
 -- 生产制造：标准工艺路线（工序资料、工艺路线、路线物料、路线明细、物料）
 create table sfc_operation (OperationId int identity(1,1), OpCode nvarchar(30), Description nvarchar(60))
 create table sfc_prouting (PRoutingId int identity(1,1), VersionEffDate datetime, VersionEndDate datetime default '2099-12-31')
 create table sfc_proutingpart (PRoutingId int, PartId int)
-create table sfc_proutingdetail (PRoutingDId int identity(1,1), PRoutingId int, OperationId int, OpSeq nvarchar(4))
+create table sfc_proutingdetail (PRoutingId int, OperationId int, OpSeq nvarchar(4))
 create table bas_part (PartId int identity(1,1), InvCode nvarchar(60))
 
 -- 生产制造：工序报告行（UFU8MCOSSrv.clsCos.GetMOMroutingStatistic 从这里按日期、生产订单取数建表）
-create table sfc_moroutingreport (DocDate datetime, EmployCode nvarchar(20), MDeptCode nvarchar(12), MoCode nvarchar(30), MoSeq int, OpSeq nvarchar(4), InvCode nvarchar(60), OpCode nvarchar(30), cEQCode nvarchar(20), Description nvarchar(60), QualifiedQty decimal(18,6), QualifiedReasonCode nvarchar(20), RefusedQty decimal(18,6), RefusedReasonCode nvarchar(20), ScrapQty decimal(18,6), ScrapReasonCode nvarchar(20), WorkHours decimal(18,6))
+create table sfc_moroutingreport (DocDate datetime, EmployCode nvarchar(20), MDeptCode nvarchar(12), MoCode nvarchar(30), MoSeq int, OpSeq nvarchar(4), InvCode nvarchar(60), OpCode nvarchar(30), cEQCode nvarchar(20), Description nvarchar(60), QualifiedQty decimal(18,6), QualifiedReasonCode nvarchar(20), RefusedQty decimal(18,6), RefusedReasonCode nvarchar(20), ScrapQty decimal(18,6), ScrapReasonCode nvarchar(20))
 GO
 -- 存货参照视图（CREATE VIEW 独占一个批）
-create view hr_v_inventory as select cInvCode, cInvName, cInvStd, cComUnitCode, bPiece from inventory
+create view hr_v_inventory as select cInvCode, cInvName, cComUnitCode, bPiece from inventory

@@ -196,7 +196,7 @@ namespace EVVOLIN.HR.PR.Tests
 			_db = db;
 			_db.Exec("delete from department; delete from hr_hi_person; delete from reason; delete from wa_psn; delete from wa_prworkgroup");
 			_db.Exec("insert into department (cDepCode, cDepName) values ('D1', N'一车间'), ('D2', N'二车间')");
-			_db.Exec("insert into department (cDepCode, cDepName, bDepEnd, iDepGrade) values ('D', N'生产部', 0, 1)");
+			_db.Exec("insert into department (cDepCode, cDepName, bDepEnd) values ('D', N'生产部', 0)");
 			_db.Exec("insert into hr_hi_person (cPsn_Num, cPsn_Name, cDept_num) values ('P1', N'张三', 'D1'), ('P2', N'李四', 'D2')");
 			_db.Exec("insert into reason (cReasonCode, cReasonName, iReasonType) values ('R1', N'合格', 14), ('R2', N'报废', 14), ('R3', N'退货', 5)");
 			_db.Exec("insert into wa_psn (cGZGradeNum, cPsn_Num, cPsn_Name, cDept_Num, bPRCal) values ('001', 'P1', N'张三', 'D2', 1)");

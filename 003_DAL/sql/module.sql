@@ -459,40 +459,25 @@ insert into hr_sys_itemdict (cTableCode, cItemCode, vItemName, vDescription, iIt
 
 -- 参照档案：vMainKey 为编码列，vDisplayItem 为显示列（GetSelectSql 按它们关联参照表）
 -- 模块自己的档案
-insert into hr_sys_setdict (cTableCode, vTableName, vMainKey, vDisplayItem) values
-	('wa_prworkgroup', N'班组', 'cwgcode', 'cwgname'),
-	('WA_PRAssignProject', N'班组分配方案', 'ckey', 'cprojectname'),
-	('wa_prelement', N'计件要素', 'cEleItemCode', 'cEleItemName'),
-	('wa_prassigntype', N'分配方式', 'ccode', 'cname'),
-	('wa_pritemtype', N'取数项目类型', 'ccode', 'cname')
+insert into hr_sys_setdict (cTableCode, vMainKey, vDisplayItem) values
+	('wa_prworkgroup', 'cwgcode', 'cwgname'),
+	('WA_PRAssignProject', 'ckey', 'cprojectname'),
+	('wa_prelement', 'cEleItemCode', 'cEleItemName'),
+	('wa_prassigntype', 'ccode', 'cname'),
+	('wa_pritemtype', 'ccode', 'cname')
 
--- 宿主的档案：宿主脚本已有时不重复
-insert into hr_sys_setdict (cTableCode, vTableName, vMainKey, vDisplayItem)
-	select 'department', N'部门', 'cDepCode', 'cDepName' where (select count(0) from hr_sys_setdict where cTableCode = 'department') = 0
-insert into hr_sys_setdict (cTableCode, vTableName, vMainKey, vDisplayItem)
-	select 'hr_hi_person', N'人员', 'cPsn_Num', 'cPsn_Name' where (select count(0) from hr_sys_setdict where cTableCode = 'hr_hi_person') = 0
-insert into hr_sys_setdict (cTableCode, vTableName, vMainKey, vDisplayItem)
-	select 'hr_v_inventory', N'存货', 'cInvCode', 'cInvName' where (select count(0) from hr_sys_setdict where cTableCode = 'hr_v_inventory') = 0
-insert into hr_sys_setdict (cTableCode, vTableName, vMainKey, vDisplayItem)
-	select 'sfc_operation', N'标准工序', 'OpCode', 'Description' where (select count(0) from hr_sys_setdict where cTableCode = 'sfc_operation') = 0
-insert into hr_sys_setdict (cTableCode, vTableName, vMainKey, vDisplayItem)
-	select 'eq_eqdata', N'设备', 'cEQCode', 'cEQName' where (select count(0) from hr_sys_setdict where cTableCode = 'eq_eqdata') = 0
-insert into hr_sys_setdict (cTableCode, vTableName, vMainKey, vDisplayItem)
-	select 'hr_ct375', N'分配计算方式', 'cCodeID', 'vDescription' where (select count(0) from hr_sys_setdict where cTableCode = 'hr_ct375') = 0
-insert into hr_sys_setdict (cTableCode, vTableName, vMainKey, vDisplayItem)
-	select 'reason', N'原因', 'cReasonCode', 'cReasonName' where (select count(0) from hr_sys_setdict where cTableCode = 'reason') = 0
+-- 宿主的档案
+insert into hr_sys_setdict (cTableCode, vMainKey, vDisplayItem) values
+	('department', 'cDepCode', 'cDepName'),
+	('hr_hi_person', 'cPsn_Num', 'cPsn_Name'),
+	('hr_v_inventory', 'cInvCode', 'cInvName'),
+	('sfc_operation', 'OpCode', 'Description'),
+	('eq_eqdata', 'cEQCode', 'cEQName'),
+	('hr_ct375', 'cCodeID', 'vDescription'),
+	('reason', 'cReasonCode', 'cReasonName')
 
 -- 查询中心的查询类：计件项目、取数步骤的公式按查询类取数（QueryClass）；计件项目列表按 0107、11W01 列出各项目的公式
-insert into hr_bd_queryclass (vclscode, vclsname)
-	select '0107', N'个人计件明细' where (select count(0) from hr_bd_queryclass where vclscode = '0107') = 0
-insert into hr_bd_queryclass (vclscode, vclsname)
-	select '11W01', N'班组计件明细' where (select count(0) from hr_bd_queryclass where vclscode = '11W01') = 0
-insert into hr_bd_queryclass (vclscode, vclsname)
-	select '11W02', N'班组分配结果' where (select count(0) from hr_bd_queryclass where vclscode = '11W02') = 0
-insert into hr_bd_queryclass (vclscode, vclsname)
-	select '11W03', N'班组分配过程' where (select count(0) from hr_bd_queryclass where vclscode = '11W03') = 0
-insert into hr_bd_queryclass (vclscode, vclsname)
-	select '11W04', N'计件单价' where (select count(0) from hr_bd_queryclass where vclscode = '11W04') = 0
+insert into hr_bd_queryclass (vclscode) values ('0107'), ('11W01'), ('11W02'), ('11W03'), ('11W04')
 
 -- 列表栏目：计件要素设置按明细、单价表已有栏目定位新列（数据要素排在 EleAmount% 和 bIsAudit 之外的最后一列后，计件项目排在 EleAmount% 的最后一列后）
 -- 列位置：前部固定栏目 1..9；参照型数据要素的编码列为 iDisplayOrder + 9、名称列为 iDisplayOrder + 10（与 InitFieldColWidth 一致）；计件项目 5000 + iDisplayOrder；审核 9001
