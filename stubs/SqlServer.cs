@@ -47,6 +47,7 @@ namespace SqlServerStandIn
 			_cn.CreateFunction("newid", () => Guid.NewGuid().ToString().ToUpper(), false);
 			_cn.CreateFunction("tsql_getdate", () => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"), false);
 			_cn.CreateFunction("tsql_add", (object a, object b) => Add(a, b));
+			_cn.CreateFunction("tsql_divide", (object a, object b) => Divide(a, b));
 			_cn.CreateFunction("tsql_right", (object s, object n) => s == null || n == null ? null : Right(s.ToString(), Convert.ToInt32(n)));
 			_cn.CreateFunction("tsql_convert", (object v, object style, object len) => ConvertText(v, style, len));
 			Run("PRAGMA busy_timeout = 30000; PRAGMA journal_mode = WAL; ATTACH DATABASE '"
@@ -333,7 +334,7 @@ namespace SqlServerStandIn
 		private static TSqlError Error(SqliteException e, string sql)
 		{
 			string m = e.Message;
-			int number = m.Contains("no such table") ? 208 : m.Contains("no such column") ? 207 : m.Contains("ambiguous column") ? 209
+			int number = m.Contains(DivideByZero) ? 8134 : m.Contains("no such table") ? 208 : m.Contains("no such column") ? 207 : m.Contains("ambiguous column") ? 209
 				: m.Contains("UNIQUE constraint") ? 2627 : m.Contains("syntax error") ? 102
 				: e.SqliteErrorCode == 5 || e.SqliteErrorCode == 6 ? 1205 : 50000;
 			return new TSqlError(number, m + " [" + sql + "]", e);
@@ -349,6 +350,20 @@ namespace SqlServerStandIn
 			if (a is long la && b is long lb)
 				return la + lb;
 			return Convert.ToDouble(a, CultureInfo.InvariantCulture) + Convert.ToDouble(b, CultureInfo.InvariantCulture);
+		}
+
+		private const string DivideByZero = "Divide by zero error encountered.";
+
+		// "/": a zero divisor stops the statement (error 8134), where SQLite would give NULL; integers divide as integers
+		private static object Divide(object a, object b)
+		{
+			if (a == null || b == null)
+				return null;
+			if (Convert.ToDouble(b, CultureInfo.InvariantCulture) == 0)
+				throw new DivideByZeroException(DivideByZero);
+			if (a is long la && b is long lb)
+				return la / lb;
+			return Convert.ToDouble(a, CultureInfo.InvariantCulture) / Convert.ToDouble(b, CultureInfo.InvariantCulture);
 		}
 
 		private static string Right(string s, int n)
@@ -419,7 +434,7 @@ namespace SqlServerStandIn
 				case RightFunctionCall _:
 					return true;
 				case BinaryExpression b:
-					return b.BinaryExpressionType == BinaryExpressionType.Add;
+					return b.BinaryExpressionType == BinaryExpressionType.Add || b.BinaryExpressionType == BinaryExpressionType.Divide;
 				case FunctionCall fc:
 					return fc.FunctionName.Value.ToLower() is "isnull" or "len" or "getdate" or "object_id" or "objectproperty" or "columnproperty";
 				default:
@@ -514,7 +529,7 @@ namespace SqlServerStandIn
 					Variables.Add(v.Name);
 					return v.Name.ToLower();
 				case BinaryExpression b:
-					return "tsql_add(" + Render(b.FirstExpression) + "," + Render(b.SecondExpression) + ")";
+					return (b.BinaryExpressionType == BinaryExpressionType.Add ? "tsql_add(" : "tsql_divide(") + Render(b.FirstExpression) + "," + Render(b.SecondExpression) + ")";
 				case CastCall c:
 					return "CAST(" + Render(c.Parameter) + " AS " + CastType(c.DataType) + ")";
 				case ConvertCall c:

@@ -57,6 +57,7 @@ namespace EVVOLIN.HR.PR.Tests
 
 			PRFields eles = new PRFields();
 			eles.Add(Ele("EleGrade", "等级", 1, 2, 24, ""));
+			eles.Add(Ele("EleLength", "长度", 1, 4, 26, ""));
 			eles.Add(Ele("ElePrice0001", "单价", 2, 4, 30, ""));
 			eles.Add(Ele("EleQty0001", "合格数量", 3, 4, 32, "R1"));
 			eles.Add(Ele("EleQty0002", "废品数量", 3, 4, 34, "R2;R3"));
@@ -322,6 +323,29 @@ namespace EVVOLIN.HR.PR.Tests
 			Assert.Equal("1900-01-01 2099-12-31", start + " " + end);
 			team.GetTeamStartEndDate("G9", out start, out end);
 			Assert.Equal(" ", start + " " + end);
+		}
+
+		[Fact]
+		public void Detail_PriceFoundByANumericElementOfAThousandOrMore()
+		{
+			_db.Exec("insert into wa_prprice (ckey, cinvcode, elelength, eleprice0001) values (newid(), 'A1', 1200, 6.5), (newid(), 'A1', 800, 4)");
+			DAPRDetail da = new DAPRDetail(PRType.Individual);
+			PRTableData td;
+			Assert.True(da.GetPRData(out td, -1, -1).Success);
+			NewDetail(td, "P1", "A1", "", "", "", "3")["elelength"] = "1200";
+			Assert.True(da.SavePRData(td).Success);
+			// read back as "1,200.00", and so handed to GetPrice, directly and from batch entry
+			Assert.True(da.GetPRData(out td, "", "", -1, -1).Success);
+			PRRowData rd = (PRRowData)Assert.Single(td);
+			Result r = da.GetPrice(ref rd, td.ColFields);
+			Assert.True(r.Success, r.ErrMsg);
+			Assert.Equal("1,200.00 6.50", Show(rd, "elelength", "eleprice0001"));
+			PRFields eles = BatchFields(td, "P1", "2026-03-10", "A1");
+			((PRField)eles["elelength"]).SelByImport = true;
+			((PRField)eles["elelength"]).DefaultValue = "1200";
+			r = da.GetBatchDetailData(eles, out td, false, "001", "2026", "3");
+			Assert.True(r.Success, r.ExceptionMsg);
+			Assert.Equal("1,200.00 6.50", Show((PRRowData)Assert.Single(td), "elelength", "eleprice0001"));
 		}
 
 		// ------------------------------------------------------------------ batch entry

@@ -432,6 +432,18 @@ namespace EVVOLIN.HR.PR.Tests
 			da.Audit(false, " cwgname = 'G1' ");
 			Assert.Equal(0, da.CheckAssignRecordsIsAudit("001", 2026, 3, 0, "2026-03-01", "2026-03-02", " = 'G1'"));
 		}
+		[Fact]
+		public void DAWGAssign_ADayWithoutWorkIsRefused()
+		{
+			// G1's 150 on 04-06, when no member worked: the share divides by the team's work, 0
+			_db.Exec("insert into wa_prworknum (cwgname, cgzgradenum, cpsn_num, cday, iworknum) values ('G1', '001', 'P1', '2026-04-06', 0), ('G1', '001', 'P2', '2026-04-06', 0)");
+			_db.Exec("insert into wa_prwgamount (cgzgradenum, iyear, imonth, cwgname, cprdate, EleAmount0001) values ('001', 2026, 4, 'G1', '2026-04-06', 150)");
+			Result r = new DAWGAssign().GetAssignRecords("001", 2026, 4, 0, "2026-04-06", "2026-04-06", " = 'G1'");
+			_db.Exec("delete from wa_prassignresult where imonth = 4; delete from wa_prassignprocess where imonth = 4; delete from wa_prworknum where cday = '2026-04-06'; delete from wa_prwgamount where imonth = 4");
+			Assert.False(r.Success);
+			Assert.Contains("计算项目[分配工资]的公式时出错", r.ErrMsg);
+			Assert.Contains("Divide by zero error encountered.", r.ExceptionMsg);
+		}
 	}
 
 	/// <summary>The same, shared by month (its own database: the day's and the month's results apart).</summary>

@@ -317,7 +317,7 @@ namespace EVVOLIN.HR.PR.DAL
 						
 					else
 					{
-						if (i + find.Length  >= Expression.Length-1)
+						if (i + find.Length > Expression.Length)
 							return -1;
 					
 						if (Expression.Substring( i,find.Length) == find)
