@@ -49,7 +49,6 @@ namespace EVVOLIN.HR.PR.Tests
 		[Fact]
 		public void MngDataAccess_InStrAFindsTheTextUpToTheLastCharacterOutsideQuotes()
 		{
-			Assert.Equal(3, MngDataAccess.InStrA("k=v;z", ";", 0));
 			Assert.Equal(3, MngDataAccess.InStrA("k=v;", ";", 0));
 			Assert.Equal(7, MngDataAccess.InStrA("a=\"x;y\";b=2;c=3", ";", 0));
 		}

@@ -432,6 +432,7 @@ namespace EVVOLIN.HR.PR.Tests
 			da.Audit(false, " cwgname = 'G1' ");
 			Assert.Equal(0, da.CheckAssignRecordsIsAudit("001", 2026, 3, 0, "2026-03-01", "2026-03-02", " = 'G1'"));
 		}
+
 		[Fact]
 		public void DAWGAssign_ADayWithoutWorkIsRefused()
 		{
