@@ -73,6 +73,8 @@ namespace System.Data.SqlClient
 	{
 		internal readonly Dictionary<string, object> Values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
+		public int Count => Values.Count;
+
 		public void AddWithValue(string parameterName, object value)
 		{
 			Values[parameterName] = value;

@@ -274,6 +274,34 @@ namespace EVVOLIN.HR.PR.Tests
 			new DAWGAssignProcess().RefreshAssociateItem(flds, ref td);
 			Assert.Equal("个", ((PRRowData)td[0])["cunit"]);
 			Assert.Equal("", ((PRRowData)td[1])["cunit"]);
+
+			// by a numeric element as the grid shows it ("1,002.00"), into a decimal item that keeps its fraction
+			_db.Exec("insert into hr_sys_setdict (cTableCode, vMainKey, vDisplayItem) values ('sfc_moroutingreport', 'MoSeq', 'MoCode')");
+			_db.Exec("insert into sfc_moroutingreport (MoCode, MoSeq, QualifiedQty) values ('MO1', 1002, 12.5)");
+			PRField seq = new PRField();
+			seq.Code = "imoseq";
+			seq.DataType = 4;
+			seq.EleType = 1;
+			PRField qty = new PRField();
+			qty.Code = "nqty";
+			qty.DataType = 4;
+			qty.EleType = 5;
+			qty.AssEle = "imoseq";
+			qty.AssTable = "sfc_moroutingreport";
+			qty.AssItem = "QualifiedQty";
+			flds = new PRFields();
+			flds.Add(seq);
+			flds.Add(qty);
+			PRRowData moRow = new PRRowData();
+			moRow["imoseq"] = "1,002.00";
+			moRow["nqty"] = "0";
+			td = new PRTableData("imoseq");
+			td.Add(moRow);
+			new DAWGAssignProcess().RefreshAssociateItem(flds, ref td);
+			Assert.Equal(12.5m, Convert.ToDecimal(moRow["nqty"]));
+			moRow["nqty"] = "0";
+			new DAWGAssignProcess().RefreshAssociateItem(flds, ref moRow, seq);
+			Assert.Equal(12.5m, Convert.ToDecimal(moRow["nqty"]));
 		}
 	}
 }

@@ -302,6 +302,8 @@ namespace EVVOLIN.HR.PR.Tests
 		public void DAPRItem_ItemWithFormulasIsSavedListedModifiedAndDeleted()
 		{
 			DAPRItem da = new DAPRItem();
+			PRFields items;
+			Assert.True(da.GetPRField(out items).Success);
 			PRItem item = Item("eleamount0002", "加班工资", 4, 2);
 			Formula detail = SetFormula(da, item, "0107", "EleAmount0001 * 2", eumRptGatherDataType.eumGatherManySum, _dept01);
 			SetFormula(da, item, "11W01", "EleAmount0001 + 1", eumRptGatherDataType.eumGatherManyMax, "");
@@ -317,8 +319,8 @@ namespace EVVOLIN.HR.PR.Tests
 			Assert.Equal(new[] { "加班工资/4/5002", "加班工资/4/5002", "加班工资/4/5002", "加班工资/4/5002" }, DefinitionAsserts.Dict(_db, "eleamount0002", _itemTables));
 			Assert.Equal(_itemTables, DefinitionAsserts.Columns(_db, "eleamount0002", _itemTables));
 
-			PRFields items;
-			Assert.True(new DAPRItem().GetPRField(out items).Success);
+			// the same object reads the items again after its save
+			Assert.True(da.GetPRField(out items).Success);
 			Assert.Equal(new[] { "eleamount0001", "eleamount0002" }, items.Cast<PRItem>().Select(i => i.Code).ToArray());
 			PRItem saved = (PRItem)items["eleamount0002"];
 			Assert.Equal(new[] { "0107 EleAmount0001 * 2 eumGatherManySum 1 cdeptcode=01", "11W01 EleAmount0001 + 1 eumGatherManyMax 0 " },

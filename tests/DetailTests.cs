@@ -155,6 +155,14 @@ namespace EVVOLIN.HR.PR.Tests
 			Assert.True(r.Success, r.ExceptionMsg);
 			Assert.Equal(new[] { "A1 OP1 10", "A1 OP2 20", "A2 OP2 10" }, td.Cast<PRRowData>().Select(x => Show(x, "cinvcode", "cprocedureid", "iwpid")).OrderBy(x => x).ToArray());
 			Assert.Equal("打磨", ((PRValue)td.Cast<PRRowData>().First(x => ((PRValue)x["cinvcode"]).Value == "A2")["cprocedureid"]).Display);
+
+			// a numeric element chosen by batch: the value as written, thousands separator included
+			PRFields eles = BatchElements("A1", "OP1", false);
+			((PRElement)eles["elelength"]).SelByBatch = true;
+			((PRElement)eles["elelength"]).FilterValue = "1,200";
+			r = da.GetBatchPrice(eles, out td, false);
+			Assert.True(r.Success, r.ExceptionMsg);
+			Assert.Equal("A1 OP1 1,200.00", Show((PRRowData)Assert.Single(td), "cinvcode", "cprocedureid", "elelength"));
 		}
 
 		[Fact]
@@ -208,6 +216,8 @@ namespace EVVOLIN.HR.PR.Tests
 			NewDetail(td, "P2", "A2", "OP2", "", "0.80", "5");
 			Result r = da.SavePRData(td);
 			Assert.True(r.Success, r.ExceptionMsg);
+			// each row saved gets its own record number
+			Assert.Equal(3, Convert.ToInt32(_db.Scalar("select count(distinct irecordid) from wa_prdetail")));
 
 			Assert.True(da.GetPRData(out td, "wa_prdetail.cpsn_num = 'P1'", "eleqty0001 desc", -1, -1).Success);
 			Assert.Equal(new[] { "P1 A1 OP1 1.50 10.00", "P1 A1 OP2 1.20 4.00" }, td.Cast<PRRowData>().Select(x => Show(x, "cpsn_num", "cinvcode", "cprocedureid", "eleprice0001", "eleqty0001")).ToArray());
@@ -250,7 +260,7 @@ namespace EVVOLIN.HR.PR.Tests
 				Result r = da.GetPrice(ref rd, td.ColFields);
 				got.Add(r.Success + " " + rd["eleprice0001"] + " " + r.ErrMsg);
 			}
-			Assert.Equal(new[] { "True 2.00 ", "True 1.50 ", "True 1.20 ", "False 0 人员[P1]在2026-03-05的计件记录没有找到对应的计件单价！" }, got.ToArray());
+			Assert.Equal(new[] { "True 2.00 ", "True 1.50 ", "True 1.20 ", "False 0.00 人员[P1]在2026-03-05的计件记录没有找到对应的计件单价！" }, got.ToArray());
 
 			// a team's row
 			DAPRDetail team = new DAPRDetail(PRType.Collectivity);
@@ -263,7 +273,7 @@ namespace EVVOLIN.HR.PR.Tests
 			Result tr = team.GetPrice(ref t, td.ColFields);
 			Assert.False(tr.Success);
 			Assert.Equal("班组[一组]在2026-03-06的计件记录没有找到对应的计件单价！", tr.ErrMsg);
-			Assert.Equal("0", t["eleprice0001"]);
+			Assert.Equal("0.00", t["eleprice0001"]);
 			((PRValue)t["cinvcode"]).Value = "A1";
 			Assert.True(team.GetPrice(ref t, td.ColFields).Success);
 			Assert.Equal("1.20", t["eleprice0001"]);
@@ -346,6 +356,11 @@ namespace EVVOLIN.HR.PR.Tests
 			r = da.GetBatchDetailData(eles, out td, false, "001", "2026", "3");
 			Assert.True(r.Success, r.ExceptionMsg);
 			Assert.Equal("1,200.00 6.50", Show((PRRowData)Assert.Single(td), "elelength", "eleprice0001"));
+			// the default as the grid shows it, with its thousands separator
+			((PRField)eles["elelength"]).DefaultValue = "1,200";
+			r = da.GetBatchDetailData(eles, out td, false, "001", "2026", "3");
+			Assert.True(r.Success, r.ExceptionMsg);
+			Assert.Equal("1,200.00 6.50", Show((PRRowData)Assert.Single(td), "elelength", "eleprice0001"));
 		}
 
 		// ------------------------------------------------------------------ batch entry
@@ -371,7 +386,7 @@ namespace EVVOLIN.HR.PR.Tests
 			PRFields eles = BatchFields(td, "P1;P3", "2026-03-10", "A1;A2");
 			Result r = da.GetBatchDetailData(eles, out td, false, "001", "2026", "3");
 			Assert.True(r.Success, r.ExceptionMsg);
-			Assert.Equal(new[] { "P1 01 2026-03-10 A1 1.20 2026 3", "P1 01 2026-03-10 A2 0 2026 3", "P3 02 2026-03-10 A1 1.20 2026 3", "P3 02 2026-03-10 A2 0 2026 3" },
+			Assert.Equal(new[] { "P1 01 2026-03-10 A1 1.20 2026 3", "P1 01 2026-03-10 A2 0.00 2026 3", "P3 02 2026-03-10 A1 1.20 2026 3", "P3 02 2026-03-10 A2 0.00 2026 3" },
 				td.Cast<PRRowData>().Select(x => Show(x, "cpsn_num", "cdeptcode", "cprdate", "cinvcode", "eleprice0001", "iyear", "imonth")).OrderBy(x => x).ToArray());
 			Assert.All(td.Cast<PRRowData>(), x => Assert.Equal(OperateType.Add, x.Operate));
 

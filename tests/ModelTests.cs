@@ -60,6 +60,29 @@ namespace EVVOLIN.HR.PR.Tests
 			Assert.Equal(new[] { "A", "B", "C" }, OrderFrom(P + "npieces"));
 			// named by no step: nothing to run
 			Assert.Empty(OrderFrom(P + "nother"));
+			Assert.Empty(OrderFrom(P + "npiece"));
+		}
+
+		[Fact]
+		public void CalcOrder_StepKeyThatBeginsAnotherStepsKey_IsNoCircularReference()
+		{
+			Steps steps = new Steps();
+			steps.Add(NewStep("item10", "na", P + "nb*2"));
+			steps.Add(NewStep("item1", "nb", P + "npieces+1"));
+			Result r = new CalcOrder.CalcOrder().GetCalcOrder(ref steps);
+			Assert.True(r.Success, r.ErrMsg);
+			Assert.Equal(new[] { "item1", "item10" }, Keys(steps));
+		}
+
+		[Fact]
+		public void CalcOrder_ItemNameInsideALongerName_IsNoDependency()
+		{
+			Steps steps = new Steps();
+			steps.Add(NewStep("A", "na", P + "nb*2"));
+			steps.Add(NewStep("B", "nb", P + "nab+1"));
+			Result r = new CalcOrder.CalcOrder().GetCalcOrder(ref steps);
+			Assert.True(r.Success, r.ErrMsg);
+			Assert.Equal(new[] { "B", "A" }, Keys(steps));
 		}
 
 		[Fact]
@@ -119,7 +142,8 @@ namespace EVVOLIN.HR.PR.Tests
 		public void TableData_XmlRoundTrip_BringsBackUsefulRows()
 		{
 			PRTableData td = Table();
-			PRRowData kept = Row(td, OperateType.Modify, "张三");
+			PRRowData kept = Row(td, OperateType.Modify, "张三 <O'Neil & Co>");
+			((PRValue)kept["cdept"]).Display = "一车间 'A&B'";
 			Row(td, OperateType.Del, "删除行");
 			Row(td, OperateType.Add, "李四");
 			Row(td, OperateType.Wrong, "错误行");
@@ -131,10 +155,10 @@ namespace EVVOLIN.HR.PR.Tests
 			PRRowData modified = (PRRowData)back[0];
 			Assert.Equal(OperateType.Modify, modified.Operate);
 			Assert.Equal(kept["ckey"], modified["ckey"]);
-			Assert.Equal("张三", modified["cName"]);
+			Assert.Equal("张三 <O'Neil & Co>", modified["cName"]);
 			Assert.Equal("12.5", modified["nqty"]);
 			Assert.Equal("01", ((PRValue)modified["cdept"]).Value);
-			Assert.Equal("一车间", ((PRValue)modified["cdept"]).Display);
+			Assert.Equal("一车间 'A&B'", ((PRValue)modified["cdept"]).Display);
 			PRRowData added = (PRRowData)back[1];
 			Assert.Equal(OperateType.Add, added.Operate);
 			Assert.Equal("李四", added["cName"]);
@@ -145,7 +169,7 @@ namespace EVVOLIN.HR.PR.Tests
 		public void Fields_XmlRoundTrip_BringsBackDefaultValues()
 		{
 			PRFields fields = new PRFields();
-			fields.Add(Field("cName", PRDataType.uf_varchar, "无名"));
+			fields.Add(Field("cName", PRDataType.uf_varchar, "无名 'A&B<C'"));
 			fields.Add(Field("nqty", PRDataType.uf_money, "1"));
 			PRFields back = new PRFields();
 			back.Add(Field("cName", PRDataType.uf_varchar));
@@ -153,8 +177,16 @@ namespace EVVOLIN.HR.PR.Tests
 
 			back.TranslateFromXml(fields.TranslateToXml());
 
-			Assert.Equal("无名", ((PRField)back["cName"]).DefaultValue);
+			Assert.Equal("无名 'A&B<C'", ((PRField)back["cName"]).DefaultValue);
 			Assert.Equal("1", ((PRField)back["nqty"]).DefaultValue);
+		}
+
+		[Fact]
+		public void Fields_MemberDeepClone_KeepsAnElementsBatchSelection()
+		{
+			PRFields fields = new PRFields();
+			fields.Add(new PRElement { Code = "cinvcode", SelByBatch = true });
+			Assert.True(((PRElement)fields.MemberDeepClone()["cinvcode"]).SelByBatch);
 		}
 
 		[Fact]
@@ -204,6 +236,12 @@ namespace EVVOLIN.HR.PR.Tests
 			Assert.Equal("张三", copy["cName"]);
 			Assert.Equal("一车间", ((PRValue)copy["cdept"]).Display);
 			Assert.Equal("01", ((PRValue)row["cdept"]).Value);
+
+			// a step of an assign project
+			WGAssignProject project = new WGAssignProject();
+			project.Add(AssignStep("S1", "nwage"));
+			((WGAssignStep)project.MemberDeepClone()[0]).cItemName.Value = "nbonus";
+			Assert.Equal("nwage", ((WGAssignStep)project[0]).cItemName.Value);
 		}
 
 		static WGAssignStep AssignStep(string code, string item)
@@ -238,10 +276,22 @@ namespace EVVOLIN.HR.PR.Tests
 				Assert.Equal(copy.ProjectCode, step.AssignProject.Value);
 				Assert.Equal(from.cItemName.Value, step.cItemName.Value);
 				Assert.Equal(from.Formula.Content, step.Formula.Content);
+				Assert.Equal(step.AssignStepCode, step.Formula.Key);
+				step.cItemName.Display = "改";
+				Assert.Equal("计件工资", from.cItemName.Display);
 				// the original project keeps its steps
 				Assert.Equal("P1", from.AssignProject.Value);
 			}
 			Assert.NotEqual(((WGAssignStep)copy[0]).AssignStepCode, ((WGAssignStep)copy[1]).AssignStepCode);
+		}
+
+		[Fact]
+		public void Item_WithoutAKey_KeepsItsFormulaUnderTheEmptyKey()
+		{
+			PRItem item = new PRItem { Code = "nwage" };
+			item.Content = "nqty*nprice";
+			Assert.Equal("nqty*nprice", item.Formula.Content);
+			Assert.Equal("", item.QueryClass);
 		}
 
 		[Fact]

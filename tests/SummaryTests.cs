@@ -82,6 +82,10 @@ namespace EVVOLIN.HR.PR.Tests
 			Assert.Null(Summary("P1"));
 			Assert.Equal("D2|30|-|30", Summary("P2"));
 			Assert.True(da.CheckAmountPay(dept, "001", 2026, 1).Success);
+			// the department now last among the fields
+			object deptField = flds["cdeptcode"];
+			flds.Remove("cdeptcode");
+			flds.Add(deptField);
 			r = da.CollectPRPay(flds, dept, "001", 2026, 1);
 			Assert.True(r.Success, r.ExceptionMsg);
 			Assert.Equal(3, (int)_db.Scalar("select count(0) from wa_pramounttotal"));
@@ -110,7 +114,7 @@ namespace EVVOLIN.HR.PR.Tests
 		}
 	}
 
-	/// <summary>Payroll tables of hosts without the check flag (wa_gzdata.iCheckFlag): nothing to refuse, every open row updated.</summary>
+	/// <summary>Payroll tables of hosts without the check flag (wa_gzdata.iCheckFlag): nothing to refuse, every open row updated from its own year's summary.</summary>
 	public class SummaryNoCheckFlagTests : IClassFixture<Database>
 	{
 		private readonly Database _db;
@@ -127,6 +131,7 @@ namespace EVVOLIN.HR.PR.Tests
 			_db.Exec("insert into wa_gzdata (cGZGradeNum, cPsn_Num, cPsn_Name, cDept_Num, iYear, iMonth, iAccMonth, bDCBZ, bTFBZ, iCheckFlag, F_7) values "
 				+ "('001', 'P1', N'张三', 'D1', 2026, 1, 1, 0, 0, 1, 1)");
 			_db.Exec("alter table wa_gzdata drop column iCheckFlag");
+			_db.Exec("insert into wa_pramounttotal (cgzgradenum, iyear, imonth, cpsn_num, dsummoney) values ('001', 2025, 1, 'P1', 999)");
 			DAPRAmount da = new DAPRAmount(PRType.Individual);
 			PRTableData td;
 			da.GetPRData(out td, "1=0", "", 0, 0);
@@ -161,6 +166,10 @@ namespace EVVOLIN.HR.PR.Tests
 			DAPRAmount da = new DAPRAmount(PRType.Collectivity);
 			PRTableData td;
 			Assert.True(da.GetPRData(out td, "1=0", "", 0, 0).Success);
+			// the department last among the fields
+			object dept = td.ColFields["cdeptcode"];
+			td.ColFields.Remove("cdeptcode");
+			td.ColFields.Add(dept);
 
 			Result r = da.CollectPRPay(td.ColFields, "", "001", 2026, 1);
 			Assert.True(r.Success, r.ExceptionMsg);
@@ -301,9 +310,9 @@ namespace EVVOLIN.HR.PR.Tests
 			Assert.Equal(new[] { "格式A", "格式B" }, list.Cast<XmlImporter>().Select(x => x.Description).ToArray());
 			XmlImporter t = (XmlImporter)list[1];
 			Assert.Equal(k1 + "|demo|WA_PRDetail|<head cols='3'/>|<tail/>|0", t.Key + "|" + t.UserID + "|" + t.TableKey + "|" + t.XmlHead + "|" + t.XmlTail + "|" + t.Type);
-			Assert.False(da.CheckDescIsRepeat("格式A", "demo", 0));
-			Assert.True(da.CheckDescIsRepeat("格式A", "demo", 1));
-			Assert.True(da.CheckDescIsRepeat("格式X", "demo", 0));
+			Assert.True(da.CheckDescIsRepeat("格式A", "demo", 0));
+			Assert.False(da.CheckDescIsRepeat("格式A", "demo", 1));
+			Assert.False(da.CheckDescIsRepeat("格式X", "demo", 0));
 
 			t.Operate = OperateType.Modify;
 			t.Description = "格式C";

@@ -431,6 +431,13 @@ namespace EVVOLIN.HR.PR.Tests
 			Assert.Equal(0, da.CheckAssignRecordsIsAudit("001", 2026, 3, 1, "2026-03-01", "2026-03-31", " = 'G1'"));
 			da.Audit(false, " cwgname = 'G1' ");
 			Assert.Equal(0, da.CheckAssignRecordsIsAudit("001", 2026, 3, 0, "2026-03-01", "2026-03-02", " = 'G1'"));
+
+			// the team's work on 03-02 set to 0: the recalculation divides by it and is refused
+			_db.Exec("update wa_prassignprocess set EleVariable0003 = 0 where cwgname = 'G1' and cassigndate = '2026-03-02'");
+			r = da.CalcuteAssignResult(td, "");
+			_db.Exec("update wa_prassignprocess set EleVariable0003 = 3 where cwgname = 'G1' and cassigndate = '2026-03-02'");
+			Assert.False(r.Success);
+			Assert.Contains("Divide by zero error encountered.", r.ExceptionMsg);
 		}
 
 		[Fact]

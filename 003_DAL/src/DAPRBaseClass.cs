@@ -22,6 +22,7 @@ namespace EVVOLIN.HR.PR.DAL
 		protected string _PRTableCode;
 		protected string _keyCode;
 		protected string _strSaveSql = "";
+		protected SqlCommand _saveCmd = new SqlCommand(); //_strSaveSql中数值的参数
 		protected DARef _daRef = new DARef();
 		#region Internal classes
 
@@ -56,6 +57,16 @@ namespace EVVOLIN.HR.PR.DAL
         }
 
         /// <summary>
+        /// 把值作为参数加到命令中，返回在语句中引用它的参数名
+        /// </summary>
+        protected static string AddSqlParam(SqlCommand cmd, object value)
+        {
+            string name = "@p" + cmd.Parameters.Count;
+            cmd.Parameters.AddWithValue(name, value);
+            return name;
+        }
+
+        /// <summary>
         /// 检验当前月的薪资方案是否已经月结,若上月未月结,则提示信息,并返回
         /// </summary>
         public Result CheckWALastMonthIsOff(Month m, string cGZGradeNum)
@@ -76,6 +87,8 @@ namespace EVVOLIN.HR.PR.DAL
 
             //检验上月月结状态
             r = CheckWAAccMonthIsOff(mLast, cGZGradeNum);
+            if (!r.Success && r.ExceptionMsg != "") //检查本身出错，不当作已月结
+                return r;
             if (!r.Success)
             {
                 r.Success = true;
@@ -515,13 +528,16 @@ namespace EVVOLIN.HR.PR.DAL
 		protected Result SaveExecute(bool executeAtOnce)
 		{
             Result r = new Result();
-			if((_strSaveSql.Length > 50000 || executeAtOnce)&&_strSaveSql.Length > 0)
+			//SQL Server 一条命令最多2100个参数
+			if((_strSaveSql.Length > 50000 || _saveCmd.Parameters.Count > 2000 || executeAtOnce)&&_strSaveSql.Length > 0)
 			{
 				try
 				{
-					MngDataAccess.ExecuteByDotNetAdo("SET TRANSACTION ISOLATION LEVEL READ UNCOMMITTED; "
-                        + "\n" + "\r" + _strSaveSql);
+					_saveCmd.CommandText = "SET TRANSACTION ISOLATION LEVEL READ UNCOMMITTED; "
+                        + "\n" + "\r" + _strSaveSql;
+					MngDataAccess.ExecuteByDotNetAdo(_saveCmd);
 					_strSaveSql = "declare @i int ; set @i = 0; ";
+					_saveCmd = new SqlCommand();
 					r.Success = true;
 					return r;
 				}
@@ -530,6 +546,7 @@ namespace EVVOLIN.HR.PR.DAL
 					r.ExceptionMsg = "执行sql语句：" + _strSaveSql + "时出错,错误信息：" + e.Message;
 					r.Success = false;
 					_strSaveSql = "declare @i int ; set @i = 0; ";
+					_saveCmd = new SqlCommand();
 					return r;
 				}
 			}
@@ -596,7 +613,7 @@ namespace EVVOLIN.HR.PR.DAL
 			string sqlPostFix = "insert into " + _PRTableCode + " WITH (ROWLOCK) (";
 			dbValue = "values( ";
 			string sqlHand = "";
-			if(_PRTableCode.ToLower() == "wa_prdetail" && _PRTableCode.ToLower() == "wa_prwgdetail")
+			if(_PRTableCode.ToLower() == "wa_prdetail" || _PRTableCode.ToLower() == "wa_prwgdetail")
 			{
 				if(_PRTableCode.ToLower() == "wa_prdetail")
 					sqlHand = "set @i = 0; set @i = (select isnull(max(irecordid),1) from " + _PRTableCode + " WITH (NoLOCK) ) + 1; ";
@@ -648,13 +665,13 @@ namespace EVVOLIN.HR.PR.DAL
 						if(rd[field.Code].ToString() == "" || rd[field.Code].ToString().Replace(",","") == null)
 							dbValue = dbValue + 0 + ",";
 						else
-							dbValue = dbValue + rd[field.Code].ToString().Replace(",","") +",";
+							dbValue = dbValue + AddSqlParam(_saveCmd, rd[field.Code].ToString().Replace(",","")) +",";
 						break;
 					case (int)PRFieldType.UserDefNumeric:
 						if(rd[field.Code].ToString() == "" || rd[field.Code].ToString().Replace(",","") == null)
 							dbValue = dbValue + 0 + ",";
 						else
-							dbValue = dbValue + rd[field.Code].ToString().Replace(",","") +",";
+							dbValue = dbValue + AddSqlParam(_saveCmd, rd[field.Code].ToString().Replace(",","")) +",";
 						break;
 					case (int)PRFieldType.Date:
 						//增加日期的格式处理
@@ -736,13 +753,13 @@ namespace EVVOLIN.HR.PR.DAL
 							if(rd[field.Code].ToString() == "" || rd[field.Code].ToString() == null)
 								_strSaveSql = _strSaveSql + "0,";
 							else
-								_strSaveSql = _strSaveSql + rd[field.Code].ToString().Replace(",","") + ",";
+								_strSaveSql = _strSaveSql + AddSqlParam(_saveCmd, rd[field.Code].ToString().Replace(",","")) + ",";
 							break;
 						case (int)PRFieldType.UserDefNumeric:
 							if(rd[field.Code].ToString() == "" || rd[field.Code].ToString() == null)
 								_strSaveSql = _strSaveSql + "0,";
 							else
-								_strSaveSql = _strSaveSql + rd[field.Code].ToString().Replace(",","") +",";
+								_strSaveSql = _strSaveSql + AddSqlParam(_saveCmd, rd[field.Code].ToString().Replace(",","")) +",";
 							break;
 						case (int)PRFieldType.Date:
 							//增加日期的格式处理DateTime,ToString(),当为时间格式后20051015
@@ -855,6 +872,8 @@ namespace EVVOLIN.HR.PR.DAL
             }
             catch (Exception e)
             {
+                if (MngDataAccess.GetCnn().State == System.Data.ConnectionState.Open)
+                    MngDataAccess.GetCnn().Close();
                 throw e;
             }
 		}
@@ -876,20 +895,22 @@ namespace EVVOLIN.HR.PR.DAL
                     tableCode = field.AssTable;
                     GetRefObjectKeyCode(tableCode, ref refKeyCode, ref refDisplayField);
                     strSql = "select * from " + tableCode + " where ";
+                    SqlCommand cmd = new SqlCommand();
                     if (fldChg.DataType == (int)PRFieldType.String)
                     {
                         strSql = strSql + refKeyCode + " ='" + EscapeSql(rd[fldChg.Code].ToString()) + "' ";
                     }
                     else if (fldChg.DataType == (int)PRFieldType.Integer || fldChg.DataType == (int)PRFieldType.UserDefNumeric)
                     {
-                        strSql = strSql + refKeyCode + " =" + rd[fldChg.Code].ToString() + " ";
+                        strSql = strSql + refKeyCode + " =" + AddSqlParam(cmd, Convert.ToDecimal(rd[fldChg.Code].ToString())) + " ";
                     }
                     else if (fldChg.DataType == (int)PRFieldType.Reference)
                     {
                         PRValue prv = (PRValue)rd[fldChg.Code];
                         strSql = strSql + refKeyCode + " ='" + EscapeSql(prv.Value) + "' ";
                     }
-                    rs = MngDataAccess.ExecuteReaderByDotNetAdo(strSql);
+                    cmd.CommandText = strSql;
+                    rs = MngDataAccess.ExecuteReaderByDotNetAdo(cmd);
 
                     if (((System.Data.SqlClient.SqlDataReader)rs).Read())
                     {
@@ -899,7 +920,7 @@ namespace EVVOLIN.HR.PR.DAL
                         }
                         else if (field.DataType != (int)PRFieldType.Reference)
                         {
-                            rd[field.Code] = Convert.ToInt64(((System.Data.SqlClient.SqlDataReader)rs)[((PRField)field).AssItem].ToString());
+                            rd[field.Code] = Convert.ToDecimal(((System.Data.SqlClient.SqlDataReader)rs)[((PRField)field).AssItem].ToString());
                         }
                         else if (field.DataType == (int)PRFieldType.Reference)
                         {
@@ -954,13 +975,14 @@ namespace EVVOLIN.HR.PR.DAL
 						tableCode = field.AssTable;
 						GetRefObjectKeyCode(tableCode,ref refKeyCode,ref refDisplayField);
 						strSql = "select * from " + tableCode + " where ";
+						SqlCommand cmd = new SqlCommand();
 						if(fldChg.DataType == (int)PRFieldType.String)
 						{
 							strSql = strSql + refKeyCode +" ='" + EscapeSql(Convert.ToString(row[fldChg.Code])) + "' ";
 						}
 						else if(fldChg.DataType == (int)PRFieldType.Integer || fldChg.DataType == (int)PRFieldType.UserDefNumeric)
 						{
-							strSql = strSql + refKeyCode +" =" + row[fldChg.Code] + " ";
+							strSql = strSql + refKeyCode +" =" + AddSqlParam(cmd, Convert.ToDecimal(Convert.ToString(row[fldChg.Code]))) + " ";
 						}
 						else if(fldChg.DataType == (int)PRFieldType.Reference)
 						{
@@ -968,7 +990,8 @@ namespace EVVOLIN.HR.PR.DAL
 							strSql = strSql + refKeyCode +" ='" + EscapeSql(prv.Value) + "' ";
 						}
 						
-						rs = MngDataAccess.ExecuteReaderByDotNetAdo(strSql);
+						cmd.CommandText = strSql;
+						rs = MngDataAccess.ExecuteReaderByDotNetAdo(cmd);
 						if(((System.Data.SqlClient.SqlDataReader)rs).Read())
 						{
 							if(field.DataType == (int)PRFieldType.String)
@@ -977,7 +1000,7 @@ namespace EVVOLIN.HR.PR.DAL
 							}
 							else if(field.DataType != (int)PRFieldType.Reference)
 							{
-								row[field.Code] = Convert.ToInt64(((System.Data.SqlClient.SqlDataReader)rs)[((PRField)field).AssItem].ToString());
+								row[field.Code] = Convert.ToDecimal(((System.Data.SqlClient.SqlDataReader)rs)[((PRField)field).AssItem].ToString());
 							}
 							else if(field.DataType == (int)PRFieldType.Reference)
 							{
@@ -1073,16 +1096,21 @@ namespace EVVOLIN.HR.PR.DAL
 
             MngDataAccess.ExecuteByDotNetAdo("create table " + tmpTableCode + " (" + _keyCode + " nvarchar(36))");
 
+            Result r;
             foreach (PRRowData row in td)
             {
                 if (row.Operate == OperateType.UnOperate || row.Operate == OperateType.Modify)
                 {
                     _strSaveSql = _strSaveSql + "insert into " + tmpTableCode + "(" + _keyCode +
                         ") values('" + EscapeSql(row.Key.Replace("{", "").Replace("}", "")) + "')";
-                    SaveExecute(false);
+                    r = SaveExecute(false);
+                    if (!r.Success)
+                        throw new Exception(r.ExceptionMsg);
                 }
             }
-            SaveExecute(true);
+            r = SaveExecute(true);
+            if (!r.Success)
+                throw new Exception(r.ExceptionMsg);
         }
 
         protected void DropTmpByTableData(string tmpTableCode)

@@ -65,10 +65,10 @@ namespace EVVOLIN.HR.PR.CalcOrder
 				{
 	                
 					//判断公式中包含此条目
-					if(System.Text.RegularExpressions.Regex.Match(step.Formula.ToLower(),innerStep.Item.ToLower()).Length>0)
+					if(System.Text.RegularExpressions.Regex.Match(step.Formula.ToLower(),@"(?<!\w)"+Regex.Escape(innerStep.Item.ToLower())+@"(?!\w)").Length>0)
 					{
 						//判断此条目在当前执行过程中不曾被执行
-						if(System.Text.RegularExpressions.Regex.Match(pass.ToLower(),_split+innerStep.Key.ToLower()).Length>0)
+						if((pass.ToLower()+_split).Contains(_split+innerStep.Key.ToLower()+_split))
 						{
 							rtnResult.ErrMsg=MngMultiLan.LoadFormat("EVVOLIN.HR.WA.CalcOrder.calcorder.00139",innerStep.Display);
 							rtnResult.ExceptionMsg="公式"+step.Key+"执行过程"+pass;
@@ -82,7 +82,7 @@ namespace EVVOLIN.HR.PR.CalcOrder
 				}
 				calculatedItems.Add(step);
 				
-				if(System.Text.RegularExpressions.Regex.Match(step.Formula.ToLower(),sBeginItem.ToLower()).Length>0)
+				if(System.Text.RegularExpressions.Regex.Match(step.Formula.ToLower(),@"(?<!\w)"+Regex.Escape(sBeginItem.ToLower())+@"(?!\w)").Length>0)
 				{
 					int tmpIndex=calculatedItems.GetIndex(step.Key);
 					if(tmpIndex<this.index ||this.index<0)
@@ -261,7 +261,10 @@ namespace EVVOLIN.HR.PR.CalcOrder
 							break;
 						Index=Index+1 ;
 					}
-					this[Index]=value;
+					if(Index<this.Count)
+						this[Index]=value;
+					else
+						this.Add(value);
 				}
 				catch (Exception ex)
 				{

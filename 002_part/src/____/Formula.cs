@@ -26,7 +26,7 @@ namespace EVVOLIN.HR.PR.Model
         {
             this._code = code;
             this._key = key;
-            this._queryClass = key.Substring(0, key.Length - code.Length);
+            this._queryClass = key.Length > code.Length ? key.Substring(0, key.Length - code.Length) : "";
         }
 
 		public Formula()

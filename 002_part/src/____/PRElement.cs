@@ -82,6 +82,7 @@ namespace EVVOLIN.HR.PR.Model
             obj.Manufacture = this.Manufacture;
             obj.ManuFactureFld = this.ManuFactureFld;
             obj.FilterValue = this.FilterValue;
+            obj.SelByBatch = this.SelByBatch;
             return obj;
         }
     }

@@ -186,10 +186,10 @@ namespace EVVOLIN.HR.PR.Model
 			{
                 if (fld.DataType == (int)PRDataType.uf_refer)
 				{
-					strXml = strXml+ '\n'+ '\r'+"<PRValue Code='" +fld.Code.ToLower()+ "' Value='" + ((PRValue)this[fld.Code]).Value.ToString() + "' Description='"+ ((PRValue)this[fld.Code]).Display.ToString()+"'/>";
+					strXml = strXml+ '\n'+ '\r'+"<PRValue Code='" +fld.Code.ToLower()+ "' Value='" + System.Security.SecurityElement.Escape(((PRValue)this[fld.Code]).Value.ToString()) + "' Description='"+ System.Security.SecurityElement.Escape(((PRValue)this[fld.Code]).Display.ToString())+"'/>";
 				}
 				else
-				strXml = strXml+ '\n'+ '\r'+ "<PRValue Code='" +fld.Code.ToLower()+ "' Value='" + this[fld.Code].ToString() + "' Description=''/>";
+				strXml = strXml+ '\n'+ '\r'+ "<PRValue Code='" +fld.Code.ToLower()+ "' Value='" + System.Security.SecurityElement.Escape(this[fld.Code].ToString()) + "' Description=''/>";
 				
 			}
 

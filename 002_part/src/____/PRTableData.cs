@@ -82,7 +82,10 @@ namespace EVVOLIN.HR.PR.Model
 							break;
 						index++;
 					}
-					this[index] = value;
+					if (index < this.Count)
+						this[index] = value;
+					else
+						this.Add(value);
 				}
 				catch (Exception ex)
 				{

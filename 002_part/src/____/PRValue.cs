@@ -28,5 +28,16 @@ namespace EVVOLIN.HR.PR.Model
 			get {return _strDisplay;}
 			set {_strDisplay = value;}
 		}
+
+		/// <summary>
+		/// 深度拷贝
+		/// </summary>
+		public PRValue MemberDeepClone()
+		{
+			PRValue obj = new PRValue();
+			obj.Value = this.Value;
+			obj.Display = this.Display;
+			return obj;
+		}
 	}
 }

@@ -250,7 +250,7 @@ namespace EVVOLIN.HR.PR.DAL
         }
         public clsSqlPart GetQueryItem(ref Formula fld)
         {
-            if (fld.Content.Trim().Length == 0)
+            if (fld.Content == null || fld.Content.Trim().Length == 0)
                 return null;
             clsSqlPart _clsSqlPart = null;
             string sKey = "";
@@ -352,9 +352,11 @@ namespace EVVOLIN.HR.PR.DAL
                         }
                         rcrd.MoveNext();
                     }
+                    rcrd.Close();
                 }
                 catch (Exception ex)
                 {
+                    _queryCache.Clear(); //读了一部分的缓存不能留下，下次重新读取
                     _rs.Success = false;
                     _rs.ExceptionMsg = ex.Message;
                     _rs.ErrMsg = "取公式出错 GetCalSqlCache()";

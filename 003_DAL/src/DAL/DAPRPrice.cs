@@ -39,6 +39,7 @@ namespace EVVOLIN.HR.PR.DAL
 			string sViewTable = " from (select '' as a) as jointable,"; //from
           
 			string sWhere = " where 1=1 "; //sWhere
+			SqlCommand cmd = new SqlCommand();
 
 			bool bWLGYLX;
 			if (eles["cinvcode"] == null)
@@ -86,7 +87,7 @@ namespace EVVOLIN.HR.PR.DAL
 							else
 							{
 								if(ele.FilterValue != "" && ele.FilterValue != null)
-									sql = sql + ele.FilterValue +" as " + ele.Code + ",";
+									sql = sql + AddSqlParam(cmd, ele.FilterValue) +" as " + ele.Code + ",";
 								else
 									sql = sql + " 0 as " + ele.Code + ",";
 							}
@@ -95,7 +96,7 @@ namespace EVVOLIN.HR.PR.DAL
 						else
 						{
 							if(ele.FilterValue != "" && ele.FilterValue != null)
-								sql = sql + ele.FilterValue +" as " + ele.Code + ",";
+								sql = sql + AddSqlParam(cmd, ele.FilterValue) +" as " + ele.Code + ",";
 							else
 								sql = sql + " 0 as " + ele.Code + ",";
 						}
@@ -180,7 +181,8 @@ namespace EVVOLIN.HR.PR.DAL
 			
 			try
 			{
-				SqlDataReader dataReader = MngDataAccess.ExecuteReaderByDotNetAdo(sql);
+				cmd.CommandText = sql;
+				SqlDataReader dataReader = MngDataAccess.ExecuteReaderByDotNetAdo(cmd);
 				td = FillPRTableData(dataReader,eles);
 				r.Success = true;
 				return r;
@@ -197,12 +199,12 @@ namespace EVVOLIN.HR.PR.DAL
 		{
 			DAHRQuery da = new DAHRQuery();
 			EVVOLIN.HR.PR.Model.Result r = new EVVOLIN.HR.PR.Model.Result();
+			string strTmpTable = "";
 
 			try
 			{
 
 				//构造关键字集合
-				string strTmpTable;
 				CreateTmpByTableData(td,out strTmpTable);
 
 				string sWhere = " " + _PRTableCode + "." + _keyCode + " in (select " + _keyCode + " from " + strTmpTable + ")";
@@ -229,6 +231,8 @@ namespace EVVOLIN.HR.PR.DAL
 				r.Success = false;
 				r.ExceptionMsg = e.Message;
 				r.ErrMsg = MngMultiLan.LoadID("EVVOLIN.HR.WA.DAL.daprdetail.00057");
+				if (strTmpTable != "")
+					DropTmpByTableData(strTmpTable);
 			}
 			return r;
 		}

@@ -538,7 +538,9 @@ namespace EVVOLIN.HR.PR.DAL
                 itemLen = Convert.ToInt16(rd.Fields["iItemLen"].Value.ToString());
                 itemDec = Convert.ToInt16(rd.Fields["iItemDec"].Value.ToString());
                 refObject = rd.Fields["vReferenceObj"].Value.ToString();
-                return rd.Fields["cAssEle"].Value.ToString();
+                string assEle = rd.Fields["cAssEle"].Value.ToString();
+                rd.Close();
+                return assEle;
             }
             else
             {
@@ -546,6 +548,7 @@ namespace EVVOLIN.HR.PR.DAL
                 itemLen = -1;
                 itemDec = -1;
                 refObject = "";
+                rd.Close();
                 return "";
             }
         } 

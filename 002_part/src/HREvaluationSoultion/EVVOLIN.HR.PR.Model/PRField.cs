@@ -87,7 +87,7 @@ namespace EVVOLIN.HR.PR.Model
 
 		public string TranslateToXmlPart()
 		{
-			return "<Field Code='"+this.Code.ToLower()+"' DataType='"+this.DataType+"' DefaultValue='"+this.DefaultValue+"'/>";	
+			return "<Field Code='"+this.Code.ToLower()+"' DataType='"+this.DataType+"' DefaultValue='"+System.Security.SecurityElement.Escape(this.DefaultValue)+"'/>";	
 		}
 		public void TranslateFromXmlPart(XmlElement ele)
 		{

@@ -38,7 +38,10 @@ namespace EVVOLIN.HR.PR.Model
 						break;
 					i++;
 				}
-				this[i]=value;
+				if(i<this.Count)
+					this[i]=value;
+				else
+					this.Add(value);
 			}
 		}
 

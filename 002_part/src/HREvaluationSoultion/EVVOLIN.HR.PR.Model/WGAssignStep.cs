@@ -161,10 +161,10 @@ namespace EVVOLIN.HR.PR.Model
             newAssignStep.ModifyByUser = ModifyByUser;
             newAssignStep.NeedCheck = NeedCheck;
 
-            newAssignStep.CalcType = CalcType;
+            newAssignStep.CalcType = CalcType.MemberDeepClone();
             newAssignStep.MemberType = MemberType;
-            newAssignStep.cItemName = cItemName;
-            newAssignStep.ItemType=ItemType;
+            newAssignStep.cItemName = cItemName.MemberDeepClone();
+            newAssignStep.ItemType=ItemType.MemberDeepClone();
 
             newAssignStep.AssignStepDesc=AssignStepDesc;
 
@@ -180,14 +180,14 @@ namespace EVVOLIN.HR.PR.Model
             WGAssignStep newWGAssignStep = (WGAssignStep)this.MemberDeepClone();
 
             //复制格子数据
-            newWGAssignStep.CalcType = CalcType;
+            newWGAssignStep.CalcType = CalcType.MemberDeepClone();
             newWGAssignStep.MemberType = MemberType;
-            newWGAssignStep.cItemName = cItemName;
-            newWGAssignStep.ItemType = ItemType;
+            newWGAssignStep.cItemName = cItemName.MemberDeepClone();
+            newWGAssignStep.ItemType = ItemType.MemberDeepClone();
 
             newWGAssignStep.AssignStepDesc = AssignStepDesc;
-            newWGAssignStep.AssignStepCode = Guid.NewGuid().ToString();
             newWGAssignStep.Formula = this.Formula.MemberDeepClone();
+            newWGAssignStep.AssignStepCode = Guid.NewGuid().ToString();
             newWGAssignStep.Order = Order;
             
 

@@ -230,6 +230,7 @@ namespace EVVOLIN.HR.PR.DAL
             else
             {
                 MngDataAccess.U8Cnn.CommitTrans();
+                _fldsCache.Clear(); //项目已改变，下次取项目时重新读取
             }
             if (rs.Success == true)//修改提交后修改工资单状态表
             {
@@ -402,7 +403,8 @@ namespace EVVOLIN.HR.PR.DAL
             foreach (Formula fml in fld.Formulas)
             {
                 queryFormula = fml;
-                _dAHRQuery.SetQueryValueToField(ref queryFormula);
+                rs = _dAHRQuery.SetQueryValueToField(ref queryFormula);
+                if (!rs.Success) return rs;
                 fml.SqlPart = _dAHRQuery.GetQueryItem(ref queryFormula);
                 if ((fld.DataType == 4 || fld.DataType == 3) && fml.Content != "")
                 {

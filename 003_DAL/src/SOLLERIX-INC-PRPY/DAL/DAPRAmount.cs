@@ -183,7 +183,7 @@ namespace EVVOLIN.HR.PR.DAL
                         break;
                     case "cdeptcode":
                         strSql = strSql + " cdeptcode,";
-                        strSqlSelect = strSqlSelect + " wa_prworkgroup.cdepcode, ";
+                        strSqlSelect = strSqlSelect + " wa_prworkgroup.cdepcode,";
                         strSqlGroup = strSqlGroup + " wa_prworkgroup.cdepcode,";
                         break;
                     case "cwgname":
@@ -258,7 +258,7 @@ namespace EVVOLIN.HR.PR.DAL
                         break;
                     case "cdeptcode":
                         strSql = strSql + " cdeptcode,";
-                        strSqlSelect = strSqlSelect + " wa_psn.cdept_num, ";
+                        strSqlSelect = strSqlSelect + " wa_psn.cdept_num,";
                         break;
                     case "cpsn_num":
                         strSql = strSql + " cpsn_num,";
@@ -346,7 +346,7 @@ namespace EVVOLIN.HR.PR.DAL
             string strSql = "select COLUMNPROPERTY(OBJECT_ID('wa_gzdata'),'iCheckFlag','PRECISION') " + (char)10 + (char)13;
             
             _strSaveSql = _strSaveSql + "update wa_gzdata set f_7 = wa_pramounttotal.dsummoney from wa_gzdata left join wa_pramounttotal ";
-            _strSaveSql = _strSaveSql + "on wa_gzdata.cgzgradenum = wa_pramounttotal.cgzgradenum and wa_gzdata.iMonth = wa_pramounttotal.imonth ";
+            _strSaveSql = _strSaveSql + "on wa_gzdata.cgzgradenum = wa_pramounttotal.cgzgradenum and wa_gzdata.iYear = wa_pramounttotal.iyear and wa_gzdata.iMonth = wa_pramounttotal.imonth ";
             _strSaveSql = _strSaveSql + "and wa_gzdata.cpsn_num = wa_pramounttotal.cpsn_num left join wa_psn on wa_psn.cpsn_num = wa_gzdata.cpsn_num and wa_psn.cgzgradenum = wa_gzdata.cgzgradenum and wa_psn.bprcal = 1 where wa_gzdata.cgzgradenum = '" + SqlLiteral(gZGradeNum) + "' and wa_gzdata.bdcbz = 0 and wa_gzdata.btfbz = 0 and wa_gzdata.iaccmonth = " + month + " and wa_gzdata.iYear = " + year + " " + (char)10 + (char)13;
 
             //sql语句中存在iCheckFlag字段
@@ -479,6 +479,7 @@ namespace EVVOLIN.HR.PR.DAL
             }
             else
             {
+                ADODB.Recordset rs1 = null;
                 try
                 {
                     string strSql;
@@ -492,7 +493,7 @@ namespace EVVOLIN.HR.PR.DAL
 
                     PRFields flds = new PRFields();
 
-                    ADODB.Recordset rs1 = MngDataAccess.ExecuteReader(strSql);  //dotnetado
+                    rs1 = MngDataAccess.ExecuteReader(strSql);  //dotnetado
                     rs1.MoveFirst();
                     while (!rs1.EOF && !rs1.BOF)
                     {
@@ -523,6 +524,8 @@ namespace EVVOLIN.HR.PR.DAL
                 }
                 catch (System.Exception ex)
                 {
+                    if (rs1 != null && rs1.State == ((int)ADODB.ObjectStateEnum.adStateOpen))
+                        rs1.Close();
                     throw ex;
                 }
             }

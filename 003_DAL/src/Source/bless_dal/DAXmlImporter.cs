@@ -92,11 +92,11 @@ namespace EVVOLIN.HR.PR.DAL
             string sqlSelect = " select 0 from WA_PRXmlImporter where cDesc = N'" + EscapeSql(sDesc) + "' and cUserID =N'" + EscapeSql(userID) + "' and itype = " + type + " ";
             if (MngDataAccess.ExecuteReadRow(sqlSelect) > 0)
             {
-                return false;
+                return true;
             }
             else
             {
-                return true;
+                return false;
             }
 
         }

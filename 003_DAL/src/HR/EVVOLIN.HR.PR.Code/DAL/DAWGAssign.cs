@@ -481,6 +481,7 @@ namespace EVVOLIN.HR.PR.DAL
                             " 1=2 ", Convert.ToInt16(((PRValue)((Hashtable)row)["cassigntype"]).Value),
                             ((Hashtable)row)["cassigndate"].ToString(), ((Hashtable)row)["cenddate"].ToString(),
                             cPRItem);
+                        if (r.Success == false) return r;
                     }
                 }
                 r.Success = true;

@@ -153,7 +153,7 @@ namespace EVVOLIN.HR.PR.DAL
                     if (fld.EleType == (int)(ElementType.Price))
                     {
                         //根据不同信息项的精度来格式化数据，保留需要的小数后几位
-                        rd[fld.Code] = string.Format("{0:n" + fld.DataDec + "}", "0");
+                        rd[fld.Code] = string.Format("{0:n" + fld.DataDec + "}", 0);
                     }
                 }
                 result.Success = false;
@@ -276,7 +276,7 @@ namespace EVVOLIN.HR.PR.DAL
                                     MngDataAccess.ExecuteByDotNetAdo(dropSql);
                                     result.ExceptionMsg += "\n\rCalculate 执行sql语句" + sql + "时出错" + err.Message;
 
-                                    if (((SqlException)err).Number.ToString() == "1205")
+                                    if (err is SqlException && ((SqlException)err).Number.ToString() == "1205")
                                         result.ErrMsg = "有用户正在执行保存，请稍候再试!";
                                     else
                                         result.ErrMsg += "\n\r解析公式" + MngMultiLan.LoadFormat("U8.HR.WA.DAL.daprdetail.00026", prItem.Name) + MngMultiLan.LoadID("U8.WA.GZSQL.jk_mdl.00826");
@@ -315,7 +315,7 @@ namespace EVVOLIN.HR.PR.DAL
                                     MngDataAccess.ExecuteByDotNetAdo(dropSql);
                                     result.ExceptionMsg += "\n\rCalculate 执行sql语句" + sql + "时出错" + err.Message;
 
-                                    if (((SqlException)err).Number.ToString() == "1205")
+                                    if (err is SqlException && ((SqlException)err).Number.ToString() == "1205")
                                         result.ErrMsg = "有用户正在执行保存，请稍候再试!";
                                     else
                                         result.ErrMsg += "\n\r读缓存" + MngMultiLan.LoadFormat("U8.HR.WA.DAL.daprdetail.00026", prItem.Name) + MngMultiLan.LoadID("U8.WA.GZSQL.jk_mdl.00826");
@@ -363,6 +363,7 @@ namespace EVVOLIN.HR.PR.DAL
                             rs.MoveNext();
                         }
                     }
+                    rs.Close();
                 }
                 else
                 {
@@ -379,6 +380,7 @@ namespace EVVOLIN.HR.PR.DAL
                             rs.MoveNext();
                         }
                     }
+                    rs.Close();
                 }
                 return tableData;
             }
@@ -586,6 +588,8 @@ namespace EVVOLIN.HR.PR.DAL
             string fromSql = "";
             string wherSql = "";
             string pWhere = "";
+            string inList;
+            SqlCommand cmd = new SqlCommand();
 
             td = null;
 
@@ -680,7 +684,7 @@ namespace EVVOLIN.HR.PR.DAL
                                     sql = sql + " 0 as " + fld.Code + ",";
                                 else
                                 {
-                                    sql = sql + fld.DefaultValue + " as " + fld.Code + ",";
+                                    sql = sql + AddSqlParam(cmd, fld.DefaultValue) + " as " + fld.Code + ",";
                                 }
                                 break;
                             case (int)HRRptDBWrap.eumFieldDataTypes.NumType:
@@ -688,7 +692,7 @@ namespace EVVOLIN.HR.PR.DAL
                                     sql = sql + " 0 as " + fld.Code + ",";
                                 else
                                 {
-                                    sql = sql + fld.DefaultValue + " as " + fld.Code + ",";
+                                    sql = sql + AddSqlParam(cmd, fld.DefaultValue) + " as " + fld.Code + ",";
                                 }
                                 break;
                         }
@@ -748,8 +752,13 @@ namespace EVVOLIN.HR.PR.DAL
                             {
                                 if (fld.DefaultValue != "" && fld.DefaultValue != null)
                                 {
-                                    wherSql = wherSql + " and wa_prprice." + fld.Code + " in (" + fld.DefaultValue.Replace(";", ",") + ") ";
-                                    pWhere = pWhere + " and wa_prprice." + fld.Code + " in(" + fld.DefaultValue.Replace(";", ",") + ") ";
+                                    //以分号或逗号分隔的多个数值，各作为一个参数
+                                    inList = "";
+                                    foreach (string v in fld.DefaultValue.Split(';', ','))
+                                        inList = inList + AddSqlParam(cmd, v) + ",";
+                                    inList = inList.Substring(0, inList.Length - 1);
+                                    wherSql = wherSql + " and wa_prprice." + fld.Code + " in (" + inList + ") ";
+                                    pWhere = pWhere + " and wa_prprice." + fld.Code + " in(" + inList + ") ";
                                 }
                             }
                             else
@@ -775,7 +784,7 @@ namespace EVVOLIN.HR.PR.DAL
                                         sql = sql + " 0 as " + fld.Code + ",";
                                     else
                                     {
-                                        sql = sql + fld.DefaultValue + " as " + fld.Code + ",";
+                                        sql = sql + AddSqlParam(cmd, fld.DefaultValue) + " as " + fld.Code + ",";
                                     }
                                     break;
                                 case (int)HRRptDBWrap.eumFieldDataTypes.NumType:
@@ -783,7 +792,7 @@ namespace EVVOLIN.HR.PR.DAL
                                         sql = sql + " 0 as " + fld.Code + ",";
                                     else
                                     {
-                                        sql = sql + fld.DefaultValue + " as " + fld.Code + ",";
+                                        sql = sql + AddSqlParam(cmd, fld.DefaultValue) + " as " + fld.Code + ",";
                                     }
                                     break;
                                 case (int)HRRptDBWrap.eumFieldDataTypes.ReferenceType:
@@ -827,7 +836,8 @@ namespace EVVOLIN.HR.PR.DAL
                 fromSql = fromSql + fromStr;
                 wherSql = wherSql + " and " + priceWhere;
                 sql = sql + fromSql + wherSql;
-                recordQty = recordQty * Convert.ToInt64(MngDataAccess.ExecuteScalarByDotNetAdo("select count(0) from wa_prprice where 1=1 " + pWhere));
+                cmd.CommandText = "select count(0) from wa_prprice where 1=1 " + pWhere;
+                recordQty = recordQty * Convert.ToInt64(MngDataAccess.ExecuteScalarByDotNetAdo(cmd));
             }
             try
             {
@@ -840,7 +850,8 @@ namespace EVVOLIN.HR.PR.DAL
                 }
 
                 SqlDataReader sdr;
-                sdr = MngDataAccess.ExecuteReaderByDotNetAdo(sql);
+                cmd.CommandText = sql;
+                sdr = MngDataAccess.ExecuteReaderByDotNetAdo(cmd);
                 td = FillPRTableData(sdr, eles);
 
                 if (!byPrice)

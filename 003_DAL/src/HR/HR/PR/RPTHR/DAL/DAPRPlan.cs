@@ -208,6 +208,7 @@ namespace EVVOLIN.HR.PR.DAL
                         rs.MoveNext();
                     }
                 }
+                rs.Close();
 
                 return ret;
             }
@@ -403,6 +404,7 @@ namespace EVVOLIN.HR.PR.DAL
                         rs.MoveNext();
                     }
                 }
+                rs.Close();
                 return ret;
             }
             catch (Exception er)
