@@ -109,7 +109,7 @@ namespace EVVOLIN.HR.PR.DAL
                             }
                             else
                             {
-                                strWhere += " and (isnull(wa_prprice." + fld.Code + ",0) = " + rd[fld.Code].ToString().Replace(",", "") +
+                                strWhere += " and (isnull(wa_prprice." + fld.Code + ",0) = " + Convert.ToDecimal(rd[fld.Code].ToString()).ToString(System.Globalization.CultureInfo.InvariantCulture) +
                                         "  or isnull(wa_prprice." + fld.Code + ",0) = 0)  ";
                             }
                             
@@ -121,7 +121,7 @@ namespace EVVOLIN.HR.PR.DAL
                             }
                             else
                             {
-                                strWhere += " and (isnull(wa_prprice." + fld.Code + ",0) = " + rd[fld.Code].ToString().Replace(",", "") +
+                                strWhere += " and (isnull(wa_prprice." + fld.Code + ",0) = " + Convert.ToDecimal(rd[fld.Code].ToString()).ToString(System.Globalization.CultureInfo.InvariantCulture) +
                                         "  or isnull(wa_prprice." + fld.Code + ",0) = 0)  ";
                             }
                             
