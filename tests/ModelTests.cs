@@ -64,25 +64,15 @@ namespace EVVOLIN.HR.PR.Tests
 		}
 
 		[Fact]
-		public void CalcOrder_StepKeyThatBeginsAnotherStepsKey_IsNoCircularReference()
+		public void CalcOrder_KeysAndItemNamesAreMatchedWhole()
 		{
+			// item1 inside item10's path is no circular reference; na inside nab is no dependency
 			Steps steps = new Steps();
 			steps.Add(NewStep("item10", "na", P + "nb*2"));
-			steps.Add(NewStep("item1", "nb", P + "npieces+1"));
+			steps.Add(NewStep("item1", "nb", P + "nab+1"));
 			Result r = new CalcOrder.CalcOrder().GetCalcOrder(ref steps);
 			Assert.True(r.Success, r.ErrMsg);
 			Assert.Equal(new[] { "item1", "item10" }, Keys(steps));
-		}
-
-		[Fact]
-		public void CalcOrder_ItemNameInsideALongerName_IsNoDependency()
-		{
-			Steps steps = new Steps();
-			steps.Add(NewStep("A", "na", P + "nb*2"));
-			steps.Add(NewStep("B", "nb", P + "nab+1"));
-			Result r = new CalcOrder.CalcOrder().GetCalcOrder(ref steps);
-			Assert.True(r.Success, r.ErrMsg);
-			Assert.Equal(new[] { "B", "A" }, Keys(steps));
 		}
 
 		[Fact]
