@@ -1,7 +1,7 @@
 -- 宿主ERP（U8）的表：计件工资模块的DAL与宿主组件读写的部分，只有表结构和新建账套时预置的数据
 -- Stand-in for the host ERP's schema (system database ufsystem and account database UFDATA_001_2026):
 -- only the tables and columns the module's DAL and the host stand-ins use, plus the rows a fresh
--- account 001 / year 2026 holds. The module's own tables and dictionary rows are in 003_DAL/sql/module.sql.
+-- account 001 / year 2026 holds. The module's own tables and dictionary rows are in EVVOLIN.HR.PR.DAL/sql/module.sql.
 
 -- 系统库：子系统启用与年度结账（iyear 9999 行记启用日期），会计期间
 create table ufsystem..ua_account_sub (cacc_id nvarchar(3), iyear int, csub_id nvarchar(2), bclosing bit default 0, dsuboridate datetime)
