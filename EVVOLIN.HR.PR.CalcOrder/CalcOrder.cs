@@ -161,22 +161,22 @@ namespace EVVOLIN.HR.PR.CalcOrder
             PrecisionType type ;
             switch(precision)
             {
-                case 2:
+                case (int)PrecisionType.RoundToYuan:
                     type= PrecisionType.RoundToYuan;
                     break;
-                case 3:
+                case (int)PrecisionType.RoundToJiao:
                     type= PrecisionType.RoundToJiao;
                     break;
-                case 4:
+                case (int)PrecisionType.FloorToYuan:
                     type= PrecisionType.FloorToYuan;
                     break;
-                case 5:
+                case (int)PrecisionType.FloorToJiao:
                     type= PrecisionType.FloorToJiao;
                     break;
-                case 6:
+                case (int)PrecisionType.CeilingToYuan:
                     type= PrecisionType.CeilingToYuan;
                     break;
-                case 7:
+                case (int)PrecisionType.CeilingToJiao:
                     type= PrecisionType.CeilingToJiao;
                     break;
                 default:
@@ -240,7 +240,7 @@ namespace EVVOLIN.HR.PR.CalcOrder
 				{
 					foreach(Step innerStep in this)
 					{
-						if(innerStep.Key.ToString().ToLower()==keyValue.ToLower().Replace("{","").Replace("}",""))
+						if(innerStep.Key.ToLower()==keyValue.ToLower().Replace("{","").Replace("}",""))
 							return innerStep;
 					}
 					return null;

@@ -8,13 +8,13 @@ namespace EVVOLIN.HR.PR.Model
 	[ClassInterface(ClassInterfaceType.AutoDual)]
 	public class GZNum
 	{
-        private string _gZNum;
+        private string _gZCode;
         private string _gZName;
 
         public string GZCode
         {
-            get { return _gZNum; }
-            set { _gZNum = value; }
+            get { return _gZCode; }
+            set { _gZCode = value; }
         }
 
         public string GZName

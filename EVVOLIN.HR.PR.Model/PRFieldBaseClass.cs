@@ -74,7 +74,7 @@ namespace EVVOLIN.HR.PR.Model
 		/// </summary>
 		public string RefObject
 		{
-			get {return _refObject as string;}
+			get {return _refObject;}
 			set {_refObject = value;}
 		}
 

@@ -228,12 +228,12 @@ namespace EVVOLIN.HR.PR.Model
 			}
 			
 
-			foreach(XmlElement _xmlEles in eles.ChildNodes)
+			foreach(XmlElement xmlEle in eles.ChildNodes)
 			{
 				try
 				{
 				//元素是否存在公共属性集合
-                PRField fld = (PRField)flds[_xmlEles.GetAttribute("Code")];
+                PRField fld = (PRField)flds[xmlEle.GetAttribute("Code")];
 
                 if (Operate == OperateType.Add && fld.DataType == (int)PRDataType.uf_auto)
                 {
@@ -246,12 +246,12 @@ namespace EVVOLIN.HR.PR.Model
 
                     if (fld.DataType == (int)PRDataType.uf_refer)
                     {
-                        ((PRValue)base[fld.Code]).Value = _xmlEles.GetAttribute("Value");
-                        ((PRValue)base[fld.Code]).Display = _xmlEles.GetAttribute("Description").ToString();
+                        ((PRValue)base[fld.Code]).Value = xmlEle.GetAttribute("Value");
+                        ((PRValue)base[fld.Code]).Display = xmlEle.GetAttribute("Description").ToString();
                     }
                     else
                     {
-                        base[fld.Code] = _xmlEles.GetAttribute("Value");
+                        base[fld.Code] = xmlEle.GetAttribute("Value");
                     }
                 }
 				}

@@ -52,14 +52,12 @@ namespace EVVOLIN.HR.PR.Model
 		{
 			get 
 			{
-				PRRowData prRow;
                 if (keyValue == null) keyValue = string.Empty;
 				try 
 				{
-					foreach(object tmpRow in this)
+					foreach(PRRowData prRow in this)
 					{
-						prRow = (PRRowData)tmpRow;
-                        if (prRow.Key.ToString().ToLower() == keyValue.ToLower().Replace("{","").Replace("}",""))
+                        if (prRow.Key.ToLower() == keyValue.ToLower().Replace("{","").Replace("}",""))
 							return prRow;
 					}
 					return null;
@@ -74,10 +72,8 @@ namespace EVVOLIN.HR.PR.Model
 				try 
 				{
 					int index = 0;
-					PRRowData tmpRow;
-					foreach(object tmpRowTemp in this)
+					foreach(PRRowData tmpRow in this)
 					{
-						tmpRow = (PRRowData)tmpRowTemp;
                         if (tmpRow.Key.ToLower() == keyValue.ToLower())
 							break;
 						index++;
@@ -103,10 +99,8 @@ namespace EVVOLIN.HR.PR.Model
 		{
 			PRTableData obj = new PRTableData(_key);
             obj.ColFields = this.ColFields;
-			PRRowData tmpRow;
-			foreach(object tmpRowTemp in this)
+			foreach(PRRowData tmpRow in this)
 			{
-				tmpRow = (PRRowData)tmpRowTemp;
 				obj.Add(tmpRow.MemberDeepClone());
 			}
  			return obj;
@@ -118,11 +112,9 @@ namespace EVVOLIN.HR.PR.Model
         public virtual bool Remove(string keyValue)
 		{
 			int index = 0;
-			PRRowData tmpRow;
-			foreach(object tmpRowTemp in this)
+			foreach(PRRowData tmpRow in this)
 			{
-				tmpRow= (PRRowData)tmpRowTemp;
-                if (tmpRow.Key.ToString().ToLower() == keyValue.ToLower())
+                if (tmpRow.Key.ToLower() == keyValue.ToLower())
 				{
 					this.RemoveAt(index);
 					return true;
@@ -139,10 +131,8 @@ namespace EVVOLIN.HR.PR.Model
 		public int UsefulCount()
 		{
 			int _useFulcount=0;
-			PRRowData prRow;
-			foreach(object tmpRow in this)
+			foreach(PRRowData prRow in this)
 			{
-				prRow= (PRRowData)tmpRow;
                 if (prRow.Operate != OperateType.Del && prRow.Operate != OperateType.Wrong)
 					_useFulcount ++;
 			}
@@ -183,10 +173,8 @@ namespace EVVOLIN.HR.PR.Model
 		public string TranslateToXmlPart()
 		{
 			string strXml ="<Data>";
-			PRRowData row;
-			foreach(object tmpRow in this)
+			foreach(PRRowData row in this)
 			{
-				row=(PRRowData)tmpRow;
                 if (row.Operate != OperateType.Del && row.Operate != OperateType.Wrong)
 					strXml = strXml +'\n'+ '\r'+row.TranslateToXmlPart(ColFields);
 			}
@@ -211,11 +199,9 @@ namespace EVVOLIN.HR.PR.Model
 
 			this.Clear();
 			
-			XmlNode rowDatas;
 			PRRowData prRow;
-			foreach (XmlNode rowDatasTemp in data.ChildNodes)
+			foreach (XmlNode rowDatas in data.ChildNodes)
 			{
-				rowDatas = rowDatasTemp;
 				prRow = GetNewPRRowData();
 				prRow.ModifyByUser = true;
 				prRow.TranslateFromXmlPart(ColFields, rowDatas);

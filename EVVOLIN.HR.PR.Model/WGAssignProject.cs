@@ -71,11 +71,9 @@ namespace EVVOLIN.HR.PR.Model
         public override bool Remove(string keyValue)
 		{
 			int index = 0;
-			WGAssignStep tmpRow ;
-			foreach(object tmpRowTemp in this)
+			foreach(WGAssignStep tmpRow in this)
 			{
-				tmpRow= (WGAssignStep)tmpRowTemp;
-                if (tmpRow.Key.ToString().ToLower() == keyValue.ToLower())
+                if (tmpRow.Key.ToLower() == keyValue.ToLower())
 				{
 					this.RemoveAt(index);
 					return true;
@@ -93,11 +91,9 @@ namespace EVVOLIN.HR.PR.Model
 			{
 				try 
 				{
-					WGAssignStep tmpRow;
-					 foreach(object tmpRowTemp in this)
+					 foreach(WGAssignStep tmpRow in this)
 					{
-						tmpRow=(WGAssignStep)tmpRowTemp;
-                        if (tmpRow.Key.ToString().ToLower() == keyValue.ToLower().Replace("{", "").Replace("}", ""))
+                        if (tmpRow.Key.ToLower() == keyValue.ToLower().Replace("{", "").Replace("}", ""))
 							return tmpRow;
 					}
 					return null;
@@ -111,10 +107,8 @@ namespace EVVOLIN.HR.PR.Model
 				try 
 				{
 					int index = 0;
-					WGAssignStep tmpRow;
-					foreach(object tmpRowTemp in this)
+					foreach(WGAssignStep tmpRow in this)
 					{
-						tmpRow= (WGAssignStep)tmpRowTemp;
                         if (tmpRow.Key.ToLower() == keyValue.ToLower())
 							break;
 						index++;
@@ -140,11 +134,9 @@ namespace EVVOLIN.HR.PR.Model
             newProject.ProjectDesc = this.ProjectDesc;
             newProject.ProjectName = this.ProjectName;
             newProject.IsPrefab = false;
-            WGAssignStep tmpRow;
             WGAssignStep step;
-            foreach (object tmpRowTemp in this)
+            foreach (WGAssignStep tmpRow in this)
             {
-                tmpRow = (WGAssignStep)tmpRowTemp;
                 step =  tmpRow.SaveAnother();
                 step.AssignProject.Value = newProject.ProjectCode;
                 newProject.Add(step);

@@ -135,22 +135,22 @@ namespace EVVOLIN.HR.PR.Model
 		{
             //复制格子数据
             WGAssignStep newAssignStep = new WGAssignStep();
-            ICollection cc = Keys;
+            ICollection keys = Keys;
 			//从哈希表中获取数据
-			String tt = "";
-			foreach(Object o in cc)
+			String strValue = "";
+			foreach(Object key in keys)
 			{
-				if (this[o].GetType() == typeof(PRValue))
+				if (this[key].GetType() == typeof(PRValue))
 				{
-                    PRValue vv = new PRValue();
-                    vv.Value = ((PRValue)this[o]).Value;
-                    vv.Display=((PRValue)this[o]).Display;
-					newAssignStep[o]=vv;
+                    PRValue prValue = new PRValue();
+                    prValue.Value = ((PRValue)this[key]).Value;
+                    prValue.Display=((PRValue)this[key]).Display;
+					newAssignStep[key]=prValue;
 				}
 				else
 				{
-					tt = this[o].ToString();
-					newAssignStep[o] = tt;
+					strValue = this[key].ToString();
+					newAssignStep[key] = strValue;
 				}
 			}
 			newAssignStep.Key = Key;
