@@ -54,7 +54,7 @@ namespace EVVOLIN.HR.PR.DAL
         {
             Result rsFlag = new Result();
             string strSql = "";
-            strSql = "select count(0) from " + this._PRTableCode + " where cgzgradenum = '" + SqlLiteral(gZGradeNum) + "' and imonth = " + month + " and iYear = " + year;
+            strSql = "select count(0) from " + this._PRTableCode + " where cgzgradenum = '" + EscapeSql(gZGradeNum) + "' and imonth = " + month + " and iYear = " + year;
             if (sqlWhere.Length > 0) strSql += sqlWhere;
 
             try
@@ -90,14 +90,14 @@ namespace EVVOLIN.HR.PR.DAL
             string strPsnNum;
             System.Data.SqlClient.SqlDataReader rsPsn;
             //选择工资类别下，汇总统计范围的人员
-            strPsnNum = "select cpsn_num from " + this._PRTableCode + " where cgzgradenum = '" + SqlLiteral(gZGradeNum) + "' and imonth = " + month + " and iYear = " + year;
+            strPsnNum = "select cpsn_num from " + this._PRTableCode + " where cgzgradenum = '" + EscapeSql(gZGradeNum) + "' and imonth = " + month + " and iYear = " + year;
             if (sqlWhere.Length > 0) strPsnNum += sqlWhere;
 
             //如果当前工资数据已经经过人员审核
             //工资数据校正提示   工资发放表中:号码：姓名：姓名已经进行了工资核算审核操作，不能重新校正数据！     
             strSql = "select COLUMNPROPERTY(OBJECT_ID('wa_gzdata'),'iCheckFlag','PRECISION') " + (char)10 + (char)13;
             if (MngDataAccess.ExecuteScalarByDotNetAdo(strSql).ToString() == string.Empty) return rsFlag; //工资发放表不存在iCheckFlag 字段，可不用进行判断。
-            strSql = "select cpsn_num,cpsn_name from wa_gzdata where cgzgradenum = '" + SqlLiteral(gZGradeNum) + "' and iyear = " + year + " and imonth = " + month + " and cpsn_num in(" + strPsnNum + ") and isnull(icheckflag,0) = 1 ";
+            strSql = "select cpsn_num,cpsn_name from wa_gzdata where cgzgradenum = '" + EscapeSql(gZGradeNum) + "' and iyear = " + year + " and imonth = " + month + " and cpsn_num in(" + strPsnNum + ") and isnull(icheckflag,0) = 1 ";
             rsPsn = MngDataAccess.ExecuteReaderByDotNetAdo(strSql);
             while (rsPsn.Read())
             {
@@ -119,7 +119,7 @@ namespace EVVOLIN.HR.PR.DAL
         {
             Result rsFlag = new Result();
             string strSql = "";
-            strSql = "delete from " + this._PRTableCode + " where cgzgradenum = '" + SqlLiteral(gZGradeNum) + "' and imonth = " + month + " and iYear = " + year;
+            strSql = "delete from " + this._PRTableCode + " where cgzgradenum = '" + EscapeSql(gZGradeNum) + "' and imonth = " + month + " and iYear = " + year;
             if (sqlWhere.Length > 0) strSql += sqlWhere;
             try
             {
@@ -171,7 +171,7 @@ namespace EVVOLIN.HR.PR.DAL
                 {
                     case "cgzgradenum":
                         strSql = strSql + " cgzgradenum,";
-                        strSqlSelect = strSqlSelect + " '" + SqlLiteral(gZGradeNum) + "',";
+                        strSqlSelect = strSqlSelect + " '" + EscapeSql(gZGradeNum) + "',";
                         break;
                     case "iyear":
                         strSql = strSql + " iyear,";
@@ -219,7 +219,7 @@ namespace EVVOLIN.HR.PR.DAL
             _strSaveSql = strSql.Substring(0, strSql.Length - 1) + ") " + strSqlSelect.Substring(0, strSqlSelect.Length - 1);
             _strSaveSql = _strSaveSql + " from wa_prworkgroup left join wa_prwgdetail on wa_prworkgroup.cwgcode = wa_prwgdetail.cwgname and wa_prworkgroup.cgzgradenum = wa_prwgdetail.cgzgradenum left join ";
             _strSaveSql = _strSaveSql + " (select cwgname,max(iRecordid) as irecordid from wa_prwgamount group by cwgname) as wa_prwgamountrecordid on wa_prworkgroup.cwgcode = wa_prwgamountrecordid.cwgname ";
-            _strSaveSql = _strSaveSql + " where wa_prworkgroup.cgzgradenum = '" + SqlLiteral(gZGradeNum) + "' and  wa_prwgdetail.imonth = " + month + " and wa_prwgdetail.iYear = " + year + " and wa_prwgdetail.bisaudit = 1 ";
+            _strSaveSql = _strSaveSql + " where wa_prworkgroup.cgzgradenum = '" + EscapeSql(gZGradeNum) + "' and  wa_prwgdetail.imonth = " + month + " and wa_prwgdetail.iYear = " + year + " and wa_prwgdetail.bisaudit = 1 ";
             if (sqlWhere.Length > 0) _strSaveSql += sqlWhere;
 
             _strSaveSql = _strSaveSql + strSqlGroup.Substring(0, strSqlGroup.Length - 1) + "; ";
@@ -246,7 +246,7 @@ namespace EVVOLIN.HR.PR.DAL
                 {
                     case "cgzgradenum":
                         strSql = strSql + " cgzgradenum,";
-                        strSqlSelect = strSqlSelect + " '" + SqlLiteral(gZGradeNum) + "',";
+                        strSqlSelect = strSqlSelect + " '" + EscapeSql(gZGradeNum) + "',";
                         break;
                     case "iyear":
                         strSql = strSql + " iyear,";
@@ -305,7 +305,7 @@ namespace EVVOLIN.HR.PR.DAL
                     strSql = strSql + ",sum(" + f.Code + ") as " + f.Code + " ";
                 }
             }
-            strSql = strSql + " from wa_prdetail where bisaudit = 1 and cgzgradenum = '" + SqlLiteral(gZGradeNum) + "' and wa_prdetail.imonth = " + month + " and wa_prdetail.iYear = " + year;
+            strSql = strSql + " from wa_prdetail where bisaudit = 1 and cgzgradenum = '" + EscapeSql(gZGradeNum) + "' and wa_prdetail.imonth = " + month + " and wa_prdetail.iYear = " + year;
             strSql += " group by cgzgradenum,iyear,imonth,cpsn_num ";
 
             _strSaveSql = _strSaveSql + " left join (" + strSql + ") as wa_prdetail on wa_prdetail.cpsn_num = wa_psn.cpsn_num ";
@@ -320,13 +320,13 @@ namespace EVVOLIN.HR.PR.DAL
                     strSql = strSql + ",sum(" + f.Code + ") as " + f.Code + " ";
                 }
             }
-            strSql = strSql + " from wa_prassignresult where bisaudit = 1 and cgzgradenum = '" + SqlLiteral(gZGradeNum) + "' and imonth = " + month + " and iyear = " + year;
+            strSql = strSql + " from wa_prassignresult where bisaudit = 1 and cgzgradenum = '" + EscapeSql(gZGradeNum) + "' and imonth = " + month + " and iyear = " + year;
             strSql += " group by cgzgradenum,iyear,imonth,cpsn_num ";
 
            _strSaveSql = _strSaveSql + " left join (" + strSql + ") as wa_prassignresult on wa_prassignresult.cpsn_num = wa_psn.cpsn_num ";
 
             _strSaveSql = _strSaveSql + " left join (select cpsn_num,max(iRecordid) as irecordid from wa_pramounttotal group by cpsn_num) as wa_pramounttotalrecordid on wa_psn.cpsn_num = wa_pramounttotalrecordid.cpsn_num ";
-            _strSaveSql = _strSaveSql + " where wa_psn.bprcal = 1 and wa_psn.cgzgradenum = '" + SqlLiteral(gZGradeNum) + "' and (isnull(wa_prdetail.cpsn_num,'') <> '' or isnull(wa_prassignresult.cpsn_num,'') <> '') ";
+            _strSaveSql = _strSaveSql + " where wa_psn.bprcal = 1 and wa_psn.cgzgradenum = '" + EscapeSql(gZGradeNum) + "' and (isnull(wa_prdetail.cpsn_num,'') <> '' or isnull(wa_prassignresult.cpsn_num,'') <> '') ";
             if (sqlWhere.Length > 0) _strSaveSql += sqlWhere;
 
             rsFlag = this.SaveExecute(true);
@@ -347,7 +347,7 @@ namespace EVVOLIN.HR.PR.DAL
             
             _strSaveSql = _strSaveSql + "update wa_gzdata set f_7 = wa_pramounttotal.dsummoney from wa_gzdata left join wa_pramounttotal ";
             _strSaveSql = _strSaveSql + "on wa_gzdata.cgzgradenum = wa_pramounttotal.cgzgradenum and wa_gzdata.iYear = wa_pramounttotal.iyear and wa_gzdata.iMonth = wa_pramounttotal.imonth ";
-            _strSaveSql = _strSaveSql + "and wa_gzdata.cpsn_num = wa_pramounttotal.cpsn_num left join wa_psn on wa_psn.cpsn_num = wa_gzdata.cpsn_num and wa_psn.cgzgradenum = wa_gzdata.cgzgradenum and wa_psn.bprcal = 1 where wa_gzdata.cgzgradenum = '" + SqlLiteral(gZGradeNum) + "' and wa_gzdata.bdcbz = 0 and wa_gzdata.btfbz = 0 and wa_gzdata.iaccmonth = " + month + " and wa_gzdata.iYear = " + year + " " + (char)10 + (char)13;
+            _strSaveSql = _strSaveSql + "and wa_gzdata.cpsn_num = wa_pramounttotal.cpsn_num left join wa_psn on wa_psn.cpsn_num = wa_gzdata.cpsn_num and wa_psn.cgzgradenum = wa_gzdata.cgzgradenum and wa_psn.bprcal = 1 where wa_gzdata.cgzgradenum = '" + EscapeSql(gZGradeNum) + "' and wa_gzdata.bdcbz = 0 and wa_gzdata.btfbz = 0 and wa_gzdata.iaccmonth = " + month + " and wa_gzdata.iYear = " + year + " " + (char)10 + (char)13;
 
             //sql语句中存在iCheckFlag字段
             if (MngDataAccess.ExecuteScalarByDotNetAdo(strSql).ToString() != string.Empty)
@@ -489,7 +489,7 @@ namespace EVVOLIN.HR.PR.DAL
                     strSql = strSql + " isnull(iJoinmethod,0) as iJoinmethod,isnull(bRepeat,0) as bRepeat,isnull(iStatWay,0) as iStatWay,";
                     strSql = strSql + " isnull(nContent,'') as nContent,isnull(iXmlID,0) as iXmlID from hr_sys_itemdict ";
                     strSql = strSql + " left join wa_prelement on hr_sys_itemdict.citemCode = wa_prelement.celeitemcode ";
-                    strSql = strSql + " where (ctablecode = '" + SqlLiteral(tableCode) + "' or ( ctablecode = 'WA_PRWorkNum' and citemcode = 'iWorkNum') ) and isnull(bIsUsed,1) = 1 and hr_sys_itemdict.iitemtype in(2,3,4,5,6,9,13) order by iShowOrder ";
+                    strSql = strSql + " where (ctablecode = '" + EscapeSql(tableCode) + "' or ( ctablecode = 'WA_PRWorkNum' and citemcode = 'iWorkNum') ) and isnull(bIsUsed,1) = 1 and hr_sys_itemdict.iitemtype in(2,3,4,5,6,9,13) order by iShowOrder ";
 
                     PRFields flds = new PRFields();
 
@@ -552,7 +552,7 @@ namespace EVVOLIN.HR.PR.DAL
             return rets;
         }
 
-        private static string SqlLiteral(string value)
+        private static string EscapeSql(string value)
         {
             return value == null ? "" : value.Replace("'", "''");
         }

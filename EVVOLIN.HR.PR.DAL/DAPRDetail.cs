@@ -99,7 +99,7 @@ namespace EVVOLIN.HR.PR.DAL
                     switch (fld.DataType)
                     {
                         case (int)HRRptDBWrap.eumFieldDataTypes.CharType :
-                            strWhere += " and (isnull(wa_prprice." + fld.Code + ",'') = N'" + SqlText(rd[fld.Code].ToString()) +
+                            strWhere += " and (isnull(wa_prprice." + fld.Code + ",'') = N'" + EscapeSql(rd[fld.Code].ToString()) +
                                         "' or isnull(wa_prprice." + fld.Code + ",'') = '') ";
                             break;
                         case (int)HRRptDBWrap.eumFieldDataTypes.IntType:
@@ -127,7 +127,7 @@ namespace EVVOLIN.HR.PR.DAL
                             
                             break;
                         case (int)HRRptDBWrap.eumFieldDataTypes.ReferenceType:
-                            strWhere += " and (isnull(wa_prprice." + fld.Code + ",'') = '" + SqlText(((PRValue)rd[fld.Code]).Value.ToString()) + 
+                            strWhere += " and (isnull(wa_prprice." + fld.Code + ",'') = '" + EscapeSql(((PRValue)rd[fld.Code]).Value.ToString()) + 
                                         "'  or isnull(wa_prprice." + fld.Code + ",'') = '') ";
                             break;
                     }
@@ -350,7 +350,7 @@ namespace EVVOLIN.HR.PR.DAL
             {
                 if (PRDetailType == PRType.Individual)
                 {
-                    Recordset rs = MngDataAccess.ExecuteReader("select cpsn_num,cpsn_name from hr_hi_person where  cpsn_num in(select cpsn_num from wa_psn where cgzgradenum = '" + SqlText(cGZGradeNum) + "' and cdept_num = N'" + SqlText(cDepCode) + "' and bprcal = 1 )");
+                    Recordset rs = MngDataAccess.ExecuteReader("select cpsn_num,cpsn_name from hr_hi_person where  cpsn_num in(select cpsn_num from wa_psn where cgzgradenum = '" + EscapeSql(cGZGradeNum) + "' and cdept_num = N'" + EscapeSql(cDepCode) + "' and bprcal = 1 )");
                     if (!rs.EOF)
                     {
                         rs.MoveFirst();
@@ -367,7 +367,7 @@ namespace EVVOLIN.HR.PR.DAL
                 }
                 else
                 {
-                    Recordset rs = MngDataAccess.ExecuteReader("select cwgcode,cwgname from wa_prworkgroup where cgzgradenum = '" + SqlText(cGZGradeNum) + "' and cdepcode = N'" + SqlText(cDepCode) + "' ");
+                    Recordset rs = MngDataAccess.ExecuteReader("select cwgcode,cwgname from wa_prworkgroup where cgzgradenum = '" + EscapeSql(cGZGradeNum) + "' and cdepcode = N'" + EscapeSql(cDepCode) + "' ");
                     if (!rs.EOF)
                     {
                         rs.MoveFirst();
@@ -441,7 +441,7 @@ namespace EVVOLIN.HR.PR.DAL
                     sql2 = sql2 + " isnull(" + fld.Code + ",0) as " + fld.Code + ",";
                     if (fld.Manufacture != "")
                     {
-                        sql3 = sql3 + " update " + sTableName + "3 set " + fld.Code + " = isnull(wa_prtmp2Group.qty,0) from " + sTableName + "3  left join (select docdate,employcode,mdeptcode,mocode,moseq,opseq,invcode,opcode,description,ceqcode, sum(qty) as qty from " + sTableName + "2 where ReasonCode in(N'" + SqlText(fld.Manufacture).Replace(";", "',N'") + "')  group by docdate,employcode,mdeptcode,mocode,moseq,opseq,invcode,opcode,description,ceqcode) as wa_prtmp2Group  on wa_prtmp2Group.docdate = " + sTableName + "3.cprdate and wa_prtmp2Group.employcode = " + sTableName + "3.cpsn_num" +
+                        sql3 = sql3 + " update " + sTableName + "3 set " + fld.Code + " = isnull(wa_prtmp2Group.qty,0) from " + sTableName + "3  left join (select docdate,employcode,mdeptcode,mocode,moseq,opseq,invcode,opcode,description,ceqcode, sum(qty) as qty from " + sTableName + "2 where ReasonCode in(N'" + EscapeSql(fld.Manufacture).Replace(";", "',N'") + "')  group by docdate,employcode,mdeptcode,mocode,moseq,opseq,invcode,opcode,description,ceqcode) as wa_prtmp2Group  on wa_prtmp2Group.docdate = " + sTableName + "3.cprdate and wa_prtmp2Group.employcode = " + sTableName + "3.cpsn_num" +
                                     "  and wa_prtmp2Group.mocode = " + sTableName + "3.cpoid and isnull(wa_prtmp2Group.mdeptcode,'') = isnull(" + sTableName + "3.cdeptcode_code,'')" +
                                     "  and wa_prtmp2Group.moseq = " + sTableName + "3.iporowid and wa_prtmp2Group.opseq = " + sTableName + "3.iwpid" +
                                     "  and wa_prtmp2Group.invcode = " + sTableName + "3.cinvcode_code and wa_prtmp2Group.opcode = " + sTableName + "3.cProcedureID_code and isnull(wa_prtmp2Group.ceqcode,'') = isnull(" + sTableName + "3.ceqcode_code,'');";
@@ -460,8 +460,8 @@ namespace EVVOLIN.HR.PR.DAL
                 "  left join department on " + sTableName + "2.mdeptcode = department.cdepcode" +
                 "  left join inventory on inventory.cinvcode = " + sTableName + "2.invcode" +
                 "  left join eq_eqdata on eq_eqdata.ceqcode = " + sTableName + "2.ceqcode" +
-                "  where wa_psn.cgzgradenum = '" + SqlText(cGZGradeNum) + "' and bprcal = 1 and inventory.bPiece = 1; ";
-            sql4 = " update " + sTableName + "3 set cdeptcode_code = wa_psn.cdept_num,cdeptcode = department.cdepname from " + sTableName + "3 left join wa_psn on " + sTableName + "3.cpsn_num = wa_psn.cpsn_num left join department on department.cdepcode = wa_psn.cdept_num where wa_psn.cgzgradenum = '" + SqlText(cGZGradeNum) + "' and wa_psn.bprcal = 1 and " + sTableName + "3.cdeptcode_code not in(select cdept_num from wa_dept where cgzgradenum = '" + SqlText(cGZGradeNum) + "');";
+                "  where wa_psn.cgzgradenum = '" + EscapeSql(cGZGradeNum) + "' and bprcal = 1 and inventory.bPiece = 1; ";
+            sql4 = " update " + sTableName + "3 set cdeptcode_code = wa_psn.cdept_num,cdeptcode = department.cdepname from " + sTableName + "3 left join wa_psn on " + sTableName + "3.cpsn_num = wa_psn.cpsn_num left join department on department.cdepcode = wa_psn.cdept_num where wa_psn.cgzgradenum = '" + EscapeSql(cGZGradeNum) + "' and wa_psn.bprcal = 1 and " + sTableName + "3.cdeptcode_code not in(select cdept_num from wa_dept where cgzgradenum = '" + EscapeSql(cGZGradeNum) + "');";
             sql4 += " delete " + sTableName + "3 where cdeptcode_code not in(select cdeptcode_code from " + sTableName + "3 where cdeptcode_code " + depAuth + ")";
             sql2 = sql2.Substring(0, sql2.Length - 1);
             sql2 = sql2 + " from " + sTableName + "3";
@@ -598,45 +598,45 @@ namespace EVVOLIN.HR.PR.DAL
             if (PRDetailType == PRType.Individual)
             {
                 fromSql = " from wa_psn,department,";
-                wherSql = " where wa_psn.cdept_num = department.cdepcode and wa_psn.cgzgradenum='" + SqlText(cGZGradeNum) + "' and wa_psn.bprcal = 1 ";
+                wherSql = " where wa_psn.cdept_num = department.cdepcode and wa_psn.cgzgradenum='" + EscapeSql(cGZGradeNum) + "' and wa_psn.bprcal = 1 ";
                 fld = (PRField)eles["cpsn_name"];
                 sql += " wa_psn.cpsn_num as cpsn_num,";
                 sql += " wa_psn.cpsn_name as cpsn_name,";
                 if (fld.DefaultValue != "" && fld.DefaultValue != null)
-                    wherSql = wherSql + " and wa_psn.cpsn_num in (N'" + SqlText(fld.DefaultValue).Replace(";", "',N'") + "') ";
+                    wherSql = wherSql + " and wa_psn.cpsn_num in (N'" + EscapeSql(fld.DefaultValue).Replace(";", "',N'") + "') ";
                 fld = (PRField)eles["cdeptcode"];
                 sql += " wa_psn.cdept_num as cdeptcode_code,";
                 sql += " department.cdepname as cdeptcode,";
                 if (fld.DefaultValue != "" && fld.DefaultValue != null)
                 {
-                    wherSql = wherSql + " and wa_psn.cdept_num in (N'" + SqlText(fld.DefaultValue).Replace(";", "',N'") + "') ";
+                    wherSql = wherSql + " and wa_psn.cdept_num in (N'" + EscapeSql(fld.DefaultValue).Replace(";", "',N'") + "') ";
                 }
             }
             else
             {
                 fromSql = " from wa_prworkgroup,department,";
-                wherSql = " where wa_prworkgroup.cdepcode = department.cdepcode and wa_prworkgroup.cgzgradenum='" + SqlText(cGZGradeNum) + "' ";
+                wherSql = " where wa_prworkgroup.cdepcode = department.cdepcode and wa_prworkgroup.cgzgradenum='" + EscapeSql(cGZGradeNum) + "' ";
                 fld = (PRField)eles["cwgname"];
                 sql += " wa_prworkgroup.cwgcode as cwgname_code,";
                 sql += " wa_prworkgroup.cwgname as cwgname,";
                 if (fld.DefaultValue != "" && fld.DefaultValue != null)
-                    wherSql = wherSql + " and wa_prworkgroup.cwgcode in (N'" + SqlText(fld.DefaultValue).Replace(";", "',N'") + "') ";
+                    wherSql = wherSql + " and wa_prworkgroup.cwgcode in (N'" + EscapeSql(fld.DefaultValue).Replace(";", "',N'") + "') ";
                 fld = (PRField)eles["cdeptcode"];
                 sql += " wa_prworkgroup.cdepcode as cdeptcode_code,";
                 sql += " department.cdepname as cdeptcode,";
                 if (fld.DefaultValue != "" && fld.DefaultValue != null)
                 {
-                    wherSql = wherSql + " and wa_prworkgroup.cdepcode in (N'" + SqlText(fld.DefaultValue).Replace(";", "',N'") + "') ";
+                    wherSql = wherSql + " and wa_prworkgroup.cdepcode in (N'" + EscapeSql(fld.DefaultValue).Replace(";", "',N'") + "') ";
                 }
             }
 
             recordQty = Convert.ToInt64(MngDataAccess.ExecuteScalarByDotNetAdo("select count(0) " + fromSql.Substring(0, fromSql.Length - 1) + wherSql));
             sql = sql + " " + sYear + " as iyear,";
             sql = sql + " " + sMonth + " as imonth,";
-            sql = sql + " '" + SqlText(cGZGradeNum) + "' as cgzgradenum,";
+            sql = sql + " '" + EscapeSql(cGZGradeNum) + "' as cgzgradenum,";
             fld = (PRField)eles["cprdate"];
             if (fld.DefaultValue != "" && fld.DefaultValue != null)
-                sql = sql + " '" + SqlText(fld.DefaultValue) + "' as cprdate,";
+                sql = sql + " '" + EscapeSql(fld.DefaultValue) + "' as cprdate,";
 
             PRFields Flds;
             if (!byPrice)
@@ -663,8 +663,8 @@ namespace EVVOLIN.HR.PR.DAL
                                     fromSql = fromSql + fld.RefObject.ToLower() + " as " + fld.RefObject + "_" + fld.Code + ",";
                                     if (fld.DefaultValue != "" && fld.DefaultValue != null)
                                     {
-                                        wherSql = wherSql + " and " + fld.RefObject + "_" + fld.Code + "." + refKeyCode + " in (N'" + SqlText(fld.DefaultValue).Replace(";", "',N'") + "') ";
-                                        recordQty = recordQty * Convert.ToInt64(MngDataAccess.ExecuteScalarByDotNetAdo("select count(0) from " + fld.RefObject + " where " + refKeyCode + " in (N'" + SqlText(fld.DefaultValue).Replace(";", "',N'") + "')"));
+                                        wherSql = wherSql + " and " + fld.RefObject + "_" + fld.Code + "." + refKeyCode + " in (N'" + EscapeSql(fld.DefaultValue).Replace(";", "',N'") + "') ";
+                                        recordQty = recordQty * Convert.ToInt64(MngDataAccess.ExecuteScalarByDotNetAdo("select count(0) from " + fld.RefObject + " where " + refKeyCode + " in (N'" + EscapeSql(fld.DefaultValue).Replace(";", "',N'") + "')"));
                                     }
                                     else
                                     {
@@ -673,11 +673,11 @@ namespace EVVOLIN.HR.PR.DAL
                                 }
                                 else
                                 {
-                                    sql = sql + "'" + SqlText(fld.DefaultValue) + "' as " + fld.Code + ",";
+                                    sql = sql + "'" + EscapeSql(fld.DefaultValue) + "' as " + fld.Code + ",";
                                 }
                                 break;
                             case (int)HRRptDBWrap.eumFieldDataTypes.CharType:
-                                sql = sql + "'" + SqlText(fld.DefaultValue) + "' as " + fld.Code + ",";
+                                sql = sql + "'" + EscapeSql(fld.DefaultValue) + "' as " + fld.Code + ",";
                                 break;
                             case (int)HRRptDBWrap.eumFieldDataTypes.IntType:
                                 if (fld.DefaultValue == "" || fld.DefaultValue == null)
@@ -765,8 +765,8 @@ namespace EVVOLIN.HR.PR.DAL
                             {
                                 if (fld.DefaultValue != "" && fld.DefaultValue != null)
                                 {
-                                    wherSql = wherSql + " and wa_prprice." + fld.Code + " in (N'" + SqlText(fld.DefaultValue).Replace(";", "',N'") + "') ";
-                                    pWhere = pWhere + " and wa_prprice." + fld.Code + " in (N'" + SqlText(fld.DefaultValue).Replace(";", "',N'") + "') ";
+                                    wherSql = wherSql + " and wa_prprice." + fld.Code + " in (N'" + EscapeSql(fld.DefaultValue).Replace(";", "',N'") + "') ";
+                                    pWhere = pWhere + " and wa_prprice." + fld.Code + " in (N'" + EscapeSql(fld.DefaultValue).Replace(";", "',N'") + "') ";
                                 }
                             }
                         }
@@ -807,8 +807,8 @@ namespace EVVOLIN.HR.PR.DAL
                                         strTmp = fld.DefaultValue;
                                         thisTable = "";
                                         _daRef.CheckRefContent(fld.RefObject, ref strTmp, out thisTable, "", false);
-                                        sql = sql + " '" + SqlText(fld.DefaultValue) + "' as " + fld.Code + "_code,";
-                                        sql = sql + " '" + SqlText(strTmp) + "' as " + fld.Code + ",";
+                                        sql = sql + " '" + EscapeSql(fld.DefaultValue) + "' as " + fld.Code + "_code,";
+                                        sql = sql + " '" + EscapeSql(strTmp) + "' as " + fld.Code + ",";
                                     }
                                     break;
                                     //增加逻辑型的处理 2012/10/01
@@ -825,7 +825,7 @@ namespace EVVOLIN.HR.PR.DAL
                                         sql = sql + " '' as " + fld.Code + ",";
                                     else
                                     {
-                                        sql = sql + "'" + SqlText(fld.DefaultValue) + "' as " + fld.Code + ",";
+                                        sql = sql + "'" + EscapeSql(fld.DefaultValue) + "' as " + fld.Code + ",";
                                     }
                                     break;
                             }
@@ -887,7 +887,7 @@ namespace EVVOLIN.HR.PR.DAL
         //获取小组的起止日期，没有则默认为最小，最大日期
         public void GetTeamStartEndDate(string cTeamCode, out string sStartDate, out string sEndDate)
         {
-            SqlDataReader rs = MngDataAccess.ExecuteReaderByDotNetAdo("select isnull(cenddate,'') as cenddate,isnull(cbegindate,'') as cbegindate from wa_prworkgroup where cwgcode = N'" + SqlText(cTeamCode) + "'");
+            SqlDataReader rs = MngDataAccess.ExecuteReaderByDotNetAdo("select isnull(cenddate,'') as cenddate,isnull(cbegindate,'') as cbegindate from wa_prworkgroup where cwgcode = N'" + EscapeSql(cTeamCode) + "'");
             if (rs.Read())
             {
                 sStartDate = rs["cbegindate"].ToString();
@@ -905,7 +905,7 @@ namespace EVVOLIN.HR.PR.DAL
             rs.Close();
         }
 
-        private static string SqlText(string value)
+        private static string EscapeSql(string value)
         {
             return value == null ? null : value.Replace("'", "''");
         }

@@ -242,36 +242,36 @@ namespace EVVOLIN.HR.PR.DAL
 		{
 			_strSaveSql += " insert into  wa_prelement(celeitemcode,celeitemname,idatatype,idatalength,";
             _strSaveSql += "idatadec,ieletype,crefobject,cmanufacture,bissys,bisused,idisplayorder,iAssID,cManufactureFld) ";
-			_strSaveSql += "values('"+SqlText(ele.Code)+"',N'"+SqlText(ele.Name)+"',"+ele.DataType.ToString()+",";
+			_strSaveSql += "values('"+EscapeSql(ele.Code)+"',N'"+EscapeSql(ele.Name)+"',"+ele.DataType.ToString()+",";
 			_strSaveSql+=ele.DataLength.ToString()+","+ele.DataDec.ToString()+",";
-            _strSaveSql += ele.EleType.ToString() + ",'" + SqlText(ele.RefObject) + "',N'" + SqlText(ele.Manufacture) + "'," + ele.IsSys.ToString() + ",";
-            _strSaveSql += ele.IsUsed.ToString() + "," + ele.DisplayOrder.ToString() + "," + ele.AssID + ",N'" + SqlText(ele.ManuFactureFld) + "');" + "\n" + "\r";
+            _strSaveSql += ele.EleType.ToString() + ",'" + EscapeSql(ele.RefObject) + "',N'" + EscapeSql(ele.Manufacture) + "'," + ele.IsSys.ToString() + ",";
+            _strSaveSql += ele.IsUsed.ToString() + "," + ele.DisplayOrder.ToString() + "," + ele.AssID + ",N'" + EscapeSql(ele.ManuFactureFld) + "');" + "\n" + "\r";
 			//分类计算公式参数使用 参数弄成公式计算类型时才往hr_bd_voucheritem添加基础数据
 			if(ele.IsUsed == 0 || ele.EleType == 3 || ele.EleType == 5 )
 			{
 				_strSaveSql += " insert into hr_bd_voucheritem ([cBusinessID],[cTableCode],[iVoucherState],[cItemCode],[iItemState])";
-				_strSaveSql += "values('WA02','wa_prdetail',NULL,'"+SqlText(ele.Code)+"',4);" + "\n" + "\r";
+				_strSaveSql += "values('WA02','wa_prdetail',NULL,'"+EscapeSql(ele.Code)+"',4);" + "\n" + "\r";
 				_strSaveSql += " insert into hr_bd_voucheritem ([cBusinessID],[cTableCode],[iVoucherState],[cItemCode],[iItemState])";
-				_strSaveSql += "values('WA06','wa_prwgdetail',NULL,'"+SqlText(ele.Code)+"',4);" + "\n" + "\r";
+				_strSaveSql += "values('WA06','wa_prwgdetail',NULL,'"+EscapeSql(ele.Code)+"',4);" + "\n" + "\r";
 			}
 			_strSaveSql += " insert into hr_bd_voucheritem ([cBusinessID],[cTableCode],[iVoucherState],[cItemCode],[iItemState])";
-            _strSaveSql += "values('WA01','wa_prdetail',NULL,'" + SqlText(ele.Code) + "',4);" + "\n" + "\r";
+            _strSaveSql += "values('WA01','wa_prdetail',NULL,'" + EscapeSql(ele.Code) + "',4);" + "\n" + "\r";
 			_strSaveSql += " insert into hr_bd_voucheritem ([cBusinessID],[cTableCode],[iVoucherState],[cItemCode],[iItemState])";
-            _strSaveSql += "values('WA03','wa_prdetail',NULL,'" + SqlText(ele.Code) + "',4);" + "\n" + "\r";
+            _strSaveSql += "values('WA03','wa_prdetail',NULL,'" + EscapeSql(ele.Code) + "',4);" + "\n" + "\r";
 			_strSaveSql += " insert into hr_bd_voucheritem ([cBusinessID],[cTableCode],[iVoucherState],[cItemCode],[iItemState])";
-            _strSaveSql += "values('WA05','wa_prwgdetail',NULL,'" + SqlText(ele.Code) + "',4);" + "\n" + "\r";
+            _strSaveSql += "values('WA05','wa_prwgdetail',NULL,'" + EscapeSql(ele.Code) + "',4);" + "\n" + "\r";
 			_strSaveSql += " insert into hr_bd_voucheritem ([cBusinessID],[cTableCode],[iVoucherState],[cItemCode],[iItemState])";
-            _strSaveSql += "values('WA07','wa_prwgdetail',NULL,'" + SqlText(ele.Code) + "',4);" + "\n" + "\r";
+            _strSaveSql += "values('WA07','wa_prwgdetail',NULL,'" + EscapeSql(ele.Code) + "',4);" + "\n" + "\r";
 			if(ele.IsUsed == 1 && ele.DataType == 9)
 			{
                 if (ele.EleType == 1 || ele.EleType == 5 )
                 {
                     _strSaveSql += " insert AA_Columndic_Base  (cKey,cFld,cCaption,iColPos,bMustSel,bdisp,iColWidth,LocaleID)";
-                    _strSaveSql += " select 'wa_prdetail','" + SqlText(ele.Code) + "_code','" + SqlText(ele.Name) + MultiLan.MngMultiLan.LoadID("U8.HR.WA.PRSql.frmprpricebatchsel.00001") + "',isnull(aa_columndic.iColPos,0) + 1,0,1,1000,U8LangDefine.LocaleID from U8LangDefine,aa_columndic where ckey + cfld in(select top 1 ckey + cfld from aa_columndic where ckey = 'wa_prdetail' and cfld not like 'EleAmount%' and iColPos = (select max(icolpos) from aa_columndic where ckey = 'wa_prdetail' and not cfld like 'EleAmount%' and cfld <> 'bIsAudit'));" + "\n" + "\r"; //添加当前排序前一列显示
+                    _strSaveSql += " select 'wa_prdetail','" + EscapeSql(ele.Code) + "_code','" + EscapeSql(ele.Name) + MultiLan.MngMultiLan.LoadID("U8.HR.WA.PRSql.frmprpricebatchsel.00001") + "',isnull(aa_columndic.iColPos,0) + 1,0,1,1000,U8LangDefine.LocaleID from U8LangDefine,aa_columndic where ckey + cfld in(select top 1 ckey + cfld from aa_columndic where ckey = 'wa_prdetail' and cfld not like 'EleAmount%' and iColPos = (select max(icolpos) from aa_columndic where ckey = 'wa_prdetail' and not cfld like 'EleAmount%' and cfld <> 'bIsAudit'));" + "\n" + "\r"; //添加当前排序前一列显示
                     _strSaveSql += " insert AA_Columndic_Base  (cKey,cFld,cCaption,iColPos,bMustSel,bdisp,iColWidth,LocaleID)";
-                    _strSaveSql += " select 'wa_prwgdetail','" + SqlText(ele.Code) + "_code','" + SqlText(ele.Name) + MultiLan.MngMultiLan.LoadID("U8.HR.WA.PRSql.frmprpricebatchsel.00001") + "',isnull(aa_columndic.iColPos,0) + 1,0,1,1000,U8LangDefine.LocaleID from U8LangDefine,aa_columndic where ckey + cfld in(select top 1 ckey + cfld from aa_columndic where ckey = 'wa_prwgdetail' and cfld not like 'EleAmount%' and iColPos = (select max(icolpos) from aa_columndic where ckey = 'wa_prwgdetail' and not cfld like 'EleAmount%' and cfld <> 'bIsAudit'));" + "\n" + "\r"; //添加当前排序前一列显示
+                    _strSaveSql += " select 'wa_prwgdetail','" + EscapeSql(ele.Code) + "_code','" + EscapeSql(ele.Name) + MultiLan.MngMultiLan.LoadID("U8.HR.WA.PRSql.frmprpricebatchsel.00001") + "',isnull(aa_columndic.iColPos,0) + 1,0,1,1000,U8LangDefine.LocaleID from U8LangDefine,aa_columndic where ckey + cfld in(select top 1 ckey + cfld from aa_columndic where ckey = 'wa_prwgdetail' and cfld not like 'EleAmount%' and iColPos = (select max(icolpos) from aa_columndic where ckey = 'wa_prwgdetail' and not cfld like 'EleAmount%' and cfld <> 'bIsAudit'));" + "\n" + "\r"; //添加当前排序前一列显示
                     _strSaveSql += " insert AA_Columndic_Base  (cKey,cFld,cCaption,iColPos,bMustSel,bdisp,iColWidth,LocaleID)";
-                    _strSaveSql += " select 'wa_prprice','" + SqlText(ele.Code) + "_code','" + SqlText(ele.Name) + MultiLan.MngMultiLan.LoadID("U8.HR.WA.PRSql.frmprpricebatchsel.00001") + "',isnull(aa_columndic.iColPos,0) + 1,0,1,1000,U8LangDefine.LocaleID from U8LangDefine,aa_columndic where ckey + cfld in(select top 1 ckey + cfld from aa_columndic where ckey = 'wa_prprice' and cfld not like 'EleAmount%' and iColPos = (select max(icolpos) from aa_columndic where ckey = 'wa_prprice' and not cfld like 'EleAmount%' and cfld <> 'bIsAudit'));" + "\n" + "\r"; //添加当前排序前一列显示
+                    _strSaveSql += " select 'wa_prprice','" + EscapeSql(ele.Code) + "_code','" + EscapeSql(ele.Name) + MultiLan.MngMultiLan.LoadID("U8.HR.WA.PRSql.frmprpricebatchsel.00001") + "',isnull(aa_columndic.iColPos,0) + 1,0,1,1000,U8LangDefine.LocaleID from U8LangDefine,aa_columndic where ckey + cfld in(select top 1 ckey + cfld from aa_columndic where ckey = 'wa_prprice' and cfld not like 'EleAmount%' and iColPos = (select max(icolpos) from aa_columndic where ckey = 'wa_prprice' and not cfld like 'EleAmount%' and cfld <> 'bIsAudit'));" + "\n" + "\r"; //添加当前排序前一列显示
                 }
 			}
             return SaveExecute(false);
@@ -284,27 +284,27 @@ namespace EVVOLIN.HR.PR.DAL
 		private Result SaveDelElement(PRElement ele)
 		{
 			_strSaveSql += " Delete wa_prelement ";
-			_strSaveSql += "where celeitemcode = '"+SqlText(ele.Code)+"' and bissys = 0; " + "\n" + "\r";
-			_strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA02' and cItemCode ='" + SqlText(ele.Code) + "';" + "\n" + "\r";
-			_strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA03' and cItemCode ='" + SqlText(ele.Code) + "';" + "\n" + "\r";
-			_strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA01' and cItemCode ='" + SqlText(ele.Code) + "';" + "\n" + "\r";
-			_strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA06' and cItemCode ='" + SqlText(ele.Code) + "';" + "\n" + "\r";
-			_strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA07' and cItemCode ='" + SqlText(ele.Code) + "';" + "\n" + "\r";
-			_strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA05' and cItemCode ='" + SqlText(ele.Code) + "';" + "\n" + "\r";
+			_strSaveSql += "where celeitemcode = '"+EscapeSql(ele.Code)+"' and bissys = 0; " + "\n" + "\r";
+			_strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA02' and cItemCode ='" + EscapeSql(ele.Code) + "';" + "\n" + "\r";
+			_strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA03' and cItemCode ='" + EscapeSql(ele.Code) + "';" + "\n" + "\r";
+			_strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA01' and cItemCode ='" + EscapeSql(ele.Code) + "';" + "\n" + "\r";
+			_strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA06' and cItemCode ='" + EscapeSql(ele.Code) + "';" + "\n" + "\r";
+			_strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA07' and cItemCode ='" + EscapeSql(ele.Code) + "';" + "\n" + "\r";
+			_strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA05' and cItemCode ='" + EscapeSql(ele.Code) + "';" + "\n" + "\r";
 			if (ele.EleType != 3)
-				_strSaveSql += " delete aa_columnset_base where ckey = 'wa_prprice' and cfld = '" + SqlText(ele.Code) + "' ;";
-            _strSaveSql += " delete aa_columnset_base where ckey = 'wa_prdetail' and cfld = '" + SqlText(ele.Code) + "' ;";
-            _strSaveSql += " delete aa_columnset_base where ckey = 'wa_prwgdetail' and cfld = '" + SqlText(ele.Code) + "' ;";
+				_strSaveSql += " delete aa_columnset_base where ckey = 'wa_prprice' and cfld = '" + EscapeSql(ele.Code) + "' ;";
+            _strSaveSql += " delete aa_columnset_base where ckey = 'wa_prdetail' and cfld = '" + EscapeSql(ele.Code) + "' ;";
+            _strSaveSql += " delete aa_columnset_base where ckey = 'wa_prwgdetail' and cfld = '" + EscapeSql(ele.Code) + "' ;";
             if (ele.EleType == 3)
-                _strSaveSql += " delete aa_columnset_base where ckey = 'wa_pramounttotal' and cfld = '" + SqlText(ele.Code) + "' ;";
+                _strSaveSql += " delete aa_columnset_base where ckey = 'wa_pramounttotal' and cfld = '" + EscapeSql(ele.Code) + "' ;";
 			if(ele.DataType == 9)
 			{
-				_strSaveSql += " delete aa_columnset_base where ckey = 'wa_prprice' and cfld = '" + SqlText(ele.Code) + "_code' ;";
-				_strSaveSql += " delete aa_columndic_base where ckey = 'wa_prprice' and cfld = '" + SqlText(ele.Code) + "_code' ;";
-                _strSaveSql += " delete aa_columnset_base where ckey = 'wa_prdetail' and cfld = '" + SqlText(ele.Code) + "_code' ;";
-                _strSaveSql += " delete aa_columndic_base where ckey = 'wa_prdetail' and cfld = '" + SqlText(ele.Code) + "_code' ;";
-                _strSaveSql += " delete aa_columnset_base where ckey = 'wa_prwgdetail' and cfld = '" + SqlText(ele.Code) + "_code' ;";
-                _strSaveSql += " delete aa_columndic_base where ckey = 'wa_prwgdetail' and cfld = '" + SqlText(ele.Code) + "_code' ;";
+				_strSaveSql += " delete aa_columnset_base where ckey = 'wa_prprice' and cfld = '" + EscapeSql(ele.Code) + "_code' ;";
+				_strSaveSql += " delete aa_columndic_base where ckey = 'wa_prprice' and cfld = '" + EscapeSql(ele.Code) + "_code' ;";
+                _strSaveSql += " delete aa_columnset_base where ckey = 'wa_prdetail' and cfld = '" + EscapeSql(ele.Code) + "_code' ;";
+                _strSaveSql += " delete aa_columndic_base where ckey = 'wa_prdetail' and cfld = '" + EscapeSql(ele.Code) + "_code' ;";
+                _strSaveSql += " delete aa_columnset_base where ckey = 'wa_prwgdetail' and cfld = '" + EscapeSql(ele.Code) + "_code' ;";
+                _strSaveSql += " delete aa_columndic_base where ckey = 'wa_prwgdetail' and cfld = '" + EscapeSql(ele.Code) + "_code' ;";
 			}
             return SaveExecute(false);
 		}
@@ -316,49 +316,49 @@ namespace EVVOLIN.HR.PR.DAL
 		private Result SaveModifyElement(PRElement ele)
 		{
 			//celeitemname,cmanufacture字段支持更改
-			_strSaveSql += " update wa_prelement set celeitemname = N'"+SqlText(ele.Name)+"',";
+			_strSaveSql += " update wa_prelement set celeitemname = N'"+EscapeSql(ele.Name)+"',";
 			_strSaveSql += "idatalength = "+ele.DataLength.ToString()+",";
 			_strSaveSql += "idatadec = "+ele.DataDec.ToString()+",ieletype = "+ele.EleType.ToString()+",";
-            _strSaveSql += "crefobject = '" + SqlText(ele.RefObject) + "',cmanufacture = N'" + SqlText(ele.Manufacture) + "',";
+            _strSaveSql += "crefobject = '" + EscapeSql(ele.RefObject) + "',cmanufacture = N'" + EscapeSql(ele.Manufacture) + "',";
             _strSaveSql += "bisused = " + ele.IsUsed.ToString() + ",idisplayorder = " + ele.DisplayOrder.ToString() + ", ";
-            _strSaveSql += "iAssID = " + ele.AssID + ",cManufactureFld = N'" + SqlText(ele.ManuFactureFld) + "' ";
-			_strSaveSql += "where celeitemcode = '"+SqlText(ele.Code)+"' ; " + "\n" + "\r";
-			_strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA02' and cItemCode ='" + SqlText(ele.Code) + "';" + "\n" + "\r";
-			_strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA06' and cItemCode ='" + SqlText(ele.Code) + "';" + "\n" + "\r";
+            _strSaveSql += "iAssID = " + ele.AssID + ",cManufactureFld = N'" + EscapeSql(ele.ManuFactureFld) + "' ";
+			_strSaveSql += "where celeitemcode = '"+EscapeSql(ele.Code)+"' ; " + "\n" + "\r";
+			_strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA02' and cItemCode ='" + EscapeSql(ele.Code) + "';" + "\n" + "\r";
+			_strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA06' and cItemCode ='" + EscapeSql(ele.Code) + "';" + "\n" + "\r";
 			if(ele.EleType != 3)
-				_strSaveSql += " delete aa_columnset where ckey = 'wa_prprice' and cfld = '" + SqlText(ele.Code) + "' ;";
-            _strSaveSql += " delete aa_columnset where ckey = 'wa_prdetail' and cfld = '" + SqlText(ele.Code) + "' ;";
-            _strSaveSql += " delete aa_columnset where ckey = 'wa_prwgdetail' and cfld = '" + SqlText(ele.Code) + "' ;";
+				_strSaveSql += " delete aa_columnset where ckey = 'wa_prprice' and cfld = '" + EscapeSql(ele.Code) + "' ;";
+            _strSaveSql += " delete aa_columnset where ckey = 'wa_prdetail' and cfld = '" + EscapeSql(ele.Code) + "' ;";
+            _strSaveSql += " delete aa_columnset where ckey = 'wa_prwgdetail' and cfld = '" + EscapeSql(ele.Code) + "' ;";
 			if(ele.EleType == 3)
-                _strSaveSql += " delete aa_columnset where ckey = 'wa_pramounttotal' and cfld = '" + SqlText(ele.Code) + "' ;";
+                _strSaveSql += " delete aa_columnset where ckey = 'wa_pramounttotal' and cfld = '" + EscapeSql(ele.Code) + "' ;";
 			if(ele.DataType == 9)
 			{
-				_strSaveSql += " delete aa_columnset_base where ckey = 'wa_prprice' and cfld = '" + SqlText(ele.Code) + "_code' ;";
-				_strSaveSql += " delete aa_columndic_base where ckey = 'wa_prprice' and cfld = '" + SqlText(ele.Code) + "_code' ;";
-                _strSaveSql += " delete aa_columnset_base where ckey = 'wa_prdetail' and cfld = '" + SqlText(ele.Code) + "_code' ;";
-                _strSaveSql += " delete aa_columndic_base where ckey = 'wa_prdetail' and cfld = '" + SqlText(ele.Code) + "_code' ;";
-                _strSaveSql += " delete aa_columnset_base where ckey = 'wa_prwgdetail' and cfld = '" + SqlText(ele.Code) + "_code' ;";
-                _strSaveSql += " delete aa_columndic_base where ckey = 'wa_prwgdetail' and cfld = '" + SqlText(ele.Code) + "_code' ;";
+				_strSaveSql += " delete aa_columnset_base where ckey = 'wa_prprice' and cfld = '" + EscapeSql(ele.Code) + "_code' ;";
+				_strSaveSql += " delete aa_columndic_base where ckey = 'wa_prprice' and cfld = '" + EscapeSql(ele.Code) + "_code' ;";
+                _strSaveSql += " delete aa_columnset_base where ckey = 'wa_prdetail' and cfld = '" + EscapeSql(ele.Code) + "_code' ;";
+                _strSaveSql += " delete aa_columndic_base where ckey = 'wa_prdetail' and cfld = '" + EscapeSql(ele.Code) + "_code' ;";
+                _strSaveSql += " delete aa_columnset_base where ckey = 'wa_prwgdetail' and cfld = '" + EscapeSql(ele.Code) + "_code' ;";
+                _strSaveSql += " delete aa_columndic_base where ckey = 'wa_prwgdetail' and cfld = '" + EscapeSql(ele.Code) + "_code' ;";
 			}
 			if(ele.IsUsed == 1 && ele.DataType == 9)
 			{
                 if (ele.EleType == 1 || ele.EleType == 5 )
                 {
                     _strSaveSql += " insert AA_Columndic_Base  (cKey,cFld,cCaption,iColPos,bMustSel,bdisp,iColWidth,LocaleID)";
-                    _strSaveSql += " select 'wa_prdetail','" + SqlText(ele.Code) + "_code','" + SqlText(ele.Name) + MultiLan.MngMultiLan.LoadID("U8.HR.WA.PRSql.frmprpricebatchsel.00001") + "',isnull(aa_columndic.iColPos,0) + 1,0,1,1000,U8LangDefine.LocaleID from U8LangDefine,aa_columndic where ckey + cfld in(select top 1 ckey + cfld from aa_columndic where ckey = 'wa_prdetail' and cfld not like 'EleAmount%' and iColPos = (select max(icolpos) from aa_columndic where ckey = 'wa_prdetail' and not cfld like 'EleAmount%' and cfld <> 'bIsAudit'));" + "\n" + "\r"; //添加当前排序前一列显示
+                    _strSaveSql += " select 'wa_prdetail','" + EscapeSql(ele.Code) + "_code','" + EscapeSql(ele.Name) + MultiLan.MngMultiLan.LoadID("U8.HR.WA.PRSql.frmprpricebatchsel.00001") + "',isnull(aa_columndic.iColPos,0) + 1,0,1,1000,U8LangDefine.LocaleID from U8LangDefine,aa_columndic where ckey + cfld in(select top 1 ckey + cfld from aa_columndic where ckey = 'wa_prdetail' and cfld not like 'EleAmount%' and iColPos = (select max(icolpos) from aa_columndic where ckey = 'wa_prdetail' and not cfld like 'EleAmount%' and cfld <> 'bIsAudit'));" + "\n" + "\r"; //添加当前排序前一列显示
                     _strSaveSql += " insert AA_Columndic_Base  (cKey,cFld,cCaption,iColPos,bMustSel,bdisp,iColWidth,LocaleID)";
-                    _strSaveSql += " select 'wa_prwgdetail','" + SqlText(ele.Code) + "_code','" + SqlText(ele.Name) + MultiLan.MngMultiLan.LoadID("U8.HR.WA.PRSql.frmprpricebatchsel.00001") + "',isnull(aa_columndic.iColPos,0) + 1,0,1,1000,U8LangDefine.LocaleID from U8LangDefine,aa_columndic where ckey + cfld in(select top 1 ckey + cfld from aa_columndic where ckey = 'wa_prwgdetail' and cfld not like 'EleAmount%' and iColPos = (select max(icolpos) from aa_columndic where ckey = 'wa_prwgdetail' and not cfld like 'EleAmount%' and cfld <> 'bIsAudit'));" + "\n" + "\r"; //添加当前排序前一列显示
+                    _strSaveSql += " select 'wa_prwgdetail','" + EscapeSql(ele.Code) + "_code','" + EscapeSql(ele.Name) + MultiLan.MngMultiLan.LoadID("U8.HR.WA.PRSql.frmprpricebatchsel.00001") + "',isnull(aa_columndic.iColPos,0) + 1,0,1,1000,U8LangDefine.LocaleID from U8LangDefine,aa_columndic where ckey + cfld in(select top 1 ckey + cfld from aa_columndic where ckey = 'wa_prwgdetail' and cfld not like 'EleAmount%' and iColPos = (select max(icolpos) from aa_columndic where ckey = 'wa_prwgdetail' and not cfld like 'EleAmount%' and cfld <> 'bIsAudit'));" + "\n" + "\r"; //添加当前排序前一列显示
                     _strSaveSql += " insert AA_Columndic_Base  (cKey,cFld,cCaption,iColPos,bMustSel,bdisp,iColWidth,LocaleID)";
-                    _strSaveSql += " select 'wa_prprice','" + SqlText(ele.Code) + "_code','" + SqlText(ele.Name) + MultiLan.MngMultiLan.LoadID("U8.HR.WA.PRSql.frmprpricebatchsel.00001") + "',isnull(aa_columndic.iColPos,0) + 1,0,1,1000,U8LangDefine.LocaleID from U8LangDefine,aa_columndic where ckey + cfld in(select top 1 ckey + cfld from aa_columndic where ckey = 'wa_prprice' and cfld not like 'EleAmount%' and iColPos = (select max(icolpos) from aa_columndic where ckey = 'wa_prprice' and not cfld like 'EleAmount%' and cfld <> 'bIsAudit'));" + "\n" + "\r"; //添加当前排序前一列显示
+                    _strSaveSql += " select 'wa_prprice','" + EscapeSql(ele.Code) + "_code','" + EscapeSql(ele.Name) + MultiLan.MngMultiLan.LoadID("U8.HR.WA.PRSql.frmprpricebatchsel.00001") + "',isnull(aa_columndic.iColPos,0) + 1,0,1,1000,U8LangDefine.LocaleID from U8LangDefine,aa_columndic where ckey + cfld in(select top 1 ckey + cfld from aa_columndic where ckey = 'wa_prprice' and cfld not like 'EleAmount%' and iColPos = (select max(icolpos) from aa_columndic where ckey = 'wa_prprice' and not cfld like 'EleAmount%' and cfld <> 'bIsAudit'));" + "\n" + "\r"; //添加当前排序前一列显示
                 }
 			}
 			//分类计算公式参数使用 参数被改成用于公式计算时往hr_bd_voucheritem添加基础数据  
 			if(ele.EleType == 3 || ele.IsUsed == 0 || ele.EleType == 5)
 			{
 				_strSaveSql += " insert into hr_bd_voucheritem ([cBusinessID],[cTableCode],[iVoucherState],[cItemCode],[iItemState])";
-				_strSaveSql += "values('WA02','wa_prdetail',NULL,'"+SqlText(ele.Code)+"',4);" + "\n" + "\r";
+				_strSaveSql += "values('WA02','wa_prdetail',NULL,'"+EscapeSql(ele.Code)+"',4);" + "\n" + "\r";
 				_strSaveSql += " insert into hr_bd_voucheritem ([cBusinessID],[cTableCode],[iVoucherState],[cItemCode],[iItemState])";
-				_strSaveSql += "values('WA06','wa_prwgdetail',NULL,'"+SqlText(ele.Code)+"',4);" + "\n" + "\r";
+				_strSaveSql += "values('WA06','wa_prwgdetail',NULL,'"+EscapeSql(ele.Code)+"',4);" + "\n" + "\r";
 			}
             return SaveExecute(false);
 		}
@@ -557,7 +557,7 @@ namespace EVVOLIN.HR.PR.DAL
         /// </summary>
         /// <param name="value">原字符串</param>
         /// <returns>转义后的字符串</returns>
-        private static string SqlText(string value)
+        private static string EscapeSql(string value)
         {
             if (value == null)
                 return value;

@@ -261,9 +261,9 @@ namespace EVVOLIN.HR.PR.DAL
                 _strSaveSql += "idatadec,ieletype,crefobject,bissys,bisused,idisplayorder";
                 _strSaveSql += ") ";
 
-                _strSaveSql = _strSaveSql + "values('" + SqlString(item.Code) + "',N'" + SqlString(item.Name) + "'," + item.DataType.ToString() + ",";
+                _strSaveSql = _strSaveSql + "values('" + EscapeSql(item.Code) + "',N'" + EscapeSql(item.Name) + "'," + item.DataType.ToString() + ",";
                 _strSaveSql = _strSaveSql + item.DataLength.ToString() + "," + item.DataDec.ToString() + "," + 4 + ",'";
-                _strSaveSql = _strSaveSql + SqlString(item.RefObject) + "'," + item.IsSys.ToString() + ",1," + item.DisplayOrder + " ";
+                _strSaveSql = _strSaveSql + EscapeSql(item.RefObject) + "'," + item.IsSys.ToString() + ",1," + item.DisplayOrder + " ";
                 _strSaveSql = _strSaveSql + "); " + "\n" + "\r";
 
                 foreach (Formula fml in item.Formulas)
@@ -272,17 +272,17 @@ namespace EVVOLIN.HR.PR.DAL
                 }
 
                 _strSaveSql += " insert into hr_bd_voucheritem ([cBusinessID],[cTableCode],[iVoucherState],[cItemCode],[iItemState])";
-                _strSaveSql = _strSaveSql + "values('WA02','wa_prdetail',NULL,'" + SqlString(item.Code) + "',4);" + "\n" + "\r";
+                _strSaveSql = _strSaveSql + "values('WA02','wa_prdetail',NULL,'" + EscapeSql(item.Code) + "',4);" + "\n" + "\r";
                 _strSaveSql += " insert into hr_bd_voucheritem ([cBusinessID],[cTableCode],[iVoucherState],[cItemCode],[iItemState])";
-                _strSaveSql = _strSaveSql + "values('WA01','wa_prdetail',NULL,'" + SqlString(item.Code) + "',4);" + "\n" + "\r";
+                _strSaveSql = _strSaveSql + "values('WA01','wa_prdetail',NULL,'" + EscapeSql(item.Code) + "',4);" + "\n" + "\r";
                 _strSaveSql += " insert into hr_bd_voucheritem ([cBusinessID],[cTableCode],[iVoucherState],[cItemCode],[iItemState])";
-                _strSaveSql = _strSaveSql + "values('WA03','wa_prdetail',NULL,'" + SqlString(item.Code) + "',4);" + "\n" + "\r";
+                _strSaveSql = _strSaveSql + "values('WA03','wa_prdetail',NULL,'" + EscapeSql(item.Code) + "',4);" + "\n" + "\r";
 
                 //副表中插入代码右邻名称元素
                 if (item.DataType == 9)
                 {
                     _strSaveSql += " insert AA_Columndic_Base  (cKey,cFld,cCaption,iColPos,bMustSel,bdisp,iColWidth,LocaleID)";
-                    _strSaveSql = _strSaveSql + " select 'wa_prdetail','" + SqlString(item.Code) + "_code','" + SqlString(item.Name) + "" + MultiLan.MngMultiLan.LoadID("U8.HR.WA.PRSql.frmprpricebatchsel.00001") + "',isnull(aa_columndic.iColPos,0) + 1,0,1,1000,U8LangDefine.LocaleID from U8LangDefine,aa_columndic";
+                    _strSaveSql = _strSaveSql + " select 'wa_prdetail','" + EscapeSql(item.Code) + "_code','" + EscapeSql(item.Name) + "" + MultiLan.MngMultiLan.LoadID("U8.HR.WA.PRSql.frmprpricebatchsel.00001") + "',isnull(aa_columndic.iColPos,0) + 1,0,1,1000,U8LangDefine.LocaleID from U8LangDefine,aa_columndic";
                     _strSaveSql += " where ckey + cfld in(select top 1 ckey + cfld from aa_columndic where ckey = 'wa_prdetail' and cfld like 'EleAmount%' and iColPos = (select max(icolpos) from aa_columndic where ckey = 'wa_prdetail' and cfld like 'EleAmount%'));" + "\n" + "\r";
                 }
                 return SaveExecute(false);
@@ -306,21 +306,21 @@ namespace EVVOLIN.HR.PR.DAL
             }
 
             _strSaveSql += " Delete wa_prelement ";
-            _strSaveSql = _strSaveSql + " where celeitemcode = '" + SqlString(item.Code) + "' and bissys = 0 ; " + "\n" + "\r";
+            _strSaveSql = _strSaveSql + " where celeitemcode = '" + EscapeSql(item.Code) + "' and bissys = 0 ; " + "\n" + "\r";
 
-            _strSaveSql += " delete WA_PRQueryResult where ckey = '" + SqlString(item.Code) + "' and cqueryclass in('" + QueryClass.IndividualDetail.ToString() + "','" + QueryClass.CollectivityDetail.ToString() + "');" + "\n" + "\r";
-            _strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA02' and cItemCode ='" + SqlString(item.Code) + "';" + "\n" + "\r";
-            _strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA03' and cItemCode ='" + SqlString(item.Code) + "';" + "\n" + "\r";
-            _strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA01' and cItemCode ='" + SqlString(item.Code) + "';" + "\n" + "\r";
-            _strSaveSql = _strSaveSql + " delete aa_columnset where ckey = 'wa_prdetail' and cfld = '" + SqlString(item.Code) + "' ;";
-            _strSaveSql = _strSaveSql + " delete aa_columnset where ckey = 'wa_pramounttotal' and cfld = '" + SqlString(item.Code) + "' ;";
+            _strSaveSql += " delete WA_PRQueryResult where ckey = '" + EscapeSql(item.Code) + "' and cqueryclass in('" + QueryClass.IndividualDetail.ToString() + "','" + QueryClass.CollectivityDetail.ToString() + "');" + "\n" + "\r";
+            _strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA02' and cItemCode ='" + EscapeSql(item.Code) + "';" + "\n" + "\r";
+            _strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA03' and cItemCode ='" + EscapeSql(item.Code) + "';" + "\n" + "\r";
+            _strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA01' and cItemCode ='" + EscapeSql(item.Code) + "';" + "\n" + "\r";
+            _strSaveSql = _strSaveSql + " delete aa_columnset where ckey = 'wa_prdetail' and cfld = '" + EscapeSql(item.Code) + "' ;";
+            _strSaveSql = _strSaveSql + " delete aa_columnset where ckey = 'wa_pramounttotal' and cfld = '" + EscapeSql(item.Code) + "' ;";
 
             if (item.DataType == 9)
             {
-                _strSaveSql = _strSaveSql + " delete aa_columnset where ckey = 'wa_prdetail' and cfld = '" + SqlString(item.Code) + "_code' ;";
-                _strSaveSql = _strSaveSql + " delete aa_columnset where ckey = 'wa_pramounttotal' and cfld = '" + SqlString(item.Code) + "_code' ;";
-                _strSaveSql = _strSaveSql + " delete aa_columndic where ckey = 'wa_prdetail' and cfld = '" + SqlString(item.Code) + "_code' ;";
-                _strSaveSql = _strSaveSql + " delete aa_columndic where ckey = 'wa_pramounttotal' and cfld = '" + SqlString(item.Code) + "_code' ;";
+                _strSaveSql = _strSaveSql + " delete aa_columnset where ckey = 'wa_prdetail' and cfld = '" + EscapeSql(item.Code) + "_code' ;";
+                _strSaveSql = _strSaveSql + " delete aa_columnset where ckey = 'wa_pramounttotal' and cfld = '" + EscapeSql(item.Code) + "_code' ;";
+                _strSaveSql = _strSaveSql + " delete aa_columndic where ckey = 'wa_prdetail' and cfld = '" + EscapeSql(item.Code) + "_code' ;";
+                _strSaveSql = _strSaveSql + " delete aa_columndic where ckey = 'wa_pramounttotal' and cfld = '" + EscapeSql(item.Code) + "_code' ;";
             }
 
             return SaveExecute(false);
@@ -341,12 +341,12 @@ namespace EVVOLIN.HR.PR.DAL
                 if (rs.Success == false) return rs;
                 _formula.XmlID = XmlID;
             }
-            _strSaveSql = _strSaveSql + " update wa_prelement set celeitemname = N'" + SqlString(item.Name) + "',";
+            _strSaveSql = _strSaveSql + " update wa_prelement set celeitemname = N'" + EscapeSql(item.Name) + "',";
             _strSaveSql = _strSaveSql + "idatalength = " + item.DataLength.ToString() + ",";
             _strSaveSql = _strSaveSql + "idatadec = " + item.DataDec.ToString() + ",";
-            _strSaveSql = _strSaveSql + "crefobject = '" + SqlString(item.RefObject) + "',";
+            _strSaveSql = _strSaveSql + "crefobject = '" + EscapeSql(item.RefObject) + "',";
             _strSaveSql = _strSaveSql + "idisplayorder = " + item.DisplayOrder.ToString() + " ";
-            _strSaveSql = _strSaveSql + "where celeitemcode = '" + SqlString(item.Code) + "' ; " + "\n" + "\r";
+            _strSaveSql = _strSaveSql + "where celeitemcode = '" + EscapeSql(item.Code) + "' ; " + "\n" + "\r";
 
             //更新公式
             foreach (Formula fml in item.Formulas)
@@ -354,18 +354,18 @@ namespace EVVOLIN.HR.PR.DAL
                 _strSaveSql += SaveFormulaSql(fml);
             }
 
-            _strSaveSql = _strSaveSql + " delete aa_columnset_base where ckey = 'wa_prdetail' and cfld = '" + SqlString(item.Code) + "' ;";
-            _strSaveSql = _strSaveSql + " delete aa_columnset_base where ckey = 'wa_pramounttotal' and cfld = '" + SqlString(item.Code) + "' ;";
+            _strSaveSql = _strSaveSql + " delete aa_columnset_base where ckey = 'wa_prdetail' and cfld = '" + EscapeSql(item.Code) + "' ;";
+            _strSaveSql = _strSaveSql + " delete aa_columnset_base where ckey = 'wa_pramounttotal' and cfld = '" + EscapeSql(item.Code) + "' ;";
 
             if (item.DataType == 9)
             {
-                _strSaveSql = _strSaveSql + " delete aa_columnset_base where ckey = 'wa_prdetail' and cfld = '" + SqlString(item.Code) + "_code' ;";
-                _strSaveSql = _strSaveSql + " delete aa_columnset_base where ckey = 'wa_pramounttotal' and cfld = '" + SqlString(item.Code) + "_code' ;";
-                _strSaveSql = _strSaveSql + " delete aa_columndic_base where ckey = 'wa_prdetail' and cfld = '" + SqlString(item.Code) + "_code' ;";
-                _strSaveSql = _strSaveSql + " delete aa_columndic_base where ckey = 'wa_pramounttotal' and cfld = '" + SqlString(item.Code) + "_code' ;";
+                _strSaveSql = _strSaveSql + " delete aa_columnset_base where ckey = 'wa_prdetail' and cfld = '" + EscapeSql(item.Code) + "_code' ;";
+                _strSaveSql = _strSaveSql + " delete aa_columnset_base where ckey = 'wa_pramounttotal' and cfld = '" + EscapeSql(item.Code) + "_code' ;";
+                _strSaveSql = _strSaveSql + " delete aa_columndic_base where ckey = 'wa_prdetail' and cfld = '" + EscapeSql(item.Code) + "_code' ;";
+                _strSaveSql = _strSaveSql + " delete aa_columndic_base where ckey = 'wa_pramounttotal' and cfld = '" + EscapeSql(item.Code) + "_code' ;";
 
                 _strSaveSql += " insert AA_Columndic  (cKey,cFld,cCaption,iColPos,bMustSel,bdisp,iColWidth)";
-                _strSaveSql = _strSaveSql + " select 'wa_prdetail','" + SqlString(item.Code) + "_code','" + SqlString(item.Name) + "" + MultiLan.MngMultiLan.LoadID("U8.HR.WA.PRSql.frmprpricebatchsel.00001") + "',isnull(aa_columndic.iColPos,0) + 1,0,1,1000 from aa_columndic";
+                _strSaveSql = _strSaveSql + " select 'wa_prdetail','" + EscapeSql(item.Code) + "_code','" + EscapeSql(item.Name) + "" + MultiLan.MngMultiLan.LoadID("U8.HR.WA.PRSql.frmprpricebatchsel.00001") + "',isnull(aa_columndic.iColPos,0) + 1,0,1,1000 from aa_columndic";
                 _strSaveSql += " where ckey + cfld in(select top 1 ckey + cfld from aa_columndic where ckey = 'wa_prdetail' and cfld like 'EleAmount%' and iColPos = (select max(icolpos) from aa_columndic where ckey = 'wa_prdetail' and cfld like 'EleAmount%'));" + "\n" + "\r";
             }
 
@@ -375,9 +375,9 @@ namespace EVVOLIN.HR.PR.DAL
         private string SaveFormulaSql(Formula fml)
         {
             string strSql = "";
-            strSql = " delete WA_PRQueryResult where ckey = '" + SqlString(fml.Code) + "' and cqueryclass = '" + SqlString(fml.QueryClass) + "'; ";
+            strSql = " delete WA_PRQueryResult where ckey = '" + EscapeSql(fml.Code) + "' and cqueryclass = '" + EscapeSql(fml.QueryClass) + "'; ";
             strSql += " insert into wa_prqueryresult (cqueryclass,ckey,iCalculateOrder,iXmlID,iJoinMethod,bRepeat,iStatWay,nContent,cSql,cSqlGroup) ";
-            strSql += " values('" + SqlString(fml.QueryClass) + "','" + SqlString(fml.Code) + "'," + fml.CalculateOrder.ToString() + "," + fml.XmlID.ToString() + "," + fml.JoinMethod + ", ";
+            strSql += " values('" + EscapeSql(fml.QueryClass) + "','" + EscapeSql(fml.Code) + "'," + fml.CalculateOrder.ToString() + "," + fml.XmlID.ToString() + "," + fml.JoinMethod + ", ";
             if (fml.Repeat)
                 strSql += "1,";
             else
@@ -386,7 +386,7 @@ namespace EVVOLIN.HR.PR.DAL
             return strSql;
         }
 
-        private static string SqlString(string value)
+        private static string EscapeSql(string value)
         {
             return value == null ? null : value.Replace("'", "''");
         }

@@ -25,7 +25,7 @@ namespace EVVOLIN.HR.PR.DAL
 			return GetPRData(out td,sqlWhere,sqlOrder,-1,-1);
 		}
 
-		private static string EscapeSqlText(string value)
+		private static string EscapeSql(string value)
 		{
 			if (value == null)
 				return "";
@@ -74,7 +74,7 @@ namespace EVVOLIN.HR.PR.DAL
 				{
 					case PROperation.Text:
 					{
-						sql = sql + "'" + EscapeSqlText(ele.FilterValue) +"' as " + ele.Code + ",";
+						sql = sql + "'" + EscapeSql(ele.FilterValue) +"' as " + ele.Code + ",";
 						break;
 					}
 					case PROperation.Int:
@@ -126,7 +126,7 @@ namespace EVVOLIN.HR.PR.DAL
 										if(((EVVOLIN.HR.PR.Model.PRElement)eles["iwpid"]).SelByBatch == true)
 											sViewTable2 = sViewTable2 + ",cast(d.opseq as int) as opseq ";
 									}
-									sViewTable2 =sViewTable2 + "from sfc_operation o,sfc_proutingpart p,sfc_proutingdetail d,bas_part b,sfc_prouting s Where b.partid = p.partid And p.proutingid = d.proutingid and p.proutingid = s.proutingid and s.VersionEndDate = '2099-12-31' and d.operationid = o.operationid and b.invcode in(N'" + EscapeSqlText(((EVVOLIN.HR.PR.Model.PRElement)eles["cinvcode"]).FilterValue).Replace(";","',N'") +"') ";
+									sViewTable2 =sViewTable2 + "from sfc_operation o,sfc_proutingpart p,sfc_proutingdetail d,bas_part b,sfc_prouting s Where b.partid = p.partid And p.proutingid = d.proutingid and p.proutingid = s.proutingid and s.VersionEndDate = '2099-12-31' and d.operationid = o.operationid and b.invcode in(N'" + EscapeSql(((EVVOLIN.HR.PR.Model.PRElement)eles["cinvcode"]).FilterValue).Replace(";","',N'") +"') ";
 								}
 								else
 								{
@@ -142,7 +142,7 @@ namespace EVVOLIN.HR.PR.DAL
 								sViewTable = sViewTable + sViewTable2 + ") as " + ele.RefObject + "_" + ele.Code + ",";
 
 								if(ele.FilterValue != "" && ele.FilterValue != null)
-									sWhere = sWhere + " and " + ele.RefObject + "_" + ele.Code +".opcode in (N'" + EscapeSqlText(ele.FilterValue).Replace(";","',N'") + "') ";
+									sWhere = sWhere + " and " + ele.RefObject + "_" + ele.Code +".opcode in (N'" + EscapeSql(ele.FilterValue).Replace(";","',N'") + "') ";
 
 								sWhere = sWhere + " and hr_v_inventory_cinvcode.cinvcode = " + ele.RefObject + "_" + ele.Code + ".cinvcode";
 							}
@@ -159,7 +159,7 @@ namespace EVVOLIN.HR.PR.DAL
                                 sViewTable = sViewTable + ele.RefObject.ToLower() + " as " + ele.RefObject + "_" + ele.Code + ",";
 
 								if(ele.FilterValue != "" && ele.FilterValue != null)
-									sWhere = sWhere + " and " + ele.RefObject + "_" + ele.Code +"." + sIDField + " in (N'" + EscapeSqlText(ele.FilterValue).Replace(";","',N'") + "') ";
+									sWhere = sWhere + " and " + ele.RefObject + "_" + ele.Code +"." + sIDField + " in (N'" + EscapeSql(ele.FilterValue).Replace(";","',N'") + "') ";
 
 								if(ele.RefObject.ToLower() == "hr_v_inventory")
 									sWhere = sWhere + " and " + ele.RefObject + "_" + ele.Code + ".bpiece = 1 ";
@@ -167,7 +167,7 @@ namespace EVVOLIN.HR.PR.DAL
 						}
 						else
 						{
-							sql = sql + "'" + EscapeSqlText(ele.FilterValue) +"' as " + ele.Code + ",";
+							sql = sql + "'" + EscapeSql(ele.FilterValue) +"' as " + ele.Code + ",";
 						}
 						break;
 					}

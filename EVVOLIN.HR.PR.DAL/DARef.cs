@@ -25,7 +25,7 @@ namespace EVVOLIN.HR.PR.DAL
             _refCache = new PRRefCaches();
         }
 
-        private static string SqlEncode(string value)
+        private static string EscapeSql(string value)
         {
             return value == null ? value : value.Replace("'", "''");
         }
@@ -152,7 +152,7 @@ namespace EVVOLIN.HR.PR.DAL
                 {
                     if (strValue != "" && strValue != null)
                     {
-                        mySql = "select creasoncode,creasonname from reason where ireasontype = 14 and (creasoncode like N'%" + SqlEncode(strValue) + "%' or creasonname like N'%" + SqlEncode(strValue) + "%')";
+                        mySql = "select creasoncode,creasonname from reason where ireasontype = 14 and (creasoncode like N'%" + EscapeSql(strValue) + "%' or creasonname like N'%" + EscapeSql(strValue) + "%')";
                         Recordset rs = MngDataAccess.ExecuteReader(mySql);
                         if (!(rs.EOF || rs.BOF))
                         {
@@ -193,7 +193,7 @@ namespace EVVOLIN.HR.PR.DAL
             {
                 try
                 {
-                    sql = "select cdept_num from hr_hi_person where cpsn_num = N'" + SqlEncode(psnCode) + "'";
+                    sql = "select cdept_num from hr_hi_person where cpsn_num = N'" + EscapeSql(psnCode) + "'";
                     return MngDataAccess.ExecuteScalarByDotNetAdo(sql).ToString();
                 }
                 catch (Exception exp)
@@ -212,7 +212,7 @@ namespace EVVOLIN.HR.PR.DAL
             {
                 try
                 {
-                    sql = "select cdept_num from wa_psn where cGZGradeNum = '" + SqlEncode(cGZGradeNum) + "' and cpsn_num = N'" + SqlEncode(psnCode) + "'";
+                    sql = "select cdept_num from wa_psn where cGZGradeNum = '" + EscapeSql(cGZGradeNum) + "' and cpsn_num = N'" + EscapeSql(psnCode) + "'";
                     return MngDataAccess.ExecuteScalar(sql).ToString();
                 }
                 catch (Exception exp)
@@ -231,7 +231,7 @@ namespace EVVOLIN.HR.PR.DAL
             {
                 try
                 {
-                    sql = "select cdepcode from wa_prworkgroup where cwgcode = N'" + SqlEncode(code) + "' ";
+                    sql = "select cdepcode from wa_prworkgroup where cwgcode = N'" + EscapeSql(code) + "' ";
                     return MngDataAccess.ExecuteScalar(sql).ToString();
                 }
                 catch (Exception exp)
@@ -250,7 +250,7 @@ namespace EVVOLIN.HR.PR.DAL
             {
                 try
                 {
-                    sql = "select vMainKey,vDisplayItem from hr_sys_setdict where ctablecode ='" + SqlEncode(refObject) + "'";
+                    sql = "select vMainKey,vDisplayItem from hr_sys_setdict where ctablecode ='" + EscapeSql(refObject) + "'";
                     Recordset rs = MngDataAccess.ExecuteReader(sql);
                     if (rs.BOF == false && rs.EOF == false)
                     {

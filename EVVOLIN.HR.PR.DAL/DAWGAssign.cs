@@ -27,7 +27,7 @@ namespace EVVOLIN.HR.PR.DAL
         /// <summary>
         /// 转义sql字符串中的单引号
         /// </summary>
-        private static string EscapeSqlValue(string value)
+        private static string EscapeSql(string value)
         {
             return value == null ? null : value.Replace("'", "''");
         }
@@ -181,9 +181,9 @@ namespace EVVOLIN.HR.PR.DAL
         /// <returns></returns>
         public int CheckAssignRecordsIsAudit(string cGZGradeNum, int year, int month, int assignType, string beginDate, string endDate, string wgWhere)
         {
-            cGZGradeNum = EscapeSqlValue(cGZGradeNum);
-            beginDate = EscapeSqlValue(beginDate);
-            endDate = EscapeSqlValue(endDate);
+            cGZGradeNum = EscapeSql(cGZGradeNum);
+            beginDate = EscapeSql(beginDate);
+            endDate = EscapeSql(endDate);
 
             string cmdText = "";
             if (assignType == 1)//表示是按月算薪
@@ -216,9 +216,9 @@ namespace EVVOLIN.HR.PR.DAL
         /// <returns>true表示算薪成功，false表示算薪失败</returns>
         public Result GetAssignRecords(string cGZGradeNum, int year, int month, int assignType, string beginDate, string endDate, string wgWhere)
         {
-            cGZGradeNum = EscapeSqlValue(cGZGradeNum);
-            beginDate = EscapeSqlValue(beginDate);
-            endDate = EscapeSqlValue(endDate);
+            cGZGradeNum = EscapeSql(cGZGradeNum);
+            beginDate = EscapeSql(beginDate);
+            endDate = EscapeSql(endDate);
 
             Result r = new Result();
             string sql = "";
@@ -470,7 +470,7 @@ namespace EVVOLIN.HR.PR.DAL
                 foreach (PRRowData row in (ArrayList)tdProcess)
                 {
                     _daProject.GetPRData(out td1, " cast(wa_prassignproject.ckey as nvarchar(40)) in(select cassignproject from wa_prworkgroup where cwgcode = N'"
-                        + EscapeSqlValue(Convert.ToString(((PRValue)((Hashtable)row)["cwgname"]).Value)) + "') ",
+                        + EscapeSql(Convert.ToString(((PRValue)((Hashtable)row)["cwgname"]).Value)) + "') ",
                         " wa_prassignproject.ckey ", -1, -1);
 
                     foreach (PRRowData rowdp in (ArrayList)td1)

@@ -44,7 +44,7 @@ namespace EVVOLIN.HR.PR.DAL
 		/// <summary>
 		/// 转义SQL字符串中的单引号
 		/// </summary>
-		private static string SqlText(string text)
+		private static string EscapeSql(string text)
 		{
 			if(text == null) return null;
 			return text.Replace("'", "''");
@@ -265,8 +265,8 @@ namespace EVVOLIN.HR.PR.DAL
 			this._strSaveSql += " insert into wa_prassignproject(ckey,cprojectname,cprojectdesc,bsys) ";
 			this._strSaveSql +=	" values(N'" + 
 				project.ProjectCode + "',N'" + 
-				SqlText(project.ProjectName) + "',N'" + 
-                SqlText(project.ProjectDesc) + "',0) ;\r\n ";
+				EscapeSql(project.ProjectName) + "',N'" + 
+                EscapeSql(project.ProjectDesc) + "',0) ;\r\n ";
 
 			//保存步骤
 			foreach(WGAssignStep step in project)
@@ -277,7 +277,7 @@ namespace EVVOLIN.HR.PR.DAL
 				this._strSaveSql +=	" values(N'"+ 
 					step.AssignStepCode + "',N'" + 
 					step.AssignProject.Value +"',N'"+
-					SqlText(step.AssignStepDesc) + "','" +
+					EscapeSql(step.AssignStepDesc) + "','" +
                     step.cItemName.Value + "','" + 
 					step.ItemType.Value + "',N'" + 
 					step.MemberType + "','" + 
@@ -552,7 +552,7 @@ namespace EVVOLIN.HR.PR.DAL
 			
 			string strSql=
 				"select 0 from wa_prassignproject where ckey <> '" + 
-                rd.ProjectCode + "' and cprojectname = N'" + SqlText(rd.ProjectName) + "'";
+                rd.ProjectCode + "' and cprojectname = N'" + EscapeSql(rd.ProjectName) + "'";
 			long lRslt = MngDataAccess.ExecuteReadRow(strSql);
 			if(lRslt>0)
 				return true;

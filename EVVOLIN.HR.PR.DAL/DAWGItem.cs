@@ -16,7 +16,7 @@ namespace EVVOLIN.HR.PR.DAL
 
 		}
 
-		private static string Quote(string value)
+		private static string EscapeSql(string value)
 		{
 			return value == null ? null : value.Replace("'", "''");
 		}
@@ -208,9 +208,9 @@ namespace EVVOLIN.HR.PR.DAL
 		{
 			_strSaveSql = _strSaveSql + " insert into  wa_prelement(celeitemcode,celeitemname,idatatype,idatalength,";
 			_strSaveSql = _strSaveSql + "idatadec,ieletype,crefobject,cmanufacture,bissys,bisused,idisplayorder,cmemo,cPrecision) ";
-			_strSaveSql = _strSaveSql + "values('" + Quote(wgitem.Code) + "',N'" + Quote(wgitem.Name) + "'," + wgitem.DataType.ToString() + ",";
+			_strSaveSql = _strSaveSql + "values('" + EscapeSql(wgitem.Code) + "',N'" + EscapeSql(wgitem.Name) + "'," + wgitem.DataType.ToString() + ",";
 			_strSaveSql = _strSaveSql + wgitem.DataLength.ToString()  +"," + wgitem.DataDec.ToString()  +","+ wgitem.EleType.ToString();
-			_strSaveSql = _strSaveSql + ",'" + Quote(wgitem.RefObject) + "',N'',0,1," + wgitem.DisplayOrder.ToString() + ",N'" + Quote(wgitem.Memo) + "',N'"+Quote(wgitem.Precision)+"' );\n\r";
+			_strSaveSql = _strSaveSql + ",'" + EscapeSql(wgitem.RefObject) + "',N'',0,1," + wgitem.DisplayOrder.ToString() + ",N'" + EscapeSql(wgitem.Memo) + "',N'"+EscapeSql(wgitem.Precision)+"' );\n\r";
 
 			return SaveExecute(false);
 		}
@@ -218,36 +218,36 @@ namespace EVVOLIN.HR.PR.DAL
 		private Result SaveDelItem(WGItem wgitem)
 		{
 			_strSaveSql = _strSaveSql + " Delete wa_prelement ";
-			_strSaveSql = _strSaveSql + "where celeitemcode = '" + Quote(wgitem.Code) + "' and bissys = 0; \n\r";
+			_strSaveSql = _strSaveSql + "where celeitemcode = '" + EscapeSql(wgitem.Code) + "' and bissys = 0; \n\r";
 	
-			if(wgitem.EleType == 6) _strSaveSql = _strSaveSql + " delete aa_columnset_base where ckey = 'wa_prassignresult' and cfld = '" + Quote(wgitem.Code) + "' ;";
-			else if (wgitem.EleType == 7) _strSaveSql = _strSaveSql + " delete aa_columnset_base where ckey = 'wa_prassignprocess' and cfld = '" + Quote(wgitem.Code) + "' ;";
-			_strSaveSql = _strSaveSql + " delete aa_columnset_base where ckey = 'wa_pramounttotal' and cfld = '" + Quote(wgitem.Code) + "' ;";
+			if(wgitem.EleType == 6) _strSaveSql = _strSaveSql + " delete aa_columnset_base where ckey = 'wa_prassignresult' and cfld = '" + EscapeSql(wgitem.Code) + "' ;";
+			else if (wgitem.EleType == 7) _strSaveSql = _strSaveSql + " delete aa_columnset_base where ckey = 'wa_prassignprocess' and cfld = '" + EscapeSql(wgitem.Code) + "' ;";
+			_strSaveSql = _strSaveSql + " delete aa_columnset_base where ckey = 'wa_pramounttotal' and cfld = '" + EscapeSql(wgitem.Code) + "' ;";
 			
 			return SaveExecute(false);
 		}
 
 		private Result SaveModifyItem(WGItem wgitem)
 		{
-			_strSaveSql = _strSaveSql + " update wa_prelement set celeitemname = N'" + Quote(wgitem.Name) + "',";
+			_strSaveSql = _strSaveSql + " update wa_prelement set celeitemname = N'" + EscapeSql(wgitem.Name) + "',";
 			_strSaveSql = _strSaveSql + "idatalength = " + wgitem.DataLength.ToString() + ",";
 			_strSaveSql = _strSaveSql + "idatadec = " + wgitem.DataDec.ToString() + ",ieletype = "+wgitem.EleType.ToString() + "," ;
-			_strSaveSql = _strSaveSql + "crefobject = '" + Quote(wgitem.RefObject) + "',cmanufacture = N'',";
+			_strSaveSql = _strSaveSql + "crefobject = '" + EscapeSql(wgitem.RefObject) + "',cmanufacture = N'',";
 			_strSaveSql = _strSaveSql + "bisused = 1,idisplayorder = " + wgitem.DisplayOrder.ToString() + ", " ;
-			_strSaveSql = _strSaveSql + "cmemo = N'" + Quote(wgitem.Memo) + "', " ;
-			_strSaveSql = _strSaveSql + "cPrecision = N'" + Quote(wgitem.Precision) + "' ";
-			_strSaveSql = _strSaveSql + "where celeitemcode = '" + Quote(wgitem.Code) + "' ; \n\r";
+			_strSaveSql = _strSaveSql + "cmemo = N'" + EscapeSql(wgitem.Memo) + "', " ;
+			_strSaveSql = _strSaveSql + "cPrecision = N'" + EscapeSql(wgitem.Precision) + "' ";
+			_strSaveSql = _strSaveSql + "where celeitemcode = '" + EscapeSql(wgitem.Code) + "' ; \n\r";
 
-			if(wgitem.EleType == 6) _strSaveSql = _strSaveSql + " delete aa_columnset where ckey = 'wa_prassignresult' and cfld = '" + Quote(wgitem.Code) + "' ;";
-			else if (wgitem.EleType == 7) _strSaveSql = _strSaveSql + " delete aa_columnset where ckey = 'wa_prassignprocess' and cfld = '" + Quote(wgitem.Code) + "' ;";
-			_strSaveSql = _strSaveSql + " delete aa_columnset where ckey = 'wa_pramounttotal' and cfld = '" + Quote(wgitem.Code) + "' ;";
+			if(wgitem.EleType == 6) _strSaveSql = _strSaveSql + " delete aa_columnset where ckey = 'wa_prassignresult' and cfld = '" + EscapeSql(wgitem.Code) + "' ;";
+			else if (wgitem.EleType == 7) _strSaveSql = _strSaveSql + " delete aa_columnset where ckey = 'wa_prassignprocess' and cfld = '" + EscapeSql(wgitem.Code) + "' ;";
+			_strSaveSql = _strSaveSql + " delete aa_columnset where ckey = 'wa_pramounttotal' and cfld = '" + EscapeSql(wgitem.Code) + "' ;";
 
 			return SaveExecute(false);
 		}
 		#endregion
 		public bool CheckItemIsBeUsedByAssignProject(WGItem wgItem)
 		{
-			string strSql = " select 1 from wa_prassignstep where citemname = '"+Quote(wgItem.Code)+"'";
+			string strSql = " select 1 from wa_prassignstep where citemname = '"+EscapeSql(wgItem.Code)+"'";
 			try
 			{
 				if(MngDataAccess.ExecuteReadRow(strSql) > 0) return true;

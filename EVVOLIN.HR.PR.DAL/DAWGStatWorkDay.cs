@@ -32,7 +32,7 @@ namespace EVVOLIN.HR.PR.DAL
             }
         }
 
-        private static string SqlEncode(string value)
+        private static string EscapeSql(string value)
         {
             return value == null ? value : value.Replace("'", "''");
         }
@@ -92,9 +92,9 @@ namespace EVVOLIN.HR.PR.DAL
         public Result MakeData(string cGZGradeNum, string cDept, string cWorkGroup, string sDate, string eDate,bool GetDataFromTM)
         {
             Result r = new Result();
-            cGZGradeNum = SqlEncode(cGZGradeNum);
-            cDept = SqlEncode(cDept);
-            cWorkGroup = SqlEncode(cWorkGroup);
+            cGZGradeNum = EscapeSql(cGZGradeNum);
+            cDept = EscapeSql(cDept);
+            cWorkGroup = EscapeSql(cWorkGroup);
             string sql;
             sql = "insert into " + this.PRTableCode + "(ckey,cwgname,cgzgradenum,cpsn_num,cdepcode,cday,blastflag";
             if (bWorkDay)
@@ -155,7 +155,7 @@ namespace EVVOLIN.HR.PR.DAL
             {
                 sql_Tm_Update = " update wa_prworknum set iworknum = case when isnull(nworkhours,0)=0 then 0 else isnull(nworkhours1,0)/isnull(nworkhours,0) end,iworkhour = nworkhours1 ";
                 sql_Tm_Update += " from wa_prworknum inner join hr_tm_dayresult on wa_prworknum.cpsn_num = hr_tm_dayresult.cpsn_num and wa_prworknum.cday = hr_tm_dayresult.ddutydate ";
-                sql_Tm_Update = sql_Tm_Update + " where wa_prworknum.cgzgradenum = '" + cGZGradeNum + "' and wa_prworknum.cday>='" + SqlEncode(sDate) + "' and wa_prworknum.cday<='" + SqlEncode(eDate) + "' ";
+                sql_Tm_Update = sql_Tm_Update + " where wa_prworknum.cgzgradenum = '" + cGZGradeNum + "' and wa_prworknum.cday>='" + EscapeSql(sDate) + "' and wa_prworknum.cday<='" + EscapeSql(eDate) + "' ";
                 if (cDept.Trim() != string.Empty)
                     sql_Tm_Update = sql_Tm_Update + " and wa_prworknum.cdepcode =N'" + cDept + "' ";
                 if (cWorkGroup.Trim() != string.Empty)
@@ -163,7 +163,7 @@ namespace EVVOLIN.HR.PR.DAL
                 sql_Tm_Update = sql_Tm_Update + " ; " + '\n' + '\r';
  
                 sql_Tm_Update = sql_Tm_Update + " update wa_prworknum set iworknum = 1 from wa_prworknum left join hr_hi_person on wa_prworknum.cpsn_num = hr_hi_person.cpsn_num ";
-                sql_Tm_Update = sql_Tm_Update + " where wa_prworknum.cgzgradenum = '" + cGZGradeNum + "' and wa_prworknum.cday>='" + SqlEncode(sDate) + "' and wa_prworknum.cday<='" + SqlEncode(eDate) + "' and hr_hi_person.btaketm = 0 ";
+                sql_Tm_Update = sql_Tm_Update + " where wa_prworknum.cgzgradenum = '" + cGZGradeNum + "' and wa_prworknum.cday>='" + EscapeSql(sDate) + "' and wa_prworknum.cday<='" + EscapeSql(eDate) + "' and hr_hi_person.btaketm = 0 ";
                 if (cDept.Trim() != string.Empty)
                     sql_Tm_Update = sql_Tm_Update + " and wa_prworknum.cdepcode =N'" + cDept + "' ";
                 if (cWorkGroup.Trim() != string.Empty)
