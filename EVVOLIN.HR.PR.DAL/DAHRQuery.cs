@@ -22,7 +22,7 @@ namespace EVVOLIN.HR.PR.DAL
         private Hashtable _queryCache;//保存取数Sql的缓存
         public DAHRQuery()
         {
-            _queryClass = "0107";//用于暂时替换bh_hr_cls取错误功能0107
+            _queryClass = QueryClass.IndividualDetail;//用于暂时替换bh_hr_cls取错误功能0107
 
             object oU8Login = MngDataAccess.U8Login;
             _u8Cnn = MngDataAccess.U8Cnn;

@@ -148,13 +148,13 @@ namespace EVVOLIN.HR.PR.DAL
             fld.SetProperty("itemname", ele.Name);
             fld.SetProperty("Description", ele.Name);
             fld.SetProperty("ReferenceObj", ele.RefObject);
-            if (ele.EleType == 4)
+            if (ele.EleType == (int)ElementType.Item)
                 fld.SetProperty("ShowOrder", ele.DisplayOrder + _conItemDisplayOrder);
             else
                 fld.SetProperty("ShowOrder", ele.DisplayOrder);
             fld.SetProperty("itemlen", ele.DataLength);
             fld.SetProperty("itemdec", ele.DataDec);
-            if (ele.IsUsed == 1 || ele.EleType == 4)
+            if (ele.IsUsed == 1 || ele.EleType == (int)ElementType.Item)
                 fld.SetProperty("Display", 1);
             else
                 fld.SetProperty("Display", 0);

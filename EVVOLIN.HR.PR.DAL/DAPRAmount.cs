@@ -95,14 +95,14 @@ namespace EVVOLIN.HR.PR.DAL
 
             //如果当前工资数据已经经过人员审核
             //工资数据校正提示   工资发放表中:号码：姓名：姓名已经进行了工资核算审核操作，不能重新校正数据！     
-            strSql = "select COLUMNPROPERTY(OBJECT_ID('wa_gzdata'),'iCheckFlag','PRECISION') " + (char)10 + (char)13;
+            strSql = "select COLUMNPROPERTY(OBJECT_ID('wa_gzdata'),'iCheckFlag','PRECISION') " + '\n' + '\r';
             if (MngDataAccess.ExecuteScalarByDotNetAdo(strSql).ToString() == string.Empty) return rsFlag; //工资发放表不存在iCheckFlag 字段，可不用进行判断。
             strSql = "select cpsn_num,cpsn_name from wa_gzdata where cgzgradenum = '" + EscapeSql(gZGradeNum) + "' and iyear = " + year + " and imonth = " + month + " and cpsn_num in(" + strPsnNum + ") and isnull(icheckflag,0) = 1 ";
             rsPsn = MngDataAccess.ExecuteReaderByDotNetAdo(strSql);
             while (rsPsn.Read())
             {
                 rsFlag.Success = false;
-                rsFlag.ErrMsg = rsFlag.ErrMsg + EVVOLIN.HR.PR.MultiLan.MngMultiLan.LoadFormat("EVVOLIN.HR.WA.DAL.dapramount.00058", new string[]{rsPsn["cpsn_name"].ToString()+"("+rsPsn["cpsn_num"].ToString()+")"+(char)10+(char)13});//工资发放表中:号码：姓名：姓名已经进行了工资核算审核操作，不能重新校正数据！
+                rsFlag.ErrMsg = rsFlag.ErrMsg + EVVOLIN.HR.PR.MultiLan.MngMultiLan.LoadFormat("EVVOLIN.HR.WA.DAL.dapramount.00058", new string[]{rsPsn["cpsn_name"].ToString()+"("+rsPsn["cpsn_num"].ToString()+")"+'\n'+'\r'});//工资发放表中:号码：姓名：姓名已经进行了工资核算审核操作，不能重新校正数据！
             }
             rsPsn.Close();
             return rsFlag;
@@ -207,7 +207,7 @@ namespace EVVOLIN.HR.PR.DAL
                         break;
                     default:
                         //小数或整数进行sum
-                        if (f.DataType == 3 || f.DataType == 4)
+                        if (f.DataType == (int)PRFieldType.Integer || f.DataType == (int)PRFieldType.UserDefNumeric)
                         {
                             strSql = strSql + " " + f.Code + ",";
                             strSqlSelect = strSqlSelect + " sum(wa_prwgdetail." + f.Code + "),";
@@ -278,12 +278,12 @@ namespace EVVOLIN.HR.PR.DAL
                          break;
                     default:
                         //数值列，且要素类别为3或4
-                        if ((f.EleType == 3 || f.EleType == 4) && (f.DataType == 3 || f.DataType == 4)) 
+                        if ((f.EleType == (int)ElementType.Quantity || f.EleType == (int)ElementType.Item) && (f.DataType == (int)PRFieldType.Integer || f.DataType == (int)PRFieldType.UserDefNumeric)) 
                         {
                             strSql = strSql + " " + f.Code + ",";
                             strSqlSelect = strSqlSelect + " wa_prdetail." + f.Code + ",";
                         }
-                        else if (f.EleType == 6)
+                        else if (f.EleType == (int)ElementType.AssignItem)
                         {
                             strSql = strSql + " " + f.Code + ",";
                             strSqlSelect = strSqlSelect + " wa_prassignresult." + f.Code + ",";
@@ -300,7 +300,7 @@ namespace EVVOLIN.HR.PR.DAL
             strSql = " select cgzgradenum,iyear,imonth,cpsn_num ";
             foreach (PRField f in prFields)
             {
-                if ((f.EleType == 3 || f.EleType == 4) && (f.DataType == 3 || f.DataType == 4))
+                if ((f.EleType == (int)ElementType.Quantity || f.EleType == (int)ElementType.Item) && (f.DataType == (int)PRFieldType.Integer || f.DataType == (int)PRFieldType.UserDefNumeric))
                 {
                     strSql = strSql + ",sum(" + f.Code + ") as " + f.Code + " ";
                 }
@@ -315,7 +315,7 @@ namespace EVVOLIN.HR.PR.DAL
             strSql = " select cgzgradenum,iyear,imonth,cpsn_num ";
             foreach (PRField f in prFields)
             {
-                if(f.EleType == 6)
+                if(f.EleType == (int)ElementType.AssignItem)
                 {
                     strSql = strSql + ",sum(" + f.Code + ") as " + f.Code + " ";
                 }
@@ -343,16 +343,16 @@ namespace EVVOLIN.HR.PR.DAL
             sqlWhere = sqlWhere.ToUpper().Replace("WA_PRAMOUNTTOTAL.CDEPTCODE", " WA_PSN.CDEPT_NUM ");
 
             //工资发放表中是否存在iCheckFlag列
-            string strSql = "select COLUMNPROPERTY(OBJECT_ID('wa_gzdata'),'iCheckFlag','PRECISION') " + (char)10 + (char)13;
+            string strSql = "select COLUMNPROPERTY(OBJECT_ID('wa_gzdata'),'iCheckFlag','PRECISION') " + '\n' + '\r';
             
             _strSaveSql = _strSaveSql + "update wa_gzdata set f_7 = wa_pramounttotal.dsummoney from wa_gzdata left join wa_pramounttotal ";
             _strSaveSql = _strSaveSql + "on wa_gzdata.cgzgradenum = wa_pramounttotal.cgzgradenum and wa_gzdata.iYear = wa_pramounttotal.iyear and wa_gzdata.iMonth = wa_pramounttotal.imonth ";
-            _strSaveSql = _strSaveSql + "and wa_gzdata.cpsn_num = wa_pramounttotal.cpsn_num left join wa_psn on wa_psn.cpsn_num = wa_gzdata.cpsn_num and wa_psn.cgzgradenum = wa_gzdata.cgzgradenum and wa_psn.bprcal = 1 where wa_gzdata.cgzgradenum = '" + EscapeSql(gZGradeNum) + "' and wa_gzdata.bdcbz = 0 and wa_gzdata.btfbz = 0 and wa_gzdata.iaccmonth = " + month + " and wa_gzdata.iYear = " + year + " " + (char)10 + (char)13;
+            _strSaveSql = _strSaveSql + "and wa_gzdata.cpsn_num = wa_pramounttotal.cpsn_num left join wa_psn on wa_psn.cpsn_num = wa_gzdata.cpsn_num and wa_psn.cgzgradenum = wa_gzdata.cgzgradenum and wa_psn.bprcal = 1 where wa_gzdata.cgzgradenum = '" + EscapeSql(gZGradeNum) + "' and wa_gzdata.bdcbz = 0 and wa_gzdata.btfbz = 0 and wa_gzdata.iaccmonth = " + month + " and wa_gzdata.iYear = " + year + " " + '\n' + '\r';
 
             //sql语句中存在iCheckFlag字段
             if (MngDataAccess.ExecuteScalarByDotNetAdo(strSql).ToString() != string.Empty)
             {
-                this._strSaveSql = this._strSaveSql + " and isnull(wa_gzdata.iCheckFlag,0) = 0 " + (char)10 + (char)13;
+                this._strSaveSql = this._strSaveSql + " and isnull(wa_gzdata.iCheckFlag,0) = 0 " + '\n' + '\r';
             }
             if (sqlWhere.Length > 0) this._strSaveSql += sqlWhere;
 
@@ -425,11 +425,11 @@ namespace EVVOLIN.HR.PR.DAL
             {
                 if (f.Code != "iworknum")
                 {
-                    if (f.DataType == 3 || f.DataType == 4)
+                    if (f.DataType == (int)PRFieldType.Integer || f.DataType == (int)PRFieldType.UserDefNumeric)
                     {
                         strField = strField + " isnull(" + tableCode + "." + f.Code + ",0) as " + f.Code + ",";
                     }
-                    else if (f.DataType == 9)
+                    else if (f.DataType == (int)PRFieldType.Reference)
                     {
                         strRefObjKey = "";
                         strRefObjRef = "";
@@ -447,7 +447,7 @@ namespace EVVOLIN.HR.PR.DAL
                     }
 
                     //分组
-                    if (f.DataType != 9)
+                    if (f.DataType != (int)PRFieldType.Reference)
                         sqlGroup = sqlGroup + " " + tableCode + "." + f.Code + ",";
                     else
                         sqlGroup = sqlGroup + " " + tableCode + "." + f.Code + "," + f.RefObject + "_" + f.Code + "." + strRefObjRef + ",";

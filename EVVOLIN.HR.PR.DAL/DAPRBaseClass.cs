@@ -427,7 +427,7 @@ namespace EVVOLIN.HR.PR.DAL
             fromStr = "";
             foreach (PRFieldBaseClass f in fields)
             {
-                if (f.DataType == 3 || f.DataType == 4)
+                if (f.DataType == (int)PRFieldType.Integer || f.DataType == (int)PRFieldType.UserDefNumeric)
                 {
                     sqlOrder = sqlOrder.ToLower().Replace(f.Code + " desc", _PRTableCode + "." + f.Code + " desc");
                     sqlOrder = sqlOrder.ToLower().Replace(f.Code + " asc", _PRTableCode + "." + f.Code + " asc");
@@ -444,7 +444,7 @@ namespace EVVOLIN.HR.PR.DAL
                     fromStr += " left join " + f.RefObject.ToLower() + " as " + f.RefObject.ToLower() + "_" + f.Code + " on " +
                         tableCode + "." + f.Code + " = cast(" + f.RefObject + "_" + f.Code + "." + refCode + " as nvarchar(40)) ";
                 }
-                else if (f.DataType == 9) //参照型
+                else if (f.DataType == (int)PRFieldType.Reference) //参照型
                 {
                     refCode = "";
                     refName = "";
@@ -590,7 +590,7 @@ namespace EVVOLIN.HR.PR.DAL
 						prv.Display = rd[field.Code].ToString();
 						row.Add(field.Code.ToLower(),prv);
 					}
-					else if (field.DataType == 13)
+					else if (field.DataType == (int)PRDataType.uf_auto)
 					{
 						row.Add(field.Code.ToLower(),rd[field.Code].ToString().Replace("{","").Replace("}",""));
 					}

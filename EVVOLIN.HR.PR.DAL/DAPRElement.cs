@@ -86,21 +86,21 @@ namespace EVVOLIN.HR.PR.DAL
                         {
                             switch (ele.EleType)
                             {
-                                case 1:
+                                case (int)ElementType.Element:
                                     result = _hrXTGL.AddField(ele, _tablePrice);
                                     if (result.Success)
                                         result = _hrXTGL.AddField(ele, _tableDetail);
                                     if (result.Success)
                                         result = _hrXTGL.AddField(ele, _tableWGDetail);
                                     break;
-                                case 2:
+                                case (int)ElementType.Price:
                                     result = _hrXTGL.AddField(ele, _tablePrice);
                                     if (result.Success)
                                         result = _hrXTGL.AddField(ele, _tableDetail);
                                     if (result.Success)
                                         result = _hrXTGL.AddField(ele, _tableWGDetail);
                                     break;
-                                case 5:
+                                case (int)ElementType.Associate:
                                     result = _hrXTGL.AddField(ele, _tablePrice);
                                     if (result.Success)
                                         result = _hrXTGL.AddField(ele, _tableDetail);
@@ -111,7 +111,7 @@ namespace EVVOLIN.HR.PR.DAL
                                     result = _hrXTGL.AddField(ele, _tableDetail);
                                     if (result.Success)
                                         result = _hrXTGL.AddField(ele, _tableWGDetail);
-                                    if (result.Success && (ele.DataType == 3 || ele.DataType == 4))
+                                    if (result.Success && (ele.DataType == (int)PRFieldType.Integer || ele.DataType == (int)PRFieldType.UserDefNumeric))
                                     {
                                         result = _hrXTGL.AddField(ele, _tableAmount);
                                         if (result.Success)
@@ -129,21 +129,21 @@ namespace EVVOLIN.HR.PR.DAL
                         {
                             switch (ele.EleType)
                             {
-                                case 1:
+                                case (int)ElementType.Element:
                                     result = _hrXTGL.ModifyField(ele, _tablePrice);
                                     if (result.Success)
                                         result = _hrXTGL.ModifyField(ele, _tableDetail);
                                     if (result.Success)
                                         result = _hrXTGL.ModifyField(ele, _tableWGDetail);
                                     break;
-                                case 2:
+                                case (int)ElementType.Price:
                                     result = _hrXTGL.ModifyField(ele, _tablePrice);
                                     if (result.Success)
                                         result = _hrXTGL.ModifyField(ele, _tableDetail);
                                     if (result.Success)
                                         result = _hrXTGL.ModifyField(ele, _tableWGDetail);
                                     break;
-                                case 5:
+                                case (int)ElementType.Associate:
                                     result = _hrXTGL.ModifyField(ele, _tablePrice);
                                     if (result.Success)
                                         result = _hrXTGL.ModifyField(ele, _tableDetail);
@@ -154,9 +154,9 @@ namespace EVVOLIN.HR.PR.DAL
                                     result = _hrXTGL.ModifyField(ele, _tableDetail);
                                     if (result.Success)
                                         result = _hrXTGL.ModifyField(ele, _tableWGDetail);
-                                    if (result.Success && (ele.DataType == 3 || ele.DataType == 4))
+                                    if (result.Success && (ele.DataType == (int)PRFieldType.Integer || ele.DataType == (int)PRFieldType.UserDefNumeric))
                                         result = _hrXTGL.ModifyField(ele, _tableAmount);
-                                    if (result.Success && (ele.DataType == 3 || ele.DataType == 4))
+                                    if (result.Success && (ele.DataType == (int)PRFieldType.Integer || ele.DataType == (int)PRFieldType.UserDefNumeric))
                                         result = _hrXTGL.ModifyField(ele, _tableWGAmount);
                                     break;
                             }
@@ -170,21 +170,21 @@ namespace EVVOLIN.HR.PR.DAL
                         {
                             switch (ele.EleType)
                             {
-                                case 1:
+                                case (int)ElementType.Element:
                                     result = _hrXTGL.DeleteField(ele, _tablePrice);
                                     if (result.Success)
                                         result = _hrXTGL.DeleteField(ele, _tableDetail);
                                     if (result.Success)
                                         result = _hrXTGL.DeleteField(ele, _tableWGDetail);
                                     break;
-                                case 2:
+                                case (int)ElementType.Price:
                                     result = _hrXTGL.DeleteField(ele, _tablePrice);
                                     if (result.Success)
                                         result = _hrXTGL.DeleteField(ele, _tableDetail);
                                     if (result.Success)
                                         result = _hrXTGL.DeleteField(ele, _tableWGDetail);
                                     break;
-                                case 5:
+                                case (int)ElementType.Associate:
                                     result = _hrXTGL.DeleteField(ele, _tablePrice);
                                     if (result.Success)
                                         result = _hrXTGL.DeleteField(ele, _tableDetail);
@@ -195,9 +195,9 @@ namespace EVVOLIN.HR.PR.DAL
                                     result = _hrXTGL.DeleteField(ele, _tableDetail);
                                     if (result.Success)
                                         result = _hrXTGL.DeleteField(ele, _tableWGDetail);
-                                    if (result.Success && (ele.DataType == 3 || ele.DataType == 4))
+                                    if (result.Success && (ele.DataType == (int)PRFieldType.Integer || ele.DataType == (int)PRFieldType.UserDefNumeric))
                                         result = _hrXTGL.DeleteField(ele, _tableAmount);
-                                    if (result.Success && (ele.DataType == 3 || ele.DataType == 4))
+                                    if (result.Success && (ele.DataType == (int)PRFieldType.Integer || ele.DataType == (int)PRFieldType.UserDefNumeric))
                                         result = _hrXTGL.DeleteField(ele, _tableWGAmount);
                                     break;
                             }
@@ -247,7 +247,7 @@ namespace EVVOLIN.HR.PR.DAL
             _strSaveSql += ele.EleType.ToString() + ",'" + EscapeSql(ele.RefObject) + "',N'" + EscapeSql(ele.Manufacture) + "'," + ele.IsSys.ToString() + ",";
             _strSaveSql += ele.IsUsed.ToString() + "," + ele.DisplayOrder.ToString() + "," + ele.AssID + ",N'" + EscapeSql(ele.ManuFactureFld) + "');" + "\n" + "\r";
 			//分类计算公式参数使用 参数弄成公式计算类型时才往hr_bd_voucheritem添加基础数据
-			if(ele.IsUsed == 0 || ele.EleType == 3 || ele.EleType == 5 )
+			if(ele.IsUsed == 0 || ele.EleType == (int)ElementType.Quantity || ele.EleType == (int)ElementType.Associate )
 			{
 				_strSaveSql += " insert into hr_bd_voucheritem ([cBusinessID],[cTableCode],[iVoucherState],[cItemCode],[iItemState])";
 				_strSaveSql += "values('WA02','wa_prdetail',NULL,'"+EscapeSql(ele.Code)+"',4);" + "\n" + "\r";
@@ -262,9 +262,9 @@ namespace EVVOLIN.HR.PR.DAL
             _strSaveSql += "values('WA05','wa_prwgdetail',NULL,'" + EscapeSql(ele.Code) + "',4);" + "\n" + "\r";
 			_strSaveSql += " insert into hr_bd_voucheritem ([cBusinessID],[cTableCode],[iVoucherState],[cItemCode],[iItemState])";
             _strSaveSql += "values('WA07','wa_prwgdetail',NULL,'" + EscapeSql(ele.Code) + "',4);" + "\n" + "\r";
-			if(ele.IsUsed == 1 && ele.DataType == 9)
+			if(ele.IsUsed == 1 && ele.DataType == (int)PRFieldType.Reference)
 			{
-                if (ele.EleType == 1 || ele.EleType == 5 )
+                if (ele.EleType == (int)ElementType.Element || ele.EleType == (int)ElementType.Associate )
                 {
                     _strSaveSql += " insert AA_Columndic_Base  (cKey,cFld,cCaption,iColPos,bMustSel,bdisp,iColWidth,LocaleID)";
                     _strSaveSql += " select 'wa_prdetail','" + EscapeSql(ele.Code) + "_code','" + EscapeSql(ele.Name) + MultiLan.MngMultiLan.LoadID("U8.HR.WA.PRSql.frmprpricebatchsel.00001") + "',isnull(aa_columndic.iColPos,0) + 1,0,1,1000,U8LangDefine.LocaleID from U8LangDefine,aa_columndic where ckey + cfld in(select top 1 ckey + cfld from aa_columndic where ckey = 'wa_prdetail' and cfld not like 'EleAmount%' and iColPos = (select max(icolpos) from aa_columndic where ckey = 'wa_prdetail' and not cfld like 'EleAmount%' and cfld <> 'bIsAudit'));" + "\n" + "\r"; //添加当前排序前一列显示
@@ -291,13 +291,13 @@ namespace EVVOLIN.HR.PR.DAL
 			_strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA06' and cItemCode ='" + EscapeSql(ele.Code) + "';" + "\n" + "\r";
 			_strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA07' and cItemCode ='" + EscapeSql(ele.Code) + "';" + "\n" + "\r";
 			_strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA05' and cItemCode ='" + EscapeSql(ele.Code) + "';" + "\n" + "\r";
-			if (ele.EleType != 3)
+			if (ele.EleType != (int)ElementType.Quantity)
 				_strSaveSql += " delete aa_columnset_base where ckey = 'wa_prprice' and cfld = '" + EscapeSql(ele.Code) + "' ;";
             _strSaveSql += " delete aa_columnset_base where ckey = 'wa_prdetail' and cfld = '" + EscapeSql(ele.Code) + "' ;";
             _strSaveSql += " delete aa_columnset_base where ckey = 'wa_prwgdetail' and cfld = '" + EscapeSql(ele.Code) + "' ;";
-            if (ele.EleType == 3)
+            if (ele.EleType == (int)ElementType.Quantity)
                 _strSaveSql += " delete aa_columnset_base where ckey = 'wa_pramounttotal' and cfld = '" + EscapeSql(ele.Code) + "' ;";
-			if(ele.DataType == 9)
+			if(ele.DataType == (int)PRFieldType.Reference)
 			{
 				_strSaveSql += " delete aa_columnset_base where ckey = 'wa_prprice' and cfld = '" + EscapeSql(ele.Code) + "_code' ;";
 				_strSaveSql += " delete aa_columndic_base where ckey = 'wa_prprice' and cfld = '" + EscapeSql(ele.Code) + "_code' ;";
@@ -325,13 +325,13 @@ namespace EVVOLIN.HR.PR.DAL
 			_strSaveSql += "where celeitemcode = '"+EscapeSql(ele.Code)+"' ; " + "\n" + "\r";
 			_strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA02' and cItemCode ='" + EscapeSql(ele.Code) + "';" + "\n" + "\r";
 			_strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA06' and cItemCode ='" + EscapeSql(ele.Code) + "';" + "\n" + "\r";
-			if(ele.EleType != 3)
+			if(ele.EleType != (int)ElementType.Quantity)
 				_strSaveSql += " delete aa_columnset where ckey = 'wa_prprice' and cfld = '" + EscapeSql(ele.Code) + "' ;";
             _strSaveSql += " delete aa_columnset where ckey = 'wa_prdetail' and cfld = '" + EscapeSql(ele.Code) + "' ;";
             _strSaveSql += " delete aa_columnset where ckey = 'wa_prwgdetail' and cfld = '" + EscapeSql(ele.Code) + "' ;";
-			if(ele.EleType == 3)
+			if(ele.EleType == (int)ElementType.Quantity)
                 _strSaveSql += " delete aa_columnset where ckey = 'wa_pramounttotal' and cfld = '" + EscapeSql(ele.Code) + "' ;";
-			if(ele.DataType == 9)
+			if(ele.DataType == (int)PRFieldType.Reference)
 			{
 				_strSaveSql += " delete aa_columnset_base where ckey = 'wa_prprice' and cfld = '" + EscapeSql(ele.Code) + "_code' ;";
 				_strSaveSql += " delete aa_columndic_base where ckey = 'wa_prprice' and cfld = '" + EscapeSql(ele.Code) + "_code' ;";
@@ -340,9 +340,9 @@ namespace EVVOLIN.HR.PR.DAL
                 _strSaveSql += " delete aa_columnset_base where ckey = 'wa_prwgdetail' and cfld = '" + EscapeSql(ele.Code) + "_code' ;";
                 _strSaveSql += " delete aa_columndic_base where ckey = 'wa_prwgdetail' and cfld = '" + EscapeSql(ele.Code) + "_code' ;";
 			}
-			if(ele.IsUsed == 1 && ele.DataType == 9)
+			if(ele.IsUsed == 1 && ele.DataType == (int)PRFieldType.Reference)
 			{
-                if (ele.EleType == 1 || ele.EleType == 5 )
+                if (ele.EleType == (int)ElementType.Element || ele.EleType == (int)ElementType.Associate )
                 {
                     _strSaveSql += " insert AA_Columndic_Base  (cKey,cFld,cCaption,iColPos,bMustSel,bdisp,iColWidth,LocaleID)";
                     _strSaveSql += " select 'wa_prdetail','" + EscapeSql(ele.Code) + "_code','" + EscapeSql(ele.Name) + MultiLan.MngMultiLan.LoadID("U8.HR.WA.PRSql.frmprpricebatchsel.00001") + "',isnull(aa_columndic.iColPos,0) + 1,0,1,1000,U8LangDefine.LocaleID from U8LangDefine,aa_columndic where ckey + cfld in(select top 1 ckey + cfld from aa_columndic where ckey = 'wa_prdetail' and cfld not like 'EleAmount%' and iColPos = (select max(icolpos) from aa_columndic where ckey = 'wa_prdetail' and not cfld like 'EleAmount%' and cfld <> 'bIsAudit'));" + "\n" + "\r"; //添加当前排序前一列显示
@@ -353,7 +353,7 @@ namespace EVVOLIN.HR.PR.DAL
                 }
 			}
 			//分类计算公式参数使用 参数被改成用于公式计算时往hr_bd_voucheritem添加基础数据  
-			if(ele.EleType == 3 || ele.IsUsed == 0 || ele.EleType == 5)
+			if(ele.EleType == (int)ElementType.Quantity || ele.IsUsed == 0 || ele.EleType == (int)ElementType.Associate)
 			{
 				_strSaveSql += " insert into hr_bd_voucheritem ([cBusinessID],[cTableCode],[iVoucherState],[cItemCode],[iItemState])";
 				_strSaveSql += "values('WA02','wa_prdetail',NULL,'"+EscapeSql(ele.Code)+"',4);" + "\n" + "\r";
@@ -373,10 +373,10 @@ namespace EVVOLIN.HR.PR.DAL
 			string sql ;
 			switch (ele.DataType)
 			{
-				case 2:
+				case (int)PRFieldType.String:
 					sql = "select 1 from wa_prprice where isnull(" + SqlName(ele.Code) + ",'') <> ''" ;
 					break;
-				case 9:
+				case (int)PRFieldType.Reference:
 					sql = "select 1 from wa_prprice where isnull(" + SqlName(ele.Code) + ",'') <> ''" ;
 					break;
 				default:

@@ -63,9 +63,9 @@ namespace EVVOLIN.HR.PR.DAL
 
 
             string sqlSelect = "select celeitemcode from wa_prelement where celeitemname = N'" + EscapeSql(fld.Name) + "' and ieletype";
-            if (fld.EleType == 4)
+            if (fld.EleType == (int)ElementType.Item)
                 sqlSelect += " <> 4 ";
-            else if (fld.EleType == 6 || fld.EleType == 7)
+            else if (fld.EleType == (int)ElementType.AssignItem || fld.EleType == (int)ElementType.AssignVari)
                 sqlSelect += " in (1,2,3,4,5) ";
             else
                 sqlSelect += " in (4,6,7) ";
@@ -162,12 +162,12 @@ namespace EVVOLIN.HR.PR.DAL
             Result result = new Result();
 
             string sql = "";
-            if (fld.EleType != 6 && fld.EleType != 7)
+            if (fld.EleType != (int)ElementType.AssignItem && fld.EleType != (int)ElementType.AssignVari)
             {
                 switch (fld.DataType)
                 {
-                    case 2:
-                    case 9:
+                    case (int)PRFieldType.String:
+                    case (int)PRFieldType.Reference:
                         sql = "select 1 from wa_prdetail where isnull(" + fld.Code + ",'') <> ''";
                         sql = sql + "union select 1 from wa_prwgdetail where isnull(" + fld.Code + ",'') <> ''";
                         break;
@@ -179,12 +179,12 @@ namespace EVVOLIN.HR.PR.DAL
             }
             else
             {
-                if (fld.EleType == 6)
+                if (fld.EleType == (int)ElementType.AssignItem)
                 {
 
                     switch (fld.DataType)
                     {
-                        case 2:
+                        case (int)PRFieldType.String:
                             sql = "select 1 from wa_prassignresult where isnull(" + fld.Code + ",'') <> ''";
                             break;
                         default:
@@ -192,11 +192,11 @@ namespace EVVOLIN.HR.PR.DAL
                             break;
                     }
                 }
-                else if (fld.EleType == 7)
+                else if (fld.EleType == (int)ElementType.AssignVari)
                 {
                     switch (fld.DataType)
                     {
-                        case 2:
+                        case (int)PRFieldType.String:
                             sql = "select 1 from wa_prassignprocess where isnull(" + fld.Code + ",'') <> ''";
                             break;
                         default:
@@ -240,11 +240,11 @@ namespace EVVOLIN.HR.PR.DAL
         protected void InitFieldColWidth(PRFieldBaseClass fld)
         {
 
-            if (fld.EleType == 4)
+            if (fld.EleType == (int)ElementType.Item)
             {
                 _strSaveSql = _strSaveSql + " update aa_columndic_base set icolpos = " + fld.DisplayOrder + " + 5000, icolwidth = 1000,bdisp = 1 where ckey in('wa_pramounttotal','wa_prdetail','wa_prprice','wa_prwgdetail','wa_prwgamount') and cfld = '" + fld.Code + "'; ";
             }
-            else if (fld.EleType != 6 && fld.EleType != 7)
+            else if (fld.EleType != (int)ElementType.AssignItem && fld.EleType != (int)ElementType.AssignVari)
             {
                 _strSaveSql = _strSaveSql + " update aa_columndic_base set icolpos = " + fld.DisplayOrder + " + 10, icolwidth = 1000,bdisp = 1 where ckey in('wa_pramounttotal','wa_prdetail','wa_prprice','wa_prwgdetail','wa_prwgamount') and cfld = '" + fld.Code + "'; ";
             }

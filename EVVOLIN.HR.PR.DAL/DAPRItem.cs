@@ -56,8 +56,8 @@ namespace EVVOLIN.HR.PR.DAL
                 PRFields flds = new PRFields();
                 string strFilter;
                 strFilter = "select queryclsitem.vclscode as cQueryClass,queryclsitem.celeitemcode as ckey,WA_PRQueryResult.iCalculateOrder,WA_PRQueryResult.iJoinMethod,WA_PRQueryResult.bRepeat,WA_PRQueryResult.iStatWay,WA_PRQueryResult.nContent,WA_PRQueryResult.iXmlID from (select distinct vclscode,celeitemcode from hr_bd_queryclass,wa_prelement where hr_bd_queryclass.vclscode  in('";
-                strFilter += QueryClass.IndividualDetail.ToString() + "','";
-                strFilter += QueryClass.CollectivityDetail.ToString() + "') and wa_prelement.ieletype = 4 ) as queryclsitem left join WA_PRQueryResult on queryclsitem.celeitemcode = WA_PRQueryResult.ckey and WA_PRQueryResult.cqueryclass = queryclsitem.vclscode ";
+                strFilter += QueryClass.IndividualDetail + "','";
+                strFilter += QueryClass.CollectivityDetail + "') and wa_prelement.ieletype = 4 ) as queryclsitem left join WA_PRQueryResult on queryclsitem.celeitemcode = WA_PRQueryResult.ckey and WA_PRQueryResult.cqueryclass = queryclsitem.vclscode ";
                 Recordset rdf = MngDataAccess.ExecuteReader(strFilter);
                 if (rd.EOF == false && rd.BOF == false)
                 {
@@ -176,9 +176,9 @@ namespace EVVOLIN.HR.PR.DAL
                             rs = _hrXTGL.AddField(item, _tableDetail);
                             if (rs.Success == true)
                                 rs = _hrXTGL.AddField(item, _tableWGDetail);
-                            if (rs.Success == true && (item.DataType == 3 || item.DataType == 4))
+                            if (rs.Success == true && (item.DataType == (int)PRFieldType.Integer || item.DataType == (int)PRFieldType.UserDefNumeric))
                                 rs = _hrXTGL.AddField(item, _tableAmount);
-                            if (rs.Success == true && (item.DataType == 3 || item.DataType == 4))
+                            if (rs.Success == true && (item.DataType == (int)PRFieldType.Integer || item.DataType == (int)PRFieldType.UserDefNumeric))
                                 rs = _hrXTGL.AddField(item, _tableWGAmount);
                             InitFieldColWidth(item);
                         }
@@ -190,9 +190,9 @@ namespace EVVOLIN.HR.PR.DAL
                             rs = _hrXTGL.ModifyField(item, _tableDetail);
                             if (rs.Success == true)
                                 rs = _hrXTGL.ModifyField(item, _tableWGDetail);
-                            if (rs.Success == true && (item.DataType == 3 || item.DataType == 4))
+                            if (rs.Success == true && (item.DataType == (int)PRFieldType.Integer || item.DataType == (int)PRFieldType.UserDefNumeric))
                                 rs = _hrXTGL.ModifyField(item, _tableAmount);
-                            if (rs.Success == true && (item.DataType == 3 || item.DataType == 4))
+                            if (rs.Success == true && (item.DataType == (int)PRFieldType.Integer || item.DataType == (int)PRFieldType.UserDefNumeric))
                                 rs = _hrXTGL.ModifyField(item, _tableWGAmount);
                             InitFieldColWidth(item);
                         }
@@ -204,9 +204,9 @@ namespace EVVOLIN.HR.PR.DAL
                             rs = _hrXTGL.DeleteField(item, _tableDetail);
                             if (rs.Success == true)
                                 rs = _hrXTGL.DeleteField(item, _tableWGDetail);
-                            if (rs.Success == true && (item.DataType == 3 || item.DataType == 4))
+                            if (rs.Success == true && (item.DataType == (int)PRFieldType.Integer || item.DataType == (int)PRFieldType.UserDefNumeric))
                                 rs = _hrXTGL.DeleteField(item, _tableAmount);
-                            if (rs.Success == true && (item.DataType == 3 || item.DataType == 4))
+                            if (rs.Success == true && (item.DataType == (int)PRFieldType.Integer || item.DataType == (int)PRFieldType.UserDefNumeric))
                                 rs = _hrXTGL.DeleteField(item, _tableWGAmount);
                         }
                         break;
@@ -262,7 +262,7 @@ namespace EVVOLIN.HR.PR.DAL
                 _strSaveSql += ") ";
 
                 _strSaveSql = _strSaveSql + "values('" + EscapeSql(item.Code) + "',N'" + EscapeSql(item.Name) + "'," + item.DataType.ToString() + ",";
-                _strSaveSql = _strSaveSql + item.DataLength.ToString() + "," + item.DataDec.ToString() + "," + 4 + ",'";
+                _strSaveSql = _strSaveSql + item.DataLength.ToString() + "," + item.DataDec.ToString() + "," + (int)ElementType.Item + ",'";
                 _strSaveSql = _strSaveSql + EscapeSql(item.RefObject) + "'," + item.IsSys.ToString() + ",1," + item.DisplayOrder + " ";
                 _strSaveSql = _strSaveSql + "); " + "\n" + "\r";
 
@@ -279,7 +279,7 @@ namespace EVVOLIN.HR.PR.DAL
                 _strSaveSql = _strSaveSql + "values('WA03','wa_prdetail',NULL,'" + EscapeSql(item.Code) + "',4);" + "\n" + "\r";
 
                 //副表中插入代码右邻名称元素
-                if (item.DataType == 9)
+                if (item.DataType == (int)PRFieldType.Reference)
                 {
                     _strSaveSql += " insert AA_Columndic_Base  (cKey,cFld,cCaption,iColPos,bMustSel,bdisp,iColWidth,LocaleID)";
                     _strSaveSql = _strSaveSql + " select 'wa_prdetail','" + EscapeSql(item.Code) + "_code','" + EscapeSql(item.Name) + "" + MultiLan.MngMultiLan.LoadID("U8.HR.WA.PRSql.frmprpricebatchsel.00001") + "',isnull(aa_columndic.iColPos,0) + 1,0,1,1000,U8LangDefine.LocaleID from U8LangDefine,aa_columndic";
@@ -308,14 +308,14 @@ namespace EVVOLIN.HR.PR.DAL
             _strSaveSql += " Delete wa_prelement ";
             _strSaveSql = _strSaveSql + " where celeitemcode = '" + EscapeSql(item.Code) + "' and bissys = 0 ; " + "\n" + "\r";
 
-            _strSaveSql += " delete WA_PRQueryResult where ckey = '" + EscapeSql(item.Code) + "' and cqueryclass in('" + QueryClass.IndividualDetail.ToString() + "','" + QueryClass.CollectivityDetail.ToString() + "');" + "\n" + "\r";
+            _strSaveSql += " delete WA_PRQueryResult where ckey = '" + EscapeSql(item.Code) + "' and cqueryclass in('" + QueryClass.IndividualDetail + "','" + QueryClass.CollectivityDetail + "');" + "\n" + "\r";
             _strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA02' and cItemCode ='" + EscapeSql(item.Code) + "';" + "\n" + "\r";
             _strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA03' and cItemCode ='" + EscapeSql(item.Code) + "';" + "\n" + "\r";
             _strSaveSql += " delete hr_bd_voucheritem where cBusinessID = 'WA01' and cItemCode ='" + EscapeSql(item.Code) + "';" + "\n" + "\r";
             _strSaveSql = _strSaveSql + " delete aa_columnset where ckey = 'wa_prdetail' and cfld = '" + EscapeSql(item.Code) + "' ;";
             _strSaveSql = _strSaveSql + " delete aa_columnset where ckey = 'wa_pramounttotal' and cfld = '" + EscapeSql(item.Code) + "' ;";
 
-            if (item.DataType == 9)
+            if (item.DataType == (int)PRFieldType.Reference)
             {
                 _strSaveSql = _strSaveSql + " delete aa_columnset where ckey = 'wa_prdetail' and cfld = '" + EscapeSql(item.Code) + "_code' ;";
                 _strSaveSql = _strSaveSql + " delete aa_columnset where ckey = 'wa_pramounttotal' and cfld = '" + EscapeSql(item.Code) + "_code' ;";
@@ -357,7 +357,7 @@ namespace EVVOLIN.HR.PR.DAL
             _strSaveSql = _strSaveSql + " delete aa_columnset_base where ckey = 'wa_prdetail' and cfld = '" + EscapeSql(item.Code) + "' ;";
             _strSaveSql = _strSaveSql + " delete aa_columnset_base where ckey = 'wa_pramounttotal' and cfld = '" + EscapeSql(item.Code) + "' ;";
 
-            if (item.DataType == 9)
+            if (item.DataType == (int)PRFieldType.Reference)
             {
                 _strSaveSql = _strSaveSql + " delete aa_columnset_base where ckey = 'wa_prdetail' and cfld = '" + EscapeSql(item.Code) + "_code' ;";
                 _strSaveSql = _strSaveSql + " delete aa_columnset_base where ckey = 'wa_pramounttotal' and cfld = '" + EscapeSql(item.Code) + "_code' ;";
@@ -406,23 +406,23 @@ namespace EVVOLIN.HR.PR.DAL
                 rs = _dAHRQuery.SetQueryValueToField(ref queryFormula);
                 if (!rs.Success) return rs;
                 fml.SqlPart = _dAHRQuery.GetQueryItem(ref queryFormula);
-                if ((fld.DataType == 4 || fld.DataType == 3) && fml.Content != "")
+                if ((fld.DataType == (int)PRFieldType.UserDefNumeric || fld.DataType == (int)PRFieldType.Integer) && fml.Content != "")
                 {
                     eumRptDataType queryDataType = ((clsSqlPart)fml.SqlPart).iDataType;
-                    if (queryDataType == eumRptDataType.eumInteger || (queryDataType == eumRptDataType.eumNumeric && fld.DataType == 4))
+                    if (queryDataType == eumRptDataType.eumInteger || (queryDataType == eumRptDataType.eumNumeric && fld.DataType == (int)PRFieldType.UserDefNumeric))
                     {
                         rs.Success = true;
                     }
                     else
                     {
                         rs.Success = false;
-                        if (fld.DataType == 4)
+                        if (fld.DataType == (int)PRFieldType.UserDefNumeric)
                             rs.ErrMsg = fld.Name + MultiLan.MngMultiLan.LoadID("U8.HR.WA.DAL.dapritem.00044");
                         else
                             rs.ErrMsg = fld.Name + MultiLan.MngMultiLan.LoadID("U8.HR.WA.DAL.dapritem.00045");
                     }
                 }
-                else if ((fld.DataType == 2 || fld.DataType == 9) && fml.Content != "")
+                else if ((fld.DataType == (int)PRFieldType.String || fld.DataType == (int)PRFieldType.Reference) && fml.Content != "")
                 {
                     switch (((clsSqlPart)fml.SqlPart).iDataType)
                     {
@@ -433,7 +433,7 @@ namespace EVVOLIN.HR.PR.DAL
                         case eumRptDataType.eumMoney:
                         case eumRptDataType.eumVariant:
                             rs.Success = false;
-                            if (fld.DataType == 2)
+                            if (fld.DataType == (int)PRFieldType.String)
                                 rs.ErrMsg = fld.Name + MultiLan.MngMultiLan.LoadID("U8.HR.WA.DAL.dapritem.00046");
                             else
                                 rs.ErrMsg = fld.Name + MultiLan.MngMultiLan.LoadID("U8.HR.WA.DAL.dapritem.00047");

@@ -131,11 +131,11 @@ namespace EVVOLIN.HR.PR.DAL
 						{
 							switch(itm.EleType)
 							{
-								case 6:
+								case (int)ElementType.AssignItem:
 									rs = base._hrXTGL.AddField(itm,_tableWGAssignResult);
 									if(rs.Success) rs = base._hrXTGL.AddField(itm,_tableAmount);
 									break;
-								case 7:
+								case (int)ElementType.AssignVari:
 									rs = base._hrXTGL.AddField(itm,_tableWGAssignProcess);
 									break;
 							}
@@ -149,11 +149,11 @@ namespace EVVOLIN.HR.PR.DAL
 						{
 							switch(itm.EleType)
 							{
-								case 6:
+								case (int)ElementType.AssignItem:
 									rs = base._hrXTGL.ModifyField(itm,_tableWGAssignResult);
 									if (rs.Success) rs = base._hrXTGL.ModifyField(itm,_tableAmount);
 									break;
-								case 7:
+								case (int)ElementType.AssignVari:
 									rs = base._hrXTGL.ModifyField(itm,_tableWGAssignProcess);
 									break;
 							}
@@ -167,11 +167,11 @@ namespace EVVOLIN.HR.PR.DAL
 						{
 							switch(itm.EleType)
 							{
-								case 6:
+								case (int)ElementType.AssignItem:
 									rs = base._hrXTGL.DeleteField(itm,_tableWGAssignResult);
 									if (rs.Success) rs = base._hrXTGL.DeleteField(itm,_tableAmount);
 									break;
-								case 7:
+								case (int)ElementType.AssignVari:
 									rs = base._hrXTGL.DeleteField(itm,_tableWGAssignProcess);
 									break;
 							}
@@ -220,8 +220,8 @@ namespace EVVOLIN.HR.PR.DAL
 			_strSaveSql = _strSaveSql + " Delete wa_prelement ";
 			_strSaveSql = _strSaveSql + "where celeitemcode = '" + EscapeSql(wgitem.Code) + "' and bissys = 0; \n\r";
 	
-			if(wgitem.EleType == 6) _strSaveSql = _strSaveSql + " delete aa_columnset_base where ckey = 'wa_prassignresult' and cfld = '" + EscapeSql(wgitem.Code) + "' ;";
-			else if (wgitem.EleType == 7) _strSaveSql = _strSaveSql + " delete aa_columnset_base where ckey = 'wa_prassignprocess' and cfld = '" + EscapeSql(wgitem.Code) + "' ;";
+			if(wgitem.EleType == (int)ElementType.AssignItem) _strSaveSql = _strSaveSql + " delete aa_columnset_base where ckey = 'wa_prassignresult' and cfld = '" + EscapeSql(wgitem.Code) + "' ;";
+			else if (wgitem.EleType == (int)ElementType.AssignVari) _strSaveSql = _strSaveSql + " delete aa_columnset_base where ckey = 'wa_prassignprocess' and cfld = '" + EscapeSql(wgitem.Code) + "' ;";
 			_strSaveSql = _strSaveSql + " delete aa_columnset_base where ckey = 'wa_pramounttotal' and cfld = '" + EscapeSql(wgitem.Code) + "' ;";
 			
 			return SaveExecute(false);
@@ -238,8 +238,8 @@ namespace EVVOLIN.HR.PR.DAL
 			_strSaveSql = _strSaveSql + "cPrecision = N'" + EscapeSql(wgitem.Precision) + "' ";
 			_strSaveSql = _strSaveSql + "where celeitemcode = '" + EscapeSql(wgitem.Code) + "' ; \n\r";
 
-			if(wgitem.EleType == 6) _strSaveSql = _strSaveSql + " delete aa_columnset where ckey = 'wa_prassignresult' and cfld = '" + EscapeSql(wgitem.Code) + "' ;";
-			else if (wgitem.EleType == 7) _strSaveSql = _strSaveSql + " delete aa_columnset where ckey = 'wa_prassignprocess' and cfld = '" + EscapeSql(wgitem.Code) + "' ;";
+			if(wgitem.EleType == (int)ElementType.AssignItem) _strSaveSql = _strSaveSql + " delete aa_columnset where ckey = 'wa_prassignresult' and cfld = '" + EscapeSql(wgitem.Code) + "' ;";
+			else if (wgitem.EleType == (int)ElementType.AssignVari) _strSaveSql = _strSaveSql + " delete aa_columnset where ckey = 'wa_prassignprocess' and cfld = '" + EscapeSql(wgitem.Code) + "' ;";
 			_strSaveSql = _strSaveSql + " delete aa_columnset where ckey = 'wa_pramounttotal' and cfld = '" + EscapeSql(wgitem.Code) + "' ;";
 
 			return SaveExecute(false);
