@@ -109,8 +109,7 @@ namespace EVVOLIN.HR.PR.DAL
         }
         public Result ModifyXmlFilter(string xmlStr, ref int xmlID)
         {
-            Result _rs = new Result();
-            _rs = DelXmlFilter(xmlID);
+            Result _rs = DelXmlFilter(xmlID);
             if (_rs.Success)
             {
                 _rs = InsertXmlFilter(xmlStr, out xmlID);
@@ -255,9 +254,8 @@ namespace EVVOLIN.HR.PR.DAL
             clsSqlPart _clsSqlPart = null;
             string sKey = "";
             bool bSucc = false;
-            clsNormalQuery _clsNormalQuery = new clsNormalQueryClass();
             clsCollection _clsCollection = new clsCollectionClass();
-            _clsNormalQuery = GetQueryItem(fld);
+            clsNormalQuery _clsNormalQuery = GetQueryItem(fld);
             object _val = _clsNormalQuery;
             _clsCollection.AddItem(ref _val, ref sKey);
             _hrQueryTran.InvokeMethod("GetParameters", _clsCollection);

@@ -133,9 +133,7 @@ namespace EVVOLIN.HR.PR.DAL
             {
                 _clsHRSysItemDicts.InvokeMethodVoid("Load", "select * from hr_sys_itemdict where ctablecode = '" + (tableCode ?? "").Replace("'", "''") + "' and citemcode = '" + (eleCode ?? "").Replace("'", "''") + "'");
                 ReflectionBinding _clsHRSysItemDict = new ReflectionBinding("UfHrXTGL.clsHrSysItemDict", true);
-                object _index = new object();
-                _index = 1;
-                _clsHRSysItemDict.ClassValue = _clsHRSysItemDicts.GetProperty("Item", _index);
+                _clsHRSysItemDict.ClassValue = _clsHRSysItemDicts.GetProperty("Item", 1);
                 return _clsHRSysItemDict;
             }
             catch (Exception ex)

@@ -6,7 +6,6 @@ using EVVOLIN.HR.PR.Model;
 using EVVOLIN.HR.PR.CalcOrder;
 using EVVOLIN.HR.PR.Reflection;
 using EVVOLIN.HR.PR.MultiLan;
-using DataProvider = System.Data.DataSet;
 using System.Runtime.InteropServices;
 namespace EVVOLIN.HR.PR.DAL
 {
@@ -133,7 +132,7 @@ namespace EVVOLIN.HR.PR.DAL
                     return r;
                 }
 
-                if (Convert.ToInt16(curMonth.ToString()) >= Convert.ToInt16(m.AccMonth))
+                if (Convert.ToInt16(curMonth) >= Convert.ToInt16(m.AccMonth))
                 {
                     r.ErrMsg = cGZGradeName +
                         "(" + cGZGradeNum + ")" + MultiLan.MngMultiLan.LoadFormat("U8.HR.WA.DAL.daprbaseclass.00017"
@@ -403,7 +402,7 @@ namespace EVVOLIN.HR.PR.DAL
             }
 			try
 			{
-                rs=(System.Data.SqlClient.SqlDataReader)MngDataAccess.ExecuteReaderByDotNetAdo("SET TRANSACTION ISOLATION LEVEL READ UNCOMMITTED; " + strSql);
+                rs=MngDataAccess.ExecuteReaderByDotNetAdo("SET TRANSACTION ISOLATION LEVEL READ UNCOMMITTED; " + strSql);
 				td = FillPRTableData(rs,fields);
 				r.Success = true;
 				return r;
@@ -723,7 +722,7 @@ namespace EVVOLIN.HR.PR.DAL
 		protected Result SaveModifyData(PRRowData rd, PRFields fields)
 		{
             _strSaveSql = _strSaveSql + "if exists (select 0 from " + _PRTableCode + " WITH (NOLOCK) where " + _keyCode + " = '" + EscapeSql(rd[_keyCode].ToString().Replace("{", "").Replace("}", "")) + "') update " + _PRTableCode + " WITH (ROWLOCK) set ";
-			string dd,mon;
+			string mon,day;
 			foreach (PRFieldBaseClass field in fields)
 			{
 				if(field.Code.ToLower() != _keyCode.ToLower())
@@ -765,14 +764,14 @@ namespace EVVOLIN.HR.PR.DAL
 							//增加日期的格式处理DateTime,ToString(),当为时间格式后20051015
 							try
 							{
-								dd = Convert.ToDateTime(rd[field.Code].ToString()).Month.ToString();
-								if(dd.Length == 1)
-									dd = "0" + dd;
-								mon = Convert.ToDateTime(rd[field.Code].ToString()).Day.ToString();
+								mon = Convert.ToDateTime(rd[field.Code].ToString()).Month.ToString();
 								if(mon.Length == 1)
 									mon = "0" + mon;
+								day = Convert.ToDateTime(rd[field.Code].ToString()).Day.ToString();
+								if(day.Length == 1)
+									day = "0" + day;
 								rd[field.Code] = Convert.ToDateTime(rd[field.Code].ToString()).Year + 
-									"-" + dd + "-" + mon;
+									"-" + mon + "-" + day;
 							}
 							catch
 							{
@@ -842,22 +841,22 @@ namespace EVVOLIN.HR.PR.DAL
                     PRField field = new PRField();
                     field.Code = rd["cItemCode"].ToString().ToLower();
                     field.Name = rd["vItemName"].ToString();
-                    field.DataType = (int)Convert.ToInt16(rd["iItemType"].ToString());
-                    field.DataLength = (int)Convert.ToInt16(rd["iItemLen"].ToString());
-                    field.DataDec = (int)Convert.ToInt16(rd["iItemDec"].ToString());
+                    field.DataType = Convert.ToInt16(rd["iItemType"].ToString());
+                    field.DataLength = Convert.ToInt16(rd["iItemLen"].ToString());
+                    field.DataDec = Convert.ToInt16(rd["iItemDec"].ToString());
                     field.RefObject = rd["vReferenceObj"].ToString();
-                    field.DisplayOrder = (int)Convert.ToInt16(rd["ishoworder"].ToString());
-                    field.EleType = (int)Convert.ToInt16(rd["iEleType"].ToString());
+                    field.DisplayOrder = Convert.ToInt16(rd["ishoworder"].ToString());
+                    field.EleType = Convert.ToInt16(rd["iEleType"].ToString());
                     field.Manufacture = rd["cManufacture"].ToString();
                     if (Convert.ToBoolean(rd["bIsSys"].ToString())) field.IsSys = 1; else field.IsSys = 0;
                     if (Convert.ToBoolean(rd["bIsUsed"].ToString())) field.IsUsed = 1; else field.IsUsed = 0;
                     field.ManufactureFld = rd["cmanufacturefld"].ToString();
-                    field.JoinMethod = (int)Convert.ToInt16(rd["iJoinMethod"].ToString());
+                    field.JoinMethod = Convert.ToInt16(rd["iJoinMethod"].ToString());
                     field.Repeat = Convert.ToBoolean(rd["bRepeat"].ToString());
-                    field.StatWay = (int)Convert.ToInt16(rd["iStatWay"].ToString());
+                    field.StatWay = Convert.ToInt16(rd["iStatWay"].ToString());
                     field.Content = rd["ncontent"].ToString();
                     field.XmlID = Convert.ToInt32(rd["iXmlID"].ToString());
-                    field.AssID = (int)Convert.ToInt16(rd["iAssID"].ToString());
+                    field.AssID = Convert.ToInt16(rd["iAssID"].ToString());
                     field.AssTable = rd["cAssTable"].ToString();
                     field.AssItem = rd["cAssItem"].ToString();
                     field.AssSql = rd["cAssSql"].ToString();
@@ -887,7 +886,7 @@ namespace EVVOLIN.HR.PR.DAL
             string refKeyCode = "";
             string refDisplayField = "";
             string strTemp = "";
-            object rs = new object();
+            SqlDataReader rs;
             foreach (PRFieldBaseClass field in flds)
             {
                 if (field.EleType == (int)ElementType.Associate && ((PRField)field).AssEle.ToLower() == fldChg.Code.ToLower())
@@ -912,20 +911,20 @@ namespace EVVOLIN.HR.PR.DAL
                     cmd.CommandText = strSql;
                     rs = MngDataAccess.ExecuteReaderByDotNetAdo(cmd);
 
-                    if (((System.Data.SqlClient.SqlDataReader)rs).Read())
+                    if (rs.Read())
                     {
                         if (field.DataType == (int)PRFieldType.String)
                         {
-                            rd[field.Code] = ((System.Data.SqlClient.SqlDataReader)rs)[((PRField)field).AssItem].ToString();
+                            rd[field.Code] = rs[((PRField)field).AssItem].ToString();
                         }
                         else if (field.DataType != (int)PRFieldType.Reference)
                         {
-                            rd[field.Code] = Convert.ToDecimal(((System.Data.SqlClient.SqlDataReader)rs)[((PRField)field).AssItem].ToString());
+                            rd[field.Code] = Convert.ToDecimal(rs[((PRField)field).AssItem].ToString());
                         }
                         else if (field.DataType == (int)PRFieldType.Reference)
                         {
                             PRValue prv = (PRValue)rd[field.Code];
-                            prv.Value = ((System.Data.SqlClient.SqlDataReader)rs)[((PRField)field).AssItem].ToString();
+                            prv.Value = rs[((PRField)field).AssItem].ToString();
                             strTemp = prv.Value;
                             _daRef.CheckRefContent(field.RefObject, ref strTemp, out refKeyCode, "", false);
                             prv.Value = refKeyCode;
@@ -949,8 +948,8 @@ namespace EVVOLIN.HR.PR.DAL
                             rd[field.Code] = 0;
                         }
                     }
-                    if (!((System.Data.SqlClient.SqlDataReader)rs).IsClosed)
-                        ((System.Data.SqlClient.SqlDataReader)rs).Close();
+                    if (!rs.IsClosed)
+                        rs.Close();
                 }
             }
 		}
@@ -964,7 +963,7 @@ namespace EVVOLIN.HR.PR.DAL
 			string refKeyCode = "";
 			string refDisplayField = "";
 			string strTemp = "";
-            IDataReader rs;
+            SqlDataReader rs;
 			foreach (PRRowData row in td)
 			{
 				foreach (PRField field in flds)
@@ -992,20 +991,20 @@ namespace EVVOLIN.HR.PR.DAL
 						
 						cmd.CommandText = strSql;
 						rs = MngDataAccess.ExecuteReaderByDotNetAdo(cmd);
-						if(((System.Data.SqlClient.SqlDataReader)rs).Read())
+						if(rs.Read())
 						{
 							if(field.DataType == (int)PRFieldType.String)
 							{
-								row[field.Code] = ((System.Data.SqlClient.SqlDataReader)rs)[((PRField)field).AssItem].ToString();
+								row[field.Code] = rs[field.AssItem].ToString();
 							}
 							else if(field.DataType != (int)PRFieldType.Reference)
 							{
-								row[field.Code] = Convert.ToDecimal(((System.Data.SqlClient.SqlDataReader)rs)[((PRField)field).AssItem].ToString());
+								row[field.Code] = Convert.ToDecimal(rs[field.AssItem].ToString());
 							}
 							else if(field.DataType == (int)PRFieldType.Reference)
 							{
 								PRValue prv = (PRValue)row[field.Code];
-								prv.Value = ((System.Data.SqlClient.SqlDataReader)rs)[((PRField)field).AssItem].ToString();
+								prv.Value = rs[field.AssItem].ToString();
 								strTemp = prv.Value;
 								_daRef.CheckRefContent(field.RefObject,ref strTemp, out refKeyCode, "", false);
 								prv.Value = refKeyCode;
@@ -1029,8 +1028,8 @@ namespace EVVOLIN.HR.PR.DAL
 								row[field.Code] = 0;
 							}
 						}
-						if(!((System.Data.SqlClient.SqlDataReader)rs).IsClosed)
-							((System.Data.SqlClient.SqlDataReader)rs).Close();
+						if(!rs.IsClosed)
+							rs.Close();
 					}
 				}
 			}

@@ -471,7 +471,6 @@ namespace EVVOLIN.HR.PR.DAL
             MngDataAccess.ExecuteByDotNetAdo(sql4);
 
             //开始从临时表中取数
-            rs = new Recordset();
             rs = MngDataAccess.ExecuteReader(sql2);
             return rs;
         }
@@ -500,9 +499,9 @@ namespace EVVOLIN.HR.PR.DAL
             string tempStartMO = "";
             string tempEndMO = "";
 
-            string tempStarDate;
-            string tempEndinDate;
-            string tempStarDay;
+            string tempStartMonth;
+            string tempEndMonth;
+            string tempStartDay;
             string tempEndDay;
 
             Object[] argArray;
@@ -545,24 +544,24 @@ namespace EVVOLIN.HR.PR.DAL
                 }
             }
 
-            tempStarDate = tempStartDate.Date.Month.ToString();
-            if (tempStarDate.Length == 1)
-                tempStarDate = "0" + tempStarDate;
+            tempStartMonth = tempStartDate.Date.Month.ToString();
+            if (tempStartMonth.Length == 1)
+                tempStartMonth = "0" + tempStartMonth;
 
-            tempEndinDate = tempEndDate.Date.Month.ToString();
-            if (tempEndinDate.Length == 1)
-                tempEndinDate = "0" + tempEndinDate;
+            tempEndMonth = tempEndDate.Date.Month.ToString();
+            if (tempEndMonth.Length == 1)
+                tempEndMonth = "0" + tempEndMonth;
 
-            tempStarDay = tempStartDate.Date.Day.ToString();
-            if (tempStarDay.Length == 1)
-                tempStarDay = "0" + tempStarDay;
+            tempStartDay = tempStartDate.Date.Day.ToString();
+            if (tempStartDay.Length == 1)
+                tempStartDay = "0" + tempStartDay;
 
             tempEndDay = tempEndDate.Date.Day.ToString();
             if (tempEndDay.Length == 1)
                 tempEndDay = "0" + tempEndDay;
 
             Connection U8CosM_Connection = MngDataAccess.U8Cnn;
-            argArray = new Object[] {U8CosM_Connection, sTableName, tempStartDate.Date.Year + "-" + tempStarDate + "-" + tempStarDay, tempEndDate.Date.Year + "-" + tempEndinDate + "-" + tempEndDay, "",
+            argArray = new Object[] {U8CosM_Connection, sTableName, tempStartDate.Date.Year + "-" + tempStartMonth + "-" + tempStartDay, tempEndDate.Date.Year + "-" + tempEndMonth + "-" + tempEndDay, "",
             tempStartMO,tempEndMO};
 
             reflectionBinding.InvokeMethodVoid("GetMOMroutingStatistic", argArray);
@@ -583,7 +582,7 @@ namespace EVVOLIN.HR.PR.DAL
             string thisTable;
             string priceWhere = "";
 
-            string fromStr = "", keyStr = ""; ;
+            string fromStr = "", keyStr = "";
 
             string fromSql = "";
             string wherSql = "";

@@ -417,10 +417,10 @@ namespace EVVOLIN.HR.PR.DAL
 						PRElement ele = new PRElement();
 						ele.Code = rd.Fields["cEleItemCode"].Value.ToString().ToLower();
 						ele.Name = rd.Fields["cEleItemName"].Value.ToString();
-                        ele.DataType = (int)(Int16.Parse(rd.Fields["iDataType"].Value.ToString()));
-                        ele.DataLength = (int)(Int16.Parse(rd.Fields["iDataLength"].Value.ToString()));
-                        ele.DataDec = (int)(Int16.Parse(rd.Fields["iDataDec"].Value.ToString()));
-                        ele.EleType = (int)(Int16.Parse(rd.Fields["iEleType"].Value.ToString()));
+                        ele.DataType = Int16.Parse(rd.Fields["iDataType"].Value.ToString());
+                        ele.DataLength = Int16.Parse(rd.Fields["iDataLength"].Value.ToString());
+                        ele.DataDec = Int16.Parse(rd.Fields["iDataDec"].Value.ToString());
+                        ele.EleType = Int16.Parse(rd.Fields["iEleType"].Value.ToString());
 						ele.RefObject = rd.Fields["cRefObject"].Value.ToString();
 						ele.Manufacture = rd.Fields["cManufacture"].Value.ToString();
                         ele.ManuFactureFld = rd.Fields["cManufactureFld"].Value.ToString();
@@ -465,17 +465,17 @@ namespace EVVOLIN.HR.PR.DAL
         public PRTableData GetReason()
         {
             PRTableData htable = new PRTableData();
-            string sMsg = "select cReasonCode,cReasonName from reason where iReasontype = 14";
-            ADODB.Recordset rd = MngDataAccess.ExecuteReader(sMsg);
+            string sql = "select cReasonCode,cReasonName from reason where iReasontype = 14";
+            ADODB.Recordset rd = MngDataAccess.ExecuteReader(sql);
             if (!rd.EOF && !rd.BOF)
             {
                 rd.MoveFirst();
                 while (!rd.EOF)
                 {
-                    Reason FC = new Reason();
-                    FC.ReasonCode = rd.Fields["cReasonCode"].Value.ToString();
-                    FC.ReasonName = rd.Fields["cReasonName"].Value.ToString();
-                    htable.Add(FC);
+                    Reason reason = new Reason();
+                    reason.ReasonCode = rd.Fields["cReasonCode"].Value.ToString();
+                    reason.ReasonName = rd.Fields["cReasonName"].Value.ToString();
+                    htable.Add(reason);
                     rd.MoveNext();
                 }
             }
@@ -489,10 +489,10 @@ namespace EVVOLIN.HR.PR.DAL
         /// <returns>true设置 false未设置</returns>
         public bool FCIsStart()
         {
-            string sMsg = "select 1 from accinformation where csysid = 'fc' and cname = 'dFCFirstDate'" +
+            string sql = "select 1 from accinformation where csysid = 'fc' and cname = 'dFCFirstDate'" +
                 "and cvalue > '1900-01-01'";
-            long ds = MngDataAccess.ExecuteReadRow(sMsg);
-            if (ds == -1)
+            long rowCount = MngDataAccess.ExecuteReadRow(sql);
+            if (rowCount == -1)
                 return false;
             else
                 return true;
@@ -529,9 +529,9 @@ namespace EVVOLIN.HR.PR.DAL
         /// <returns></returns>
         public string GetElementAssociateEle(PRElement ele, out int itemType, out int itemLen, out int itemDec, out string refObject)
         {
-            string sMsg = "select isnull(cAssEle,'') as cAssEle,isnull(iItemType,0) as iItemType,isnull(iItemLen,0) as iItemLen,isnull(iItemDec,0) as iItemDec,isnull(vReferenceObj,'') as vReferenceObj from wa_prassociate left join hr_sys_itemdict on hr_sys_itemdict.ctablecode = wa_prassociate.cAssTable and hr_sys_itemdict.citemcode = wa_prassociate.cAssItem where [id] ="
+            string sql = "select isnull(cAssEle,'') as cAssEle,isnull(iItemType,0) as iItemType,isnull(iItemLen,0) as iItemLen,isnull(iItemDec,0) as iItemDec,isnull(vReferenceObj,'') as vReferenceObj from wa_prassociate left join hr_sys_itemdict on hr_sys_itemdict.ctablecode = wa_prassociate.cAssTable and hr_sys_itemdict.citemcode = wa_prassociate.cAssItem where [id] ="
             + ele.AssID;
-            ADODB.Recordset rd = MngDataAccess.ExecuteReader(sMsg);
+            ADODB.Recordset rd = MngDataAccess.ExecuteReader(sql);
             if (!rd.EOF && !rd.BOF)
             {
                 itemType = Convert.ToInt16(rd.Fields["iItemType"].Value.ToString());

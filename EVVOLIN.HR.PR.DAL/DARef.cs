@@ -59,7 +59,7 @@ namespace EVVOLIN.HR.PR.DAL
                 {
                     if (strValue != "" && strValue != null)
                     {
-                        v = _refCache[refObject.ToLower().Trim() + _refCache.Split + sTmp + _refCache.Split + strLimit_s.ToString().ToLower().Trim()];
+                        v = _refCache[refObject.ToLower().Trim() + _refCache.Split + sTmp + _refCache.Split + strLimit_s.ToLower().Trim()];
                         if (v != null)
                         {
                             strValue = v.Display;

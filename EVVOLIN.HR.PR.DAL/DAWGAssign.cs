@@ -152,7 +152,7 @@ namespace EVVOLIN.HR.PR.DAL
                 this._PRTableCode + " left join wa_prworkgroup on " + this._PRTableCode + ".cwgname = wa_prworkgroup.cwgcode where " +
                 this._PRTableCode + ".cprdate <> '' and " + sqlWhere + " ";
 
-            Recordset rstmp = (Recordset)MngDataAccess.ExecuteReader(cmdText);
+            Recordset rstmp = MngDataAccess.ExecuteReader(cmdText);
             if (!rstmp.EOF && !rstmp.BOF)
             {
                 dates = new string[rstmp.RecordCount];
@@ -414,16 +414,16 @@ namespace EVVOLIN.HR.PR.DAL
             DAWGAssignProject project = new DAWGAssignProject();
             PRTableData tdProject = null;
             project.GetPRData(out tdProject, " cast(wa_prassignproject.ckey as nvarchar(40)) in(select cassignproject from wa_prworkgroup where cgzgradenum = '" + cGZGradeNum + "' and cassigntype = " + assignType + " and cwgcode " + wgWhere + ") ", " wa_prassignproject.ckey ", -1, -1);
-            foreach (PRRowData rowProject in (ArrayList)tdProject)
+            foreach (PRRowData rowProject in tdProject)
             {
                 r = project.Assign(rowProject,
                     " cast(" + _PRTableCode + ".ckey as nvarchar(40)) in(select " + PRTableCode + ".ckey from " + PRTableCode +
                     " inner join wa_prworkgroupmember on wa_prworkgroupmember.cwgname = " + PRTableCode + ".cwgname and " + PRTableCode + ".cpsn_num = wa_prworkgroupmember.cpsn_num " +
                     " where " + PRTableCode + ".cgzgradenum = '" + cGZGradeNum + "' and " + PRTableCode + ".iyear = " + year +
-                    " and " + PRTableCode + ".imonth = " + month + " and " + PRTableCode + ".cwgname in(select cwgcode from wa_prworkgroup where cassignproject = '" + ((Hashtable)rowProject)["ckey"].ToString() + "' and cassigntype = '" + assignType + "') and " + PRTableCode + ".cprdate >='" + beginDate + "' and " + PRTableCode + ".cprdate <='" + endDate + "' " +
+                    " and " + PRTableCode + ".imonth = " + month + " and " + PRTableCode + ".cwgname in(select cwgcode from wa_prworkgroup where cassignproject = '" + rowProject["ckey"].ToString() + "' and cassigntype = '" + assignType + "') and " + PRTableCode + ".cprdate >='" + beginDate + "' and " + PRTableCode + ".cprdate <='" + endDate + "' " +
                     "and WA_PRWorkGroupMember.cEnterDate <='" + endDate + "' and case when isnull(WA_PRWorkGroupMember.cLeaveDate,'') = '' then '2099-12-31' else WA_PRWorkGroupMember.cLeaveDate end >='" + beginDate +
                     "'  and " + PRTableCode + ".cwgname " + wgWhere + " ) ",
-                    " cast(wa_prassignprocess.ckey as nvarchar(40)) in(select wa_prassignprocess.ckey from wa_prassignprocess where cgzgradenum = '" + cGZGradeNum + "' and iyear = " + year + " and imonth = " + month + " and cwgname in(select cwgcode from wa_prworkgroup where cassignproject = '" + ((Hashtable)rowProject)["ckey"].ToString() + "' and cassigntype = '" + assignType +
+                    " cast(wa_prassignprocess.ckey as nvarchar(40)) in(select wa_prassignprocess.ckey from wa_prassignprocess where cgzgradenum = '" + cGZGradeNum + "' and iyear = " + year + " and imonth = " + month + " and cwgname in(select cwgcode from wa_prworkgroup where cassignproject = '" + rowProject["ckey"].ToString() + "' and cassigntype = '" + assignType +
                     "') and cassigndate >= '" + beginDate + "' and cassigndate <='" + endDate + "' and cwgname " + wgWhere + " ) ",
                     assignType, beginDate, endDate,"");
                 if (r.Success == false) return r;
@@ -435,18 +435,18 @@ namespace EVVOLIN.HR.PR.DAL
 
         public Result GetPRTableDataByTD(ref PRTableData td, string sqlOrder)
         {
-            string t0;
-            CreateTmpByTableData(td, out t0);
+            string tmpTableName;
+            CreateTmpByTableData(td, out tmpTableName);
 
 
             string sqlWhere;
-            sqlWhere = " " + _PRTableCode + "." + _keyCode + " in (select " + _keyCode + " from " + t0 + ")";
+            sqlWhere = " " + _PRTableCode + "." + _keyCode + " in (select " + _keyCode + " from " + tmpTableName + ")";
 
-            PRTableData t1;
-            Result r = GetPRData(out t1, sqlWhere, sqlOrder, -1, -1);
+            PRTableData tdResult;
+            Result r = GetPRData(out tdResult, sqlWhere, sqlOrder, -1, -1);
 
-            DropTmpByTableData(t0);
-            td = t1;
+            DropTmpByTableData(tmpTableName);
+            td = tdResult;
 
             return r;
         }
@@ -467,19 +467,19 @@ namespace EVVOLIN.HR.PR.DAL
                 _daProcess.GetPRData(out tdProcess, " " + _daProcess.PRTableCode + ".ckey in(select cassignkey from wa_prassignresult where ckey in(select ckey from " + tWGAssignResults + "))", " ", -1, -1);
 
                 // 循环计算工作组的专案
-                foreach (PRRowData row in (ArrayList)tdProcess)
+                foreach (PRRowData row in tdProcess)
                 {
                     _daProject.GetPRData(out td1, " cast(wa_prassignproject.ckey as nvarchar(40)) in(select cassignproject from wa_prworkgroup where cwgcode = N'"
-                        + EscapeSql(Convert.ToString(((PRValue)((Hashtable)row)["cwgname"]).Value)) + "') ",
+                        + EscapeSql(Convert.ToString(((PRValue)row["cwgname"]).Value)) + "') ",
                         " wa_prassignproject.ckey ", -1, -1);
 
-                    foreach (PRRowData rowdp in (ArrayList)td1)
+                    foreach (PRRowData rowdp in td1)
                     {
 
                         r = _daProject.Assign(rowdp,
-                            " cast(" + PRTableCode + ".ckey as nvarchar(40)) in(select ckey from " + tWGAssignResults + ")  and cast(" + PRTableCode + ".cassignkey as nvarchar(40)) = '" + ((Hashtable)row)["ckey"] + "'  ",
-                            " 1=2 ", Convert.ToInt16(((PRValue)((Hashtable)row)["cassigntype"]).Value),
-                            ((Hashtable)row)["cassigndate"].ToString(), ((Hashtable)row)["cenddate"].ToString(),
+                            " cast(" + PRTableCode + ".ckey as nvarchar(40)) in(select ckey from " + tWGAssignResults + ")  and cast(" + PRTableCode + ".cassignkey as nvarchar(40)) = '" + row["ckey"] + "'  ",
+                            " 1=2 ", Convert.ToInt16(((PRValue)row["cassigntype"]).Value),
+                            row["cassigndate"].ToString(), row["cenddate"].ToString(),
                             cPRItem);
                         if (r.Success == false) return r;
                     }

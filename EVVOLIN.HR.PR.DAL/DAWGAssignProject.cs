@@ -1069,16 +1069,16 @@ namespace EVVOLIN.HR.PR.DAL
 
             try
             {
-                string tempInsertSql =
+                string dropSql =
                     "if exists (select * from dbo.sysobjects where id = object_id(N'[dbo].[" + tmpTableName + "]') "
                     + "and OBJECTPROPERTY(id, N'IsUserTable') = 1) drop table [dbo].[" + tmpTableName + "]";
-                MngDataAccess.ExecuteByDotNetAdo(tempInsertSql);
+                MngDataAccess.ExecuteByDotNetAdo(dropSql);
 
                 MngDataAccess.ExecuteByDotNetAdo(strSql.Replace("WA_PRCalculateTmp", tmpTableName));
 
                 //新修改的语句
                 MngDataAccess.ExecuteByDotNetAdo(obj.GetCalcPrecisionSql(
-                    (int)Convert.ToInt16(WgItem.Precision),
+                    Convert.ToInt16(WgItem.Precision),
                     tmpTableName, "vCalculate"));
 
                 //已经计算了结果
@@ -1088,17 +1088,17 @@ namespace EVVOLIN.HR.PR.DAL
                     tmpTableName + "." + strCkeyName + " = " + strTableName + "." + strCkeyName;
                 MngDataAccess.ExecuteByDotNetAdo(strSql);
 
-                tempInsertSql =
+                dropSql =
                     "if exists (select * from dbo.sysobjects where id = object_id(N'[dbo].[" + tmpTableName + "]') "
                     + "and OBJECTPROPERTY(id, N'IsUserTable') = 1) drop table [dbo].[" + tmpTableName + "]";
-                MngDataAccess.ExecuteByDotNetAdo(tempInsertSql);
+                MngDataAccess.ExecuteByDotNetAdo(dropSql);
             }
             catch (Exception er)
             {
-                string tempInsertSql =
+                string dropSql =
                     "if exists (select * from dbo.sysobjects where id = object_id(N'[dbo].[" + tmpTableName + "]') "
                     + "and OBJECTPROPERTY(id, N'IsUserTable') = 1) drop table [dbo].[" + tmpTableName + "]";
-                MngDataAccess.ExecuteByDotNetAdo(tempInsertSql);
+                MngDataAccess.ExecuteByDotNetAdo(dropSql);
 
                 //增加打印SQL的功能
                 ret.ExceptionMsg = ret.ExceptionMsg + '\n'+'\r' + @"Calculate 执行sql语句" + strSql + "时出错" + er.Message;

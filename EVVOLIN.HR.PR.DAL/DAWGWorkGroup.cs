@@ -90,7 +90,7 @@ namespace EVVOLIN.HR.PR.DAL
         }
         public bool CheckWorkGroupIsBeUsed(PRRowData rd)
         {
-            string cwgname = EscapeSql(((Hashtable)rd)["cwgcode"].ToString());
+            string cwgname = EscapeSql(rd["cwgcode"].ToString());
 
 
             string sql = "select 1 from wa_prwgdetail where cwgname = N'" + cwgname + "'";

@@ -45,7 +45,7 @@ namespace EVVOLIN.HR.PR.DAL
                 xmlImporter.XmlTail = sqlRd["nxmltail"].ToString();
                 xmlImporter.Description = sqlRd["cdesc"].ToString();
                 xmlImporter.Type = Convert.ToInt16(sqlRd["itype"].ToString());
-                ((ArrayList)result).Add(xmlImporter);
+                result.Add(xmlImporter);
             }
             sqlRd.Close();
             return result;

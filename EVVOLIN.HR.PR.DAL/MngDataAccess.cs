@@ -265,7 +265,7 @@ namespace EVVOLIN.HR.PR.DAL
 
 			string UID = "";
 			S = OLEDBConnStr.IndexOf("USER ID=",1)+8;
-			E = InStrA(OLEDBConnStr, ";", S );;
+			E = InStrA(OLEDBConnStr, ";", S );
 			UID = SQLConnStr.Substring( S, E - S );
 
 			string Password = "";
@@ -306,13 +306,13 @@ namespace EVVOLIN.HR.PR.DAL
 				if (Expression.IndexOf(find )<0)
 					return -1;
 
-				int vilchar = 0;
+				int quoteCount = 0;
 
 				for(int i=Start;i<Expression.Length;i++)
 				{
 					if (Expression.Substring(i,1) == "\"")
 					{
-						vilchar ++; 
+						quoteCount ++; 
 					}
 						
 					else
@@ -322,7 +322,7 @@ namespace EVVOLIN.HR.PR.DAL
 					
 						if (Expression.Substring( i,find.Length) == find)
 						{
-							if (vilchar %2 ==0)
+							if (quoteCount %2 ==0)
 							{
 								return i;
 							}
