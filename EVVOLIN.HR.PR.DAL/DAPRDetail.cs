@@ -507,11 +507,11 @@ namespace EVVOLIN.HR.PR.DAL
             Object[] argArray;
 
             //取出传进来的参数
-            MSXML2.DOMDocument tmpCursor = new MSXML2.DOMDocument();
-            tmpCursor.resolveExternals = false;
-            tmpCursor.loadXML(param);
+            MSXML2.DOMDocument paramDoc = new MSXML2.DOMDocument();
+            paramDoc.resolveExternals = false;
+            paramDoc.loadXML(param);
 
-            foreach (MSXML2.IXMLDOMElement item in ((MSXML2.IXMLDOMNode)tmpCursor.documentElement.selectSingleNode(tmpCursor.documentElement.getAttribute("roottag").ToString())).childNodes)
+            foreach (MSXML2.IXMLDOMElement item in paramDoc.documentElement.selectSingleNode(paramDoc.documentElement.getAttribute("roottag").ToString()).childNodes)
             {
                 switch (item.getAttribute("Code").ToString().ToLower())
                 {

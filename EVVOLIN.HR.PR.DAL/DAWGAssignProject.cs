@@ -983,7 +983,7 @@ namespace EVVOLIN.HR.PR.DAL
             string tmpTableName="";
 
 			Result ret = new Result();
-			CalcOrder.CalcPrecision obj=new CalcOrder.CalcPrecision();
+			CalcOrder.CalcPrecision precision=new CalcOrder.CalcPrecision();
 			ret.Success = true;
 
             tmpTableName = "WA_PRCalculateTmp";
@@ -1077,7 +1077,7 @@ namespace EVVOLIN.HR.PR.DAL
                 MngDataAccess.ExecuteByDotNetAdo(strSql.Replace("WA_PRCalculateTmp", tmpTableName));
 
                 //新修改的语句
-                MngDataAccess.ExecuteByDotNetAdo(obj.GetCalcPrecisionSql(
+                MngDataAccess.ExecuteByDotNetAdo(precision.GetCalcPrecisionSql(
                     Convert.ToInt16(WgItem.Precision),
                     tmpTableName, "vCalculate"));
 
