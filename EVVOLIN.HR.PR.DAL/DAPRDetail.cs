@@ -94,7 +94,7 @@ namespace EVVOLIN.HR.PR.DAL
             string strWhere = " 1=1 ";
             foreach (PRField fld in flds)
             {
-                if (fld.EleType == (int)(ElementType.Element))
+                if (fld.EleType == (int)ElementType.Element)
                 {
                     switch (fld.DataType)
                     {
@@ -150,7 +150,7 @@ namespace EVVOLIN.HR.PR.DAL
                     result.ErrMsg = MngMultiLan.LoadFormat("U8.HR.WA.DAL.daprdetail.00056", ((PRValue)rd["cwgname"]).Display, rd["cprdate"].ToString());
                 foreach (PRField fld in flds)
                 {
-                    if (fld.EleType == (int)(ElementType.Price))
+                    if (fld.EleType == (int)ElementType.Price)
                     {
                         //根据不同信息项的精度来格式化数据，保留需要的小数后几位
                         rd[fld.Code] = string.Format("{0:n" + fld.DataDec + "}", 0);
@@ -164,7 +164,7 @@ namespace EVVOLIN.HR.PR.DAL
                 tmpRowData = (PRRowData)td[0];
                 foreach (PRField fld in flds)
                 {
-                    if (fld.EleType == (int)(ElementType.Price))
+                    if (fld.EleType == (int)ElementType.Price)
                     {
                         //根据不同信息项的精度来格式化数据，保留需要的小数后几位
                         decimal conDec = Math.Round(Convert.ToDecimal(tmpRowData[fld.Code].ToString()), fld.DataDec);//保留小数,进行四舍五入

@@ -247,7 +247,7 @@ namespace EVVOLIN.HR.PR.Model
                     if (fld.DataType == (int)PRDataType.uf_refer)
                     {
                         ((PRValue)base[fld.Code]).Value = xmlEle.GetAttribute("Value");
-                        ((PRValue)base[fld.Code]).Display = xmlEle.GetAttribute("Description").ToString();
+                        ((PRValue)base[fld.Code]).Display = xmlEle.GetAttribute("Description");
                     }
                     else
                     {
